@@ -1,0 +1,9 @@
+namespace PelsaVik.ArcFMSolutionCenter.Contracts;
+
+/// <summary>
+/// Tells whether the host's advanced debugging mode is on.
+/// </summary>
+public interface IAdvancedDebugging
+{
+    bool IsEnabled { get; }
+}

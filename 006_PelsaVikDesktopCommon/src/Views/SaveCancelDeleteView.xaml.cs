@@ -1,0 +1,17 @@
+using System.Windows.Controls;
+
+namespace PelsaVik.Desktop.Common.Views;
+
+/// <summary>
+/// Interaction logic for SaveCancelDeleteView.xaml
+/// </summary>
+public partial class SaveCancelDeleteView : UserControl
+{
+    /// <summary>
+    /// Save, Cancel, Delete and Auxiliary bind by Caliburn.Micro naming convention.
+    /// </summary>
+    public SaveCancelDeleteView()
+    {
+        InitializeComponent();
+    }
+}

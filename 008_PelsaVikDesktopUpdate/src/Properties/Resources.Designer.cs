@@ -1,0 +1,67 @@
+namespace PelsaVik.Desktop.Update.Properties
+{
+    [global::System.CodeDom.Compiler.GeneratedCodeAttribute("System.Resources.Tools.StronglyTypedResourceBuilder", "17.0.0.0")]
+    [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+    [global::System.Runtime.CompilerServices.CompilerGeneratedAttribute()]
+    internal class Resources {
+        
+        private static global::System.Resources.ResourceManager resourceMan;
+        
+        private static global::System.Globalization.CultureInfo resourceCulture;
+        
+        [global::System.Diagnostics.CodeAnalysis.SuppressMessageAttribute("Microsoft.Performance", "CA1811:AvoidUncalledPrivateCode")]
+        internal Resources() {
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Resources.ResourceManager ResourceManager {
+            get {
+                if (object.ReferenceEquals(resourceMan, null)) {
+                    global::System.Resources.ResourceManager temp = new global::System.Resources.ResourceManager("PelsaVik.Desktop.Update.Properties.Resources", typeof(Resources).Assembly);
+                    resourceMan = temp;
+                }
+                return resourceMan;
+            }
+        }
+        
+        [global::System.ComponentModel.EditorBrowsableAttribute(global::System.ComponentModel.EditorBrowsableState.Advanced)]
+        internal static global::System.Globalization.CultureInfo Culture {
+            get {
+                return resourceCulture;
+            }
+            set {
+                resourceCulture = value;
+            }
+        }
+        
+        internal static string ErrorCheckingForAppUpdate {
+            get {
+                return ResourceManager.GetString("ErrorCheckingForAppUpdate", resourceCulture);
+            }
+        }
+        
+        internal static string Restart_Start {
+            get {
+                return ResourceManager.GetString("Restart_Start", resourceCulture);
+            }
+        }
+        
+        internal static string Update_End {
+            get {
+                return ResourceManager.GetString("Update_End", resourceCulture);
+            }
+        }
+        
+        internal static string Update_InProgress {
+            get {
+                return ResourceManager.GetString("Update_InProgress", resourceCulture);
+            }
+        }
+        
+        internal static string Update_Start {
+            get {
+                return ResourceManager.GetString("Update_Start", resourceCulture);
+            }
+        }
+    }
+}

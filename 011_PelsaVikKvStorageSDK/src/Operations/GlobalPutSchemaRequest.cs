@@ -1,0 +1,12 @@
+namespace PelsaVik.KvStorage.SDK.Operations
+{
+    /// <summary>
+    /// Adds no query parameters or headers of its own.
+    /// </summary>
+    public class GlobalPutSchemaRequest : Request
+    {
+        public GlobalPutSchemaRequest() : base()
+        {
+        }
+    }
+}

@@ -1,0 +1,12 @@
+namespace PelsaVik.KvStorage.SDK.Operations
+{
+    /// <summary>
+    /// Per-user delete; adds no options.
+    /// </summary>
+    public class MyDeleteKeyRequest : Request
+    {
+        public MyDeleteKeyRequest() : base()
+        {
+        }
+    }
+}

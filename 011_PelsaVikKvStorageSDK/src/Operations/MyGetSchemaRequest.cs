@@ -1,0 +1,12 @@
+namespace PelsaVik.KvStorage.SDK.Operations
+{
+    public class MyGetSchemaRequest : Request
+    {
+        /// <summary>
+        /// Per-user get; adds no options.
+        /// </summary>
+        public MyGetSchemaRequest()
+        {
+        }
+    }
+}

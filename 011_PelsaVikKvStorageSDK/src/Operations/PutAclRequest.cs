@@ -1,0 +1,12 @@
+using PelsaVik.KvStorage.SDK.Acl;
+
+namespace PelsaVik.KvStorage.SDK.Operations
+{
+    /// <summary>
+    /// Carries no query parameters or headers of its own.
+    /// </summary>
+    public class PutAclRequest : Request
+    {
+        // API does not yet support a verification parameters
+    }
+}

@@ -1,0 +1,6 @@
+namespace MELSALIO.ArcGIS.Driver.MapService
+{
+	public class GetLayerRequest : Request
+	{
+	}
+}

@@ -1,0 +1,7 @@
+namespace MELSALIO.ArcGIS.Driver.PortalRoot
+{
+	/// <seealso cref="MELSALIO.ArcGIS.Driver.Request" />
+	public class GetRootInfoRequest : Request
+	{
+	}
+}

@@ -1,0 +1,34 @@
+using System;
+using Newtonsoft.Json;
+
+namespace MELSALIO.ArcGIS.Driver.ResourceObjects.Geometries
+{
+    public struct Point2D : IEquatable<Point2D>, IComparable<Point2D>
+    {
+        /// <summary>
+        /// Needed because X and Y are get-only. Json.NET passes "x" and "y" to this constructor.
+        /// </summary>
+        [JsonConstructor]
+        public Point2D(double x, double y)
+        {
+            X = x;
+            Y = y;
+        }
+
+        [JsonProperty("x")]
+        public double X { get; }
+
+        [JsonProperty("y")]
+        public double Y { get; }
+
+        // ReSharper disable once MemberCanBePrivate.Global
+        public bool Equals(Point2D other) => X == other.X && Y == other.Y;
+
+        /// <summary>
+        /// Compares squared distances from the origin: (3,4) against (1,0) gives 25 - 1 = 24.
+        /// </summary>
+        public int CompareTo(Point2D other) => (int) (X * X + Y * Y - (other.X * other.X + other.Y * other.Y));
+
+        public override string ToString() => $"({X},{Y})";
+    }
+}

@@ -1,0 +1,15 @@
+namespace PelsaVik.Redlining.Contracts.Resources
+{
+    /// <summary>
+    /// Numeric values are fixed; the status is written by name through StringEnumConverter.
+    /// </summary>
+    public enum AssignmentStatus
+    {
+        Unassigned = 0,
+        Assigned = 1,
+        InProgress = 2,
+        Completed = 3,
+        Closed = 4,
+        Archived = 5
+    }
+}
