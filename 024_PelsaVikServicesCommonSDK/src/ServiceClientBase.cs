@@ -117,22 +117,6 @@ namespace PelsaVik.Services.Common.SDK
             }
         }
 
-        [Obsolete("Use UseAuthenticator(Security.IAuthenticator authenticator) instead")]
-        public void UseAuthenticator(IAuthenticator authenticator)
-        {
-            try
-            {
-                Pipeline.AsEnumerable()
-                        .OfType<AuthenticatingHandler>()
-                        .Single()
-                        .SetAuthenticator(authenticator);
-            }
-            catch (InvalidOperationException ex)
-            {
-                throw new InvalidOperationException($"An {nameof(AuthenticatingHandler)} is required in the HTTP handler stack.", ex);
-            }
-        }
-
         [Obsolete("UserAuthenticator is the preferred method, Using this you will have to handle tokens expiring.")]
         public void UseJWT(string jwt)
         {

@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PelsaVik.Services.Common;
-using PelsaVik.Services.Common.Exceptions;
 using PelsaVik.Services.Common.Extensions;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;

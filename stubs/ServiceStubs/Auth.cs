@@ -1,0 +1,80 @@
+using System;
+using System.Linq;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Http;
+using Newtonsoft.Json.Linq;
+
+namespace ServiceStubs
+{
+    /// <summary>
+    /// Sign-in stand-in: issues unsigned JWTs for the seeded clients and users.
+    /// </summary>
+    public partial class Program
+    {
+        public const string TenantClaim = "http://schemas.miner.com/claims/TenantID";
+
+        static partial void MapAuth(WebApplication app, StubState state)
+        {
+            app.MapPost("/auth/oauth/token", async (HttpRequest request) =>
+            {
+                var form = request.HasFormContentType
+                    ? new JObject(request.Form.Select(f => new JProperty(f.Key, f.Value.ToString())))
+                    : (JObject)await StubState.ReadJson(request) ?? new JObject();
+                var grant = (string)form["grant_type"];
+                JObject claims;
+                int lifetime;
+                if (grant == "client_credentials")
+                {
+                    var client = state.Seed["clients"].Children<JObject>().FirstOrDefault(c =>
+                        (string)c["clientId"] == (string)form["client_id"] && (string)c["clientSecret"] == (string)form["client_secret"]);
+                    if (client == null)
+                    {
+                        return StubState.Json(new JObject { ["error"] = "access_denied", ["error_description"] = "Unauthorized" }, 401);
+                    }
+                    claims = new JObject
+                    {
+                        ["sub"] = client["clientId"] + "@clients",
+                        ["azp"] = client["clientId"],
+                        ["scope"] = string.Join(" ", client["scopes"]?.Values<string>() ?? Enumerable.Empty<string>()),
+                        [TenantClaim] = client["tenantId"]
+                    };
+                    lifetime = client.Value<int?>("tokenLifetimeSeconds") ?? 3600;
+                }
+                else if (grant == "password")
+                {
+                    var user = state.Seed["users"].Children<JObject>().FirstOrDefault(u =>
+                        string.Equals((string)u["email"], (string)form["username"], StringComparison.OrdinalIgnoreCase) &&
+                        (string)u["password"] == (string)form["password"]);
+                    if (user == null)
+                    {
+                        return StubState.Json(new JObject { ["error"] = "invalid_grant", ["error_description"] = "Wrong email or password." }, 403);
+                    }
+                    claims = new JObject
+                    {
+                        ["sub"] = user["userId"],
+                        ["azp"] = form["client_id"],
+                        ["email"] = user["email"],
+                        ["name"] = user["name"],
+                        [TenantClaim] = user["tenantId"],
+                        ["http://schemas.microsoft.com/ws/2008/06/identity/claims/role"] = user["roles"]
+                    };
+                    lifetime = 3600;
+                }
+                else
+                {
+                    return StubState.Json(new JObject { ["error"] = "unsupported_grant_type" }, 403);
+                }
+                if (form["audience"] != null)
+                {
+                    claims["aud"] = form["audience"];
+                }
+                return StubState.Json(new JObject
+                {
+                    ["access_token"] = state.IssueToken(claims, TimeSpan.FromSeconds(lifetime)),
+                    ["token_type"] = "Bearer",
+                    ["expires_in"] = lifetime
+                });
+            });
+        }
+    }
+}
