@@ -74,7 +74,7 @@ namespace PelsaVik.Services.Common.SDK
             var totalSize = contentHeaders.ContentLength ?? 0;
             // Rounds to the nearest part count; for example, 10 MB with 4 MB parts gives 2.5 + 0.5
             // rounded down to 3, and anything under 2 MB gives 0, raised to 1.
-            var partitions = (int)(totalSize / request.MaxRecommendedPartSize + 0.5);
+            var partitions = (int)((double)totalSize / request.MaxRecommendedPartSize + 0.5);
             partitions = partitions <= 0 ? 1 : partitions;
             var ranges = GetRanges(totalSize, (partitions)).ToArray();
             var progress = new PartProgress(totalSize, request.Progress ?? NullProgress<TransferProgressChangedEventArgs>.Shared.Value, _syncContext);
@@ -196,6 +196,7 @@ namespace PelsaVik.Services.Common.SDK
             // download with no file present.
             await this.DownloadAsync(request);
 
+            request.FileInfo.Refresh();
             if (!request.FileInfo.Exists)
             {
                 Trace.WriteLine(request.FileInfo.FullName + " Could not be found ");
