@@ -6,6 +6,7 @@ using System.Net.Http.Headers;
 using PelsaVik.Redlining.SDK.Operations;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Authentication;
+using PelsaVik.Services.Common.Security;
 
 namespace PelsaVik.Redlining.SDK
 {

@@ -36,6 +36,8 @@ namespace PelsaVik.Examples
             update.TenantAlias = full.TenantAlias + " (renamed)";
             var updated = await tenancy.Tenants.UpdateAsync(full, update);
             Console.WriteLine($"Updated: {updated.TenantAlias}, ETag {updated.Etag}");
+            await RunRedliningAsync(tenant);
+            await RunAccessAsync(tenant);
         }
     }
 }

@@ -65,6 +65,11 @@ namespace PelsaVik.Redlining.Contracts.Converters
                             // The kind is relabelled as UTC; the clock value is not converted.
                             result = DateTime.SpecifyKind(dateValue, DateTimeKind.Utc);
                         }
+                        else if (t == typeof(DateTimeOffset))
+                        {
+                            // The reader already parsed a DateTimeOffset; it is shifted to UTC.
+                            result = ((DateTimeOffset)reader.Value).ToUniversalTime();
+                        }
                         else
                         {
                             result = null;

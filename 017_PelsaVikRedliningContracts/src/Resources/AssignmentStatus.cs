@@ -10,6 +10,8 @@ namespace PelsaVik.Redlining.Contracts.Resources
         InProgress = 2,
         Completed = 3,
         Closed = 4,
-        Archived = 5
+        Archived = 5,
+        /// <summary>Open to anyone: not assigned, or declined by its assignee.</summary>
+        Available = 6
     }
 }

@@ -28,10 +28,9 @@ namespace PelsaVik.Redlining.SDK.Operations
 
         public async Task<PageableCollectionResponse<AssignmentResource>> GetAllAsync(string filter = "", string orderBy = "", int pageSize = 10, string continuationToken = null)
         {
-            // Values go into the query string unencoded, so a filter holding '&' or '#' splits or
-            // cuts the query. Empty defaults send empty parameters; a null continuation token
-            // becomes an empty value.
-            var request = new HttpRequestMessage(HttpMethod.Get, $"api/v1/assignments?filter={filter}&pageSize={pageSize}&continuationToken={continuationToken}&orderBy={orderBy}");
+            // Values are encoded, so a filter or token holding '&', '#' or '+' arrives whole. Empty
+            // defaults send empty parameters; a null continuation token becomes an empty value.
+            var request = new HttpRequestMessage(HttpMethod.Get, $"api/v1/assignments?filter={WebUtility.UrlEncode(filter)}&pageSize={pageSize}&continuationToken={WebUtility.UrlEncode(continuationToken)}&orderBy={WebUtility.UrlEncode(orderBy)}");
             var response = await _client.Client.SendAsync(request).ConfigureAwait(false);
             return await response.ReadContentAsync<PageableCollectionResponse<AssignmentResource>>(_client.Formatters).ConfigureAwait(false);
         }

@@ -18,6 +18,7 @@ namespace PelsaVik.Redlining.SDK.Operations
     public class RedlineOperations
     {
         private readonly RedliningServiceClient _client;
+        private readonly CachedLookup<RedlineResource> _cache = new CachedLookup<RedlineResource>();
 
         public RedlineOperations(RedliningServiceClient client)
         {
@@ -35,6 +36,11 @@ namespace PelsaVik.Redlining.SDK.Operations
             var request = new HttpRequestMessage(HttpMethod.Get, $"api/v1/redlines/{redlineId}");
             return await _client.Client.SendAsync(request).ReadContentAsync<RedlineResource>(_client.Formatters).ConfigureAwait(false);
         }
+
+        /// <summary>
+        /// GetAsync once per id; null when the redline is not found.
+        /// </summary>
+        public Task<RedlineResource> GetCachedAsync(Guid redlineId) => _cache.GetAsync(redlineId, GetAsync);
 
         public async Task<RedlineResource> CreateAsync(CreateRedlineParameters parameters)
         {

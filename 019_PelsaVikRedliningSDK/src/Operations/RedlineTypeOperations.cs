@@ -15,6 +15,7 @@ namespace PelsaVik.Redlining.SDK.Operations
     public class RedlineTypeOperations
     {
         private readonly RedliningServiceClient _client;
+        private readonly CachedLookup<RedlineTypeResource> _cache = new CachedLookup<RedlineTypeResource>();
 
         public RedlineTypeOperations(RedliningServiceClient client)
         {
@@ -34,6 +35,11 @@ namespace PelsaVik.Redlining.SDK.Operations
             var request = new HttpRequestMessage(HttpMethod.Get, $"api/v1/redlineTypes/{id}");
             return await _client.Client.SendAsync(request).ReadContentAsync<RedlineTypeResource>(_client.Formatters).ConfigureAwait(false);            
         }
+
+        /// <summary>
+        /// GetAsync once per id; null when the type is not found.
+        /// </summary>
+        public Task<RedlineTypeResource> GetCachedAsync(Guid id) => _cache.GetAsync(id, GetAsync);
 
         public async Task<RedlineTypeResource> CreateAsync(ModifyRedlineTypeParameters parameters)
         {
