@@ -73,7 +73,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
             {
                 cfg.TenantId = tenantId;
             });
-        public Task<ClientGrantResource> CreateAsync(CreateClientGrantParameters createParams) => CreateAsync(createParams, null);
+        public Task<ClientGrantResource> CreateAsync(CreateClientGrantParameters createParams) => CreateAsync(createParams, (Action<AccessOptions>)null);
 
         /// <summary>
         /// The parameters are serialised with Newtonsoft defaults, and the body is posted as UTF-8
@@ -99,7 +99,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
                 cfg.TenantId = tenantId;
             });
 
-        public Task<ClientGrantResource> GetAsync(string clientId) => GetAsync(clientId, null);
+        public Task<ClientGrantResource> GetAsync(string clientId) => GetAsync(clientId, (Action<AccessOptions>)null);
 
         public async Task<ClientGrantResource> GetAsync(string clientId, Action<AccessOptions> configure)
         {

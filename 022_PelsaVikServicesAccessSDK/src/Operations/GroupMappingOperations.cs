@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using PelsaVik.Services.Access.Contracts.Parameters;
 using PelsaVik.Services.Access.Contracts.Resources;
 using PelsaVik.Services.Access.SDK.Operations.Options;
+using PelsaVik.Services.Common;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Exceptions;

@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using PelsaVik.Services.Access.Contracts.Parameters;
 using PelsaVik.Services.Access.Contracts.Resources;
 using PelsaVik.Services.Access.SDK.Operations.Options;
+using PelsaVik.Services.Common;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Exceptions;
@@ -70,10 +71,6 @@ namespace PelsaVik.Services.Access.SDK.Operations
             return GetAsync(userId, (Action<AccessOptions>)null);
         }
 
-        /// <summary>
-        /// This overload sends without the configured cancellation token, so cancelling through
-        /// configure has no effect here.
-        /// </summary>
         public async Task<InvitationResource> GetAsync(string userId, Action<AccessOptions> configure)
         {
             var cfg = RequestOptions.ConfiguredBy(configure, _client);
@@ -81,7 +78,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
             var request = new HttpRequestMessage(HttpMethod.Get, target);
 
             return
-                await _client.SendAsync(request).ReadContentAsync<InvitationResource>().ConfigureAwait(false);
+                await _client.SendAsync(request, cfg.CancellationToken).ReadContentAsync<InvitationResource>().ConfigureAwait(false);
         }
 
         /// <summary>

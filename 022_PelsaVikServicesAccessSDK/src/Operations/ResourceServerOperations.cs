@@ -50,7 +50,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
         {
             // Null configure means default options, so the tenant is whatever the client's
             // defaults give.
-            return GetAllAsync(null);
+            return GetAllAsync((Action<AccessOptions>)null);
         }
 
         public async Task<CollectionResponseResource<ResourceServerResource>> GetAllAsync(Action<AccessOptions> configure)
@@ -81,7 +81,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
         /// </summary>
         public Task<ResourceServerResource> GetAsync(string resourceServerId)
         {
-            return GetAsync(resourceServerId, null);
+            return GetAsync(resourceServerId, (Action<AccessOptions>)null);
         }
 
 
@@ -114,7 +114,7 @@ namespace PelsaVik.Services.Access.SDK.Operations
         ///</summary>
         public Task<ResourceServerResource> CreateAsync(CreateResourceServerParameters createParams)
         {
-            return CreateAsync(createParams, null);
+            return CreateAsync(createParams, (Action<AccessOptions>)null);
         }
 
         public async Task<ResourceServerResource> CreateAsync(CreateResourceServerParameters createParams, Action<AccessOptions> configure)

@@ -190,8 +190,8 @@ namespace PelsaVik.Services.Access.SDK.Operations
             // Duplicates are not removed, so a repeated id is sent again in the query.
             string[] uniqueUsers = userIds.ToArray();
 
-            // Each batch query is kept below 500 characters; ids are joined as "user_id:" + " or
-            // user_id:" + id.
+            // Each batch query is kept below 500 characters; ids are joined as "user_id:a or
+            // user_id:b".
             const int maximumQueryLength = 500;
             const string delimiter = " or user_id:";
 
@@ -200,19 +200,18 @@ namespace PelsaVik.Services.Access.SDK.Operations
             int nextIndex = 0;
             while (nextIndex < uniqueUsers.Length)
             {
-                string query = "user_id:";
+                string query = "";
 
-                // With the 8-character prefix "user_id:", the first id added gives "user_id: or
-                // user_id:abc", so the first term always has an empty value.
                 while (query.Length < maximumQueryLength && nextIndex < uniqueUsers.Length)
                 {
                     string userId = uniqueUsers[nextIndex];
 
                     // The check adds only the id's length, not the 12-character delimiter, so a
-                    // finished query can reach about 510 characters.
-                    if (query.Length + userId.Length >= maximumQueryLength) break;
+                    // finished query can reach about 510 characters. The first id always goes in,
+                    // so an id too long to share a batch is queried alone.
+                    if (query.Length > 0 && query.Length + userId.Length >= maximumQueryLength) break;
 
-                    query = query + delimiter + uniqueUsers[nextIndex];
+                    query = (query.Length == 0 ? "user_id:" : query + delimiter) + uniqueUsers[nextIndex];
                     nextIndex++;
                 }
 
