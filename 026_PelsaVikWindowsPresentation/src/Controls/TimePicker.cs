@@ -142,9 +142,9 @@ namespace PelsaVik.WindowsPresentation.Controls
             // Update the Hour- convert the hour to 12 hour format if displaying in that format
             if (_hoursSpinner != null)
             {
-                // In 12-hour mode the hour is shown modulo 12. Example: 15 shows 3, and the
-                // designator set above shows PM.
-                _hoursSpinner.SelectedItem = Is24HourFormat ? SelectedTime.Hour : SelectedTime.Hour % 12;
+                // In 12-hour mode the hour is shown on the 12, 1 to 11 list. Example: 15 shows 3,
+                // and the designator set above shows PM; noon and midnight show 12.
+                _hoursSpinner.SelectedItem = Is24HourFormat ? SelectedTime.Hour : (SelectedTime.Hour + 11) % 12 + 1;
             }
 
             _updatingUi = false;

@@ -9,7 +9,7 @@ namespace PelsaVik.WindowsPresentation.Controls
     /// DatePicker limited to picking a year: the calendar opens at decade level and closes once a
     /// year is chosen.
     /// </summary>
-    public class YearPicker : DatePicker
+    public class YearPicker : System.Windows.Controls.DatePicker
     {
         public YearPicker()
         {
@@ -23,7 +23,7 @@ namespace PelsaVik.WindowsPresentation.Controls
         /// </summary>
         private void StartDatePicker_CalendarOpened(object sender, RoutedEventArgs e)
         {
-            var picker = (DatePicker)sender;
+            System.Windows.Controls.DatePicker picker = (System.Windows.Controls.DatePicker)sender;
             var popup = (Popup)picker.Template.FindName("PART_Popup", picker);
             var component = (System.Windows.Controls.Calendar)popup.Child;
             component.DisplayModeChanged += StartCalender_DisplayModeChanged;
@@ -43,7 +43,7 @@ namespace PelsaVik.WindowsPresentation.Controls
 
         private void StartDatePicker_CalendarClosed(object sender, RoutedEventArgs e)
         {
-            DatePicker picker = (DatePicker)sender;
+            System.Windows.Controls.DatePicker picker = (System.Windows.Controls.DatePicker)sender;
             Popup popup = (Popup)picker.Template.FindName("PART_Popup", picker);
             System.Windows.Controls.Calendar component = (System.Windows.Controls.Calendar)popup.Child;
             component.DisplayModeChanged -= StartCalender_DisplayModeChanged;

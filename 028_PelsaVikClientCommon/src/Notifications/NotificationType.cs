@@ -1,0 +1,12 @@
+namespace PelsaVik.Client.Common.Notifications
+{
+    public enum NotificationType
+    {
+        Information,
+        Warning,
+        Error,
+        Blocking,
+        Completion,
+        Completed
+    }
+}
