@@ -155,7 +155,7 @@ namespace PelsaVik.KvStorage.SDK
 
 			var sourceProvider = new LocalFilesStorageResourceProvider();
 			var destinationProvider = new BlobsStorageResourceProvider(new AzureSasCredential(accessKeyResponse.BlobAccessToken));
-			var blob = new BlobClient(new Uri($"{accessKeyResponse.BlobUri}{accessKeyResponse.BlobAccessToken}"));
+			var blob = new BlobClient(new Uri($"{accessKeyResponse.BlobUri}?{accessKeyResponse.BlobAccessToken.TrimStart('?')}"));
 			var transferManager = this.Client.TransferManager;
 
 			var transfer = await transferManager.StartTransferAsync(
@@ -185,7 +185,7 @@ namespace PelsaVik.KvStorage.SDK
 
 			// Asynchronously set the content type
 			await blob.SetHttpHeadersAsync(
-				new BlobHttpHeaders { ContentType = attachmentResource.ContentType.ToString() },
+				new BlobHttpHeaders { ContentType = attachmentResource.ContentType?.ToString() },
 				cancellationToken: cancellationToken ?? CancellationToken.None);
 
 			// Clean-up our temp file in case we used one
@@ -292,6 +292,11 @@ namespace PelsaVik.KvStorage.SDK
 		{
 			// The response is disposed on return, so the copy must finish inside this method.
 			using var responseMessage = await this.Client.SendAsync(httpRequest, HttpCompletionOption.ResponseHeadersRead, cancellationToken).ConfigureAwait(false);
+			if (responseMessage.StatusCode == HttpStatusCode.NotModified)
+			{
+				// The caller's copy is current (If-None-Match): nothing is written.
+				return new DownloadStreamResponse(responseMessage, null);
+			}
 			if (!responseMessage.IsSuccessStatusCode)
 			{
 				throw new DetailedHttpRequestException(responseMessage);

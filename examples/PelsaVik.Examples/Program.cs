@@ -38,6 +38,7 @@ namespace PelsaVik.Examples
             Console.WriteLine($"Updated: {updated.TenantAlias}, ETag {updated.Etag}");
             await RunRedliningAsync(tenant);
             await RunAccessAsync(tenant);
+            await RunKvStorageAsync(tenant);
         }
     }
 }

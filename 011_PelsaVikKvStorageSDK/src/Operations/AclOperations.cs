@@ -7,7 +7,6 @@ using System;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Runtime.CompilerServices;
-using PelsaVik.Services.Common.SDK.Security;
 
 namespace PelsaVik.KvStorage.SDK.Operations
 {

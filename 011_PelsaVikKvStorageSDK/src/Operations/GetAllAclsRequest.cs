@@ -1,5 +1,3 @@
-using PelsaVik.KvStorage.SDK.Acl;
-
 namespace PelsaVik.KvStorage.SDK.Operations
 {
     /// <summary>

@@ -3,8 +3,6 @@ using Newtonsoft.Json.Linq;
 using PelsaVik.KvStorage.Contracts.Resources;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.SDK.BlobManagement;
-using PelsaVik.Services.Common.SDK.Errors;
 using PelsaVik.Services.Common.SDK.Exceptions;
 
 namespace PelsaVik.KvStorage.SDK.Operations

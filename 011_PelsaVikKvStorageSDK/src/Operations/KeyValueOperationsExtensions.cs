@@ -3,8 +3,6 @@ using Newtonsoft.Json.Linq;
 using PelsaVik.KvStorage.Contracts.Resources;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.SDK.BlobManagement;
-using PelsaVik.Services.Common.SDK.Errors;
 using PelsaVik.Services.Common.SDK.Exceptions;
 
 namespace PelsaVik.KvStorage.SDK.Operations
@@ -40,17 +38,16 @@ namespace PelsaVik.KvStorage.SDK.Operations
     }
 
     /// <summary>
-    /// Same four blocking calls as KeyValueOperationsExtensions, for the same receiver type.
-    /// Importing both classes' namespace makes the calls ambiguous unless one is named explicitly.
+    /// Same four blocking calls as KeyValueOperationsExtensions, for the caller's own keys.
     /// </summary>
     public static class MyValueOperationsExtensions
     {
-        public static KeyValueResource GetKey(this KeyValueOperations ops, string key, Action<GetKeyRequest> cfg = null)
+        public static KeyValueResource GetKey(this MyValueOperations ops, string key, Action<MyGetKeyRequest> cfg = null)
         {
             return Synchronously.Invoke(() => ops.GetKeyAsync(key, cfg));
         }
 
-        public static CollectionResponseResource<KeyValueResource> ListKeys(this KeyValueOperations ops, string folder, Action<ListKeysRequest> cfg = null)
+        public static CollectionResponseResource<KeyValueResource> ListKeys(this MyValueOperations ops, string folder, Action<MyListKeysRequest> cfg = null)
         {
             return Synchronously.Invoke(() => ops.ListKeysAsync(folder, cfg));
         }
@@ -58,12 +55,12 @@ namespace PelsaVik.KvStorage.SDK.Operations
         /// <summary>
         /// Takes a JToken so the call binds to the PutKeyAsync overload that sends the token as is.
         /// </summary>
-        public static KeyValueResource PutKey(this KeyValueOperations ops, string key, JToken value, Action<PutKeyRequest> cfg = null)
+        public static KeyValueResource PutKey(this MyValueOperations ops, string key, JToken value, Action<MyPutKeyRequest> cfg = null)
         {
             return Synchronously.Invoke(() => ops.PutKeyAsync(key, value, cfg));
         }
 
-        public static bool DeleteKey(this KeyValueOperations ops, string key, Action<DeleteKeyRequest> cfg = null)
+        public static bool DeleteKey(this MyValueOperations ops, string key, Action<MyDeleteKeyRequest> cfg = null)
         {
             return Synchronously.Invoke(() => ops.DeleteKeyAsync(key, cfg));
         }

@@ -18,8 +18,8 @@ namespace PelsaVik.KvStorage.SDK.Operations
             Children = new List<PathTree>();
         }
         /// <summary>
-        /// Path becomes the prefix of the full split key up to and including the last segment equal
-        /// to this key. For "a/b/a" and key "a" the loop gives 3, so Path is "a/b/a".
+        /// Path becomes the prefix of the split key up to and including the last segment equal to
+        /// this key; InternalAdd passes the segments up to this node, so the last one is this key.
         /// </summary>
         private PathTree(string key, List<string> path)
         {
@@ -47,7 +47,7 @@ namespace PelsaVik.KvStorage.SDK.Operations
 
         public void Add(string key)
         {
-            // The full split path goes down with each step so every node can compute its own Path.
+            // The full split path goes down with each step; each new node gets the part up to itself.
             InternalAdd(key, key.Split('/').ToList());
         }
 
@@ -60,7 +60,7 @@ namespace PelsaVik.KvStorage.SDK.Operations
             var keys = key.Split('/');
             // Child lookup is case-sensitive, unlike the indexer, so "A" and "a" become two
             // children.
-            var child = Children.FirstOrDefault(c => c.Key.Equals(keys[0])) ?? Children.AddItem(new PathTree(keys[0], path));
+            var child = Children.FirstOrDefault(c => c.Key.Equals(keys[0])) ?? Children.AddItem(new PathTree(keys[0], path.Take(path.Count - keys.Length + 1).ToList()));
             child.InternalAdd(string.Join("/", keys.Skip(1)), path);
         }
 

@@ -1,0 +1,237 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
+using PelsaVik.KvStorage.Contracts;
+using PelsaVik.KvStorage.Contracts.Resources;
+using PelsaVik.KvStorage.SDK;
+using PelsaVik.KvStorage.SDK.Operations;
+using PelsaVik.Services.Common.SDK;
+using PelsaVik.Services.Common.SDK.Authentication;
+using PelsaVik.Services.Common.SDK.Exceptions;
+using PelsaVik.Services.Common.Security;
+using PelsaVik.Services.Tenancy.SDK;
+using PelsaVik.Services.Tenancy.SDK.Authentication;
+using PelsaVik.Tests;
+using Xunit;
+
+namespace PelsaVik.KvStorage.Tests
+{
+    [Collection(StubServerCollection.Name)]
+    public class KvStorageTests
+    {
+        public const string Audience = "https://kv.api.example/api/v1/";
+        private readonly StubServer _stub;
+
+        public KvStorageTests(StubServer stub)
+        {
+            _stub = stub;
+        }
+
+        /// <summary>The seeded service client (tenant pelsavik) or, with an email, the seeded user (tenant acme).</summary>
+        public static KvStorageClient Client(StubServer stub, string email = null)
+        {
+            var client = new KvStorageClient(new Config { BaseUrl = stub.BaseUrl + "/kv/" });
+            if (email == null)
+                client.UseClientCredentials("service-client", "service-secret", Audience, stub.BaseUrl + "/auth/");
+            else
+                client.UseAuthenticator(new UsernamePasswordAuthenticator(email, "Passw0rd!", "solution-center-app", stub.BaseUrl + "/auth/"));
+            return client;
+        }
+
+        private static string Folder() => "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
+
+        [Fact]
+        public async Task Kv_keys_are_put_read_listed_and_deleted_with_etags_checked()
+        {
+            var kv = Client(_stub).Kv;
+            var folder = Folder();
+
+            var put = await kv.PutKeyAsync(folder + "/colour", "red", cfg => cfg.Encrypt());
+            await kv.PutKeyAsync(folder + "/deep/size", 3);
+            Assert.True(put.IsEncrypted);
+            Assert.Equal("red", (string)(await kv.GetKeyAsync(folder + "/colour")).Value);
+            Assert.Equal(new[] { folder + "/colour" }, (await kv.ListKeysAsync(folder)).Values.Select(v => v.Key));
+            Assert.Equal(2, (await kv.ListKeysAsync(folder, cfg => cfg.Recursive(true))).Values.Count());
+
+            var updated = await kv.PutKeyAsync(folder + "/colour", "blue", cfg => cfg.IfMatchETag(put.ETag));
+            var stale = await Assert.ThrowsAsync<DetailedHttpRequestException>(() => kv.PutKeyAsync(folder + "/colour", "green", cfg => cfg.IfMatchETag(put.ETag)));
+            Assert.Equal(HttpStatusCode.PreconditionFailed, stale.StatusCode);
+            Assert.Equal(updated.ETag, (await kv.GetKeyAsync(folder + "/colour")).ETag);
+
+            Assert.True(await kv.DeleteKeyAsync(folder + "/colour"));
+            Assert.False(await kv.DeleteKeyAsync(folder + "/colour"));
+            Assert.Null(await kv.GetKeyOrNullAsync(folder + "/colour"));
+        }
+
+        [Fact]
+        public async Task My_keys_belong_to_the_caller_and_global_keys_to_everyone()
+        {
+            var service = Client(_stub);
+            var user = Client(_stub, "ada@acme.example");
+            var folder = Folder();
+
+            await service.My.PutKeyAsync(folder + "/theme", "dark");
+            await user.Global.PutKeyAsync(folder + "/banner", "hello");
+
+            Assert.Equal("dark", (string)(await service.My.GetKeyAsync(folder + "/theme")).Value);
+            Assert.Null(await user.My.GetKeyOrNullAsync(folder + "/theme"));
+            Assert.Equal("hello", (string)(await service.Global.GetKeyOrNullAsync(folder + "/banner")).Value);
+            Assert.Single((await service.My.ListKeysAsync(folder)).Values);
+            Assert.True(await user.Global.DeleteKeyAsync(folder + "/banner"));
+            Assert.Null(await service.Global.GetKeyOrNullAsync(folder + "/banner"));
+            Assert.Equal(HttpStatusCode.Unauthorized,
+                (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => new KvStorageClient(new Config { BaseUrl = _stub.BaseUrl + "/kv/" }).Global.GetKeyAsync("x"))).StatusCode);
+        }
+
+        private sealed class PublicTenants : ITenantInfoProvider
+        {
+            private readonly TenancyServiceClient _tenancy;
+
+            public PublicTenants(string baseUrl)
+            {
+                _tenancy = new TenancyServiceClient(new Config { BaseUrl = baseUrl + "/tenancy/" });
+                _tenancy.UseAnonymous();
+            }
+
+            public ITenantInfo GetTenantInfo(string tenantId) => _tenancy.Tenants.GetPublicAsync(tenantId).GetAwaiter().GetResult();
+        }
+
+        [Fact]
+        public async Task A_client_built_from_the_tenant_record_works_on_that_tenants_keys()
+        {
+            var authenticator = new ClientCredentialsAuthenticator("service-client", "service-secret", Audience, _stub.BaseUrl + "/auth/");
+            var arcFm = new ArcFmServices(new ArcFmServicesConfig(authenticator, new PublicTenants(_stub.BaseUrl)));
+            var key = Folder() + "/region";
+
+            await arcFm.KvStorage("acme").Kv.PutKeyAsync(key, "north");
+
+            Assert.Equal("north", (string)(await arcFm.KvStorage("acme").Kv.GetKeyAsync(key)).Value);
+            Assert.Null(await arcFm.KvStorage("pelsavik").Kv.GetKeyOrNullAsync(key));
+        }
+
+        [Fact]
+        public async Task Attachments_go_through_blob_storage_and_come_back_unless_unchanged()
+        {
+            var kv = Client(_stub).Kv;
+            var key = Folder() + "/report";
+            var file = Path.GetTempFileName();
+            File.WriteAllText(file, "first draft");
+            await kv.PutKeyAsync(key, new JObject { ["title"] = "Report" });
+
+            var uploaded = await kv.PutAttachmentAsync(key, AttachmentResource.FromFilePath(file));
+            Assert.True(uploaded.Content.HasAttachment);
+
+            var copy = new MemoryStream();
+            var download = await kv.DownloadAttachmentAsync(key, () => copy, disposeStream: false);
+            Assert.Equal("first draft", Encoding.UTF8.GetString(copy.ToArray()));
+
+            var again = await kv.DownloadAttachmentAsync(key, () => throw new InvalidOperationException("nothing to write"),
+                cfg => cfg.IfNoneMatch(download.Headers.ETag.Tag));
+            Assert.Equal(HttpStatusCode.NotModified, again.StatusCode);
+
+            Assert.True(await kv.DeleteAttachmentAsync(key));
+            Assert.False((await kv.GetKeyAsync(key)).HasAttachment);
+            Assert.False(await kv.DeleteAttachmentAsync(key));
+        }
+
+        [Fact]
+        public async Task A_key_put_with_an_attachment_keeps_both()
+        {
+            var my = Client(_stub).My;
+            var key = Folder() + "/photo";
+
+            var put = await my.PutKeyWithAttachmentAsync(key, "caption", new AttachmentResource
+            {
+                AttachmentStreamFactory = () => new MemoryStream(Encoding.UTF8.GetBytes("pixels")),
+                AttachmentName = "photo.png",
+                ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("image/png"),
+            });
+
+            Assert.True(put.HasAttachment);
+            var copy = new MemoryStream();
+            var download = await my.DownloadAttachmentAsync(key, () => copy);
+            Assert.Equal("image/png", download.ContentHeaders.ContentType.MediaType);
+            Assert.Equal("pixels", Encoding.UTF8.GetString(copy.ToArray()));
+        }
+
+        [Fact]
+        public async Task Schemas_are_put_read_listed_and_the_nearest_one_is_found()
+        {
+            var schema = Client(_stub).Global.Schema;
+            var folder = Folder();
+
+            await schema.PutSchemaAsync(folder, "{\"type\":\"object\"}");
+            await schema.PutSchemaAsync(folder + "/maps", "{\"type\":\"string\"}");
+
+            Assert.Equal("string", (string)(await schema.GetSchemaAsync(folder + "/maps")).Value["type"]);
+            var keys = (await schema.GetSchemaKeysAsync()).Values.ToList();
+            Assert.Equal(folder + "/maps", KvStorageSchemaHelpers.GetNearestSchemaKey(keys, folder + "/maps/north"));
+            Assert.Equal(folder, KvStorageSchemaHelpers.GetNearestSchemaKey(keys, folder + "/roads"));
+            Assert.True(await schema.DeleteSchemaAsync(folder + "/maps"));
+            Assert.DoesNotContain(folder + "/maps", (await schema.GetSchemaKeysAsync()).Values);
+        }
+
+        [Fact]
+        public async Task Acls_are_put_read_listed_and_deleted_per_role()
+        {
+            var acl = Client(_stub).Acl;
+            var role = "Role" + Folder();
+            var policies = new Dictionary<string, IDictionary<string, KeyPolicy>>
+            {
+                ["kv"] = new Dictionary<string, KeyPolicy> { ["maps"] = new KeyPolicy { Privilege = AclPrivilege.Write } }
+            };
+
+            await acl.PutAclAsync(new RoleAclResource { RoleName = role, KeyPolicies = policies });
+
+            Assert.Equal(AclPrivilege.Write, (await acl.GetAclAsync(role)).KeyPolicies["kv"]["maps"].Privilege);
+            Assert.Contains((await acl.GetAllAclsAsync()).Values, a => a.RoleName == role);
+            Assert.True(await acl.DeleteAclAsync(role));
+            Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => acl.GetAclAsync(role))).StatusCode);
+        }
+
+        [Fact]
+        public async Task Folders_form_a_tree_and_a_folder_is_deleted_with_its_keys()
+        {
+            var client = Client(_stub, "ada@acme.example");
+            var folder = Folder();
+            await client.My.PutKeyAsync(folder + "/a/b/a/leaf", 1);
+            await client.My.PutKeyAsync(folder + "/a/other", 2);
+
+            var root = (await client.Folder.GetMyPathAsync())[folder];
+            Assert.Equal(folder + "/a", root["a"].Path);
+            Assert.Equal(folder + "/a/b/a", root["a"]["b"]["a"].Path);
+            Assert.True(root.ContainsFolder("b"));
+            var tree = new PathTree();
+            tree.Add("a/b/a");
+            Assert.Equal("a", tree["a"].Path);
+
+            Assert.True(await client.Folder.DeleteMyPathAsync(folder + "/a/b"));
+            Assert.Null((await client.Folder.GetMyPathAsync())[folder]["a"]["b"]);
+            Assert.NotNull(await client.My.GetKeyOrNullAsync(folder + "/a/other"));
+            Assert.False(await client.Folder.DeleteMyPathAsync(folder + "/a/b"));
+        }
+
+        [Fact]
+        public void Blocking_wrappers_run_each_operation_group()
+        {
+            var client = Client(_stub);
+            var folder = Folder();
+
+            client.Kv.PutKey(folder + "/k", "kv");
+            client.My.PutKey(folder + "/m", JToken.FromObject("my"));
+            client.Global.PutKey(folder + "/g", "global");
+            client.Acl.PutAcl(new RoleAclResource { RoleName = folder, KeyPolicies = new Dictionary<string, IDictionary<string, KeyPolicy>>() });
+
+            Assert.Equal("kv", (string)client.Kv.GetKey(folder + "/k").Value);
+            Assert.Equal("my", (string)client.My.ListKeys(folder).Values.Single().Value);
+            Assert.Equal("global", (string)client.Global.ListKeys(folder).Values.Single().Value);
+            Assert.Equal(folder, client.Acl.GetAcl(folder).RoleName);
+            Assert.True(client.Kv.DeleteKey(folder + "/k") && client.My.DeleteKey(folder + "/m") && client.Global.DeleteKey(folder + "/g") && client.Acl.DeleteAcl(folder));
+        }
+    }
+}
