@@ -653,8 +653,11 @@ namespace PelsaVik.Client.Auth
                 // The existing user object is updated in place rather than swapped, so code
                 // holding the User reference sees the new tokens, profile and scopes. The LoggedIn
                 // event is not raised again.
-                _user.TokenCache.ReplaceWith(refreshedUser.TokenCache);
-                await RetrieveProfileWithIdpToken(refreshedUser);
+                foreach (var token in refreshedUser.TokenCache)
+                {
+                    _user.TokenCache[token.Key] = token.Value;
+                }
+                await RetrieveProfileWithIdpToken(_user);
 
                 _user.Auth0User = refreshedUser.Auth0User;
                 _user.Scopes = refreshedUser.Scopes;

@@ -38,7 +38,9 @@ namespace PelsaVik.Examples
             Console.WriteLine($"Updated: {updated.TenantAlias}, ETag {updated.Etag}");
             await RunRedliningAsync(tenant);
             await RunAccessAsync(tenant);
+            await RunSignInAsync(server, tenantId);
             await RunKvStorageAsync(tenant);
+            await RunArcGisAsync(server);
         }
     }
 }

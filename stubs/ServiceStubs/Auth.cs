@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
@@ -7,7 +8,8 @@ using Newtonsoft.Json.Linq;
 namespace ServiceStubs
 {
     /// <summary>
-    /// Sign-in stand-in: issues unsigned JWTs for the seeded clients and users.
+    /// Sign-in stand-in: issues unsigned JWTs for the seeded clients and users. A user's sign-in with the
+    /// offline_access scope also gets a refresh token, which renews the same claims until /auth/oauth/revoke drops it.
     /// </summary>
     public partial class Program
     {
@@ -15,6 +17,9 @@ namespace ServiceStubs
 
         static partial void MapAuth(WebApplication app, StubState state)
         {
+            var refreshTokens = new ConcurrentDictionary<string, JObject>();
+            app.MapPost("/auth/oauth/revoke", (HttpRequest request) =>
+                refreshTokens.TryRemove(request.Form["token"].ToString(), out _) ? Results.Ok() : Results.BadRequest());
             app.MapPost("/auth/oauth/token", async (HttpRequest request) =>
             {
                 var form = request.HasFormContentType
@@ -60,6 +65,14 @@ namespace ServiceStubs
                     };
                     lifetime = 3600;
                 }
+                else if (grant == "refresh_token")
+                {
+                    if (!refreshTokens.TryGetValue((string)form["refresh_token"] ?? "", out claims))
+                    {
+                        return StubState.Json(new JObject { ["error"] = "invalid_grant", ["error_description"] = "Unknown or invalid refresh token." }, 403);
+                    }
+                    lifetime = 3600;
+                }
                 else
                 {
                     return StubState.Json(new JObject { ["error"] = "unsupported_grant_type" }, 403);
@@ -68,12 +81,24 @@ namespace ServiceStubs
                 {
                     claims["aud"] = form["audience"];
                 }
-                return StubState.Json(new JObject
+                var answer = new JObject
                 {
                     ["access_token"] = state.IssueToken(claims, TimeSpan.FromSeconds(lifetime)),
                     ["token_type"] = "Bearer",
                     ["expires_in"] = lifetime
-                });
+                };
+                if (grant != "client_credentials")
+                {
+                    answer["id_token"] = state.IssueToken(new JObject { ["sub"] = claims["sub"], ["aud"] = form["client_id"], ["name"] = claims["name"], ["email"] = claims["email"] },
+                        TimeSpan.FromSeconds(lifetime));
+                }
+                if (grant == "password" && ((string)form["scope"] ?? "").Split(' ').Contains("offline_access"))
+                {
+                    var refreshToken = Guid.NewGuid().ToString("N");
+                    refreshTokens[refreshToken] = claims;
+                    answer["refresh_token"] = refreshToken;
+                }
+                return StubState.Json(answer);
             });
         }
     }

@@ -39,6 +39,7 @@ namespace ServiceStubs
                 await next();
             });
             MapAuth(app, state);
+            MapSignIn(app, state);
             MapTenancy(app, state);
             MapFiles(app, state);
             MapAccess(app, state);
@@ -52,6 +53,7 @@ namespace ServiceStubs
         }
 
         static partial void MapAuth(WebApplication app, StubState state);
+        static partial void MapSignIn(WebApplication app, StubState state);
         static partial void MapTenancy(WebApplication app, StubState state);
         static partial void MapFiles(WebApplication app, StubState state);
         static partial void MapAccess(WebApplication app, StubState state);

@@ -11,7 +11,6 @@ using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Client.Auth.Esri.Authentication;
 using PelsaVik.Client.Auth.Esri.ResourceObjects;
 using PelsaVik.Client.Auth.Extensions;
-using PelsaVik.Services.Access.SDK.Client;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Extensions;

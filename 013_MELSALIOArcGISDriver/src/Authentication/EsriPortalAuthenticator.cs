@@ -10,6 +10,7 @@ using Newtonsoft.Json.Linq;
 using MELSALIO.ArcGIS.Driver.Extensions;
 using MELSALIO.ArcGIS.Driver.ResourceObjects;
 using MELSALIO.ArcGIS.Driver.Shared;
+using PelsaVik.Client.Auth.Esri.Authentication;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.Security;
 

@@ -18,12 +18,12 @@ namespace MELSALIO.ArcGIS.Driver.Converters
                     return null;
                 case JsonToken.Integer:
                     var getString = reader.Value.ToString();
-                    return string.IsNullOrEmpty(getString) ? null : (int?)int.Parse(getString);
+                    return string.IsNullOrEmpty(getString) ? null : FeatureId.Create(int.Parse(getString));
                 // String ids are parsed as GUIDs. Any other string makes Guid.Parse throw a
                 // FormatException.
                 case JsonToken.String:
                     var bytesString = reader.Value.ToString();
-                    return string.IsNullOrEmpty(bytesString) ? null : (Guid?)Guid.Parse(bytesString);
+                    return string.IsNullOrEmpty(bytesString) ? null : FeatureId.Create(Guid.Parse(bytesString));
                 default:
                     throw new JsonSerializationException($"Unexpected token parsing date. Expected String, got {reader.TokenType}.");
             }

@@ -78,8 +78,8 @@ namespace MELSALIO.ArcGIS.Driver.Converters
                         return UnixDateTimeHelpers.DateTimeFromUnixTimestampMillis(millis);
                     }
 
-                    // A target of long or int gets 0, not the parsed millis.
-                    return 0;
+                    // A target of long or int gets the millis themselves.
+                    return t == typeof(long) ? (object)millis : (int)millis;
 
                 default:
                     throw new JsonSerializationException($"Unexpected token parsing date. Expected String, got {reader.TokenType}.");

@@ -14,7 +14,7 @@ namespace MELSALIO.ArcGIS.Driver.Extensions
       EditResult failure = results.FirstOrDefault(x => !x.Success);
       if (failure != null)
       {
-        throw new ArcGisException(failure.Error);
+        throw new ArcGisException(failure.Error ?? new EditResultError { Description = $"Edit of object {failure.ObjectId} failed" });
       }
     }
   }

@@ -47,5 +47,27 @@ namespace MELSALIO.ArcGIS.Driver.Extensions
       string path = string.Join("/", allSegments);
       return new Uri(Uri.EscapeUriString($"{uri.Scheme}://{uri.Authority}/{path}"));
     }
+
+    /// <summary>
+    /// The ArcGIS site (web adaptor) of any of its addresses: the path before its "rest" or
+    /// "sharing" segment, e.g. http://host/arcgis/rest/services/x/FeatureServer gives http://host/arcgis.
+    /// </summary>
+    public static Uri GetArcGisSiteUri(this Uri uri)
+    {
+      if (uri == null)
+      {
+        throw new ArgumentNullException(nameof(uri));
+      }
+      var segments = uri.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
+      var site = segments.TakeWhile(s => !s.Equals("rest", StringComparison.OrdinalIgnoreCase)
+                                         && !s.Equals("sharing", StringComparison.OrdinalIgnoreCase));
+      return new Uri($"{uri.Scheme}://{uri.Authority}/{string.Join("/", site)}".TrimEnd('/'));
+    }
+
+    /// <summary>The ArcGIS Server REST root of an address, e.g. http://host/arcgis/rest.</summary>
+    public static Uri GetArcGisServerRootUri(this Uri uri) => uri.GetArcGisSiteUri().AppendPath("rest");
+
+    /// <summary>The portal REST root of an address, e.g. http://host/portal/sharing/rest.</summary>
+    public static Uri GetArcGisPortalRootUri(this Uri uri) => uri.GetArcGisSiteUri().AppendPath("sharing", "rest");
   }
 }

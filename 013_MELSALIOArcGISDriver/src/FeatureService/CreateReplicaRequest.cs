@@ -142,7 +142,7 @@ namespace MELSALIO.ArcGIS.Driver.FeatureService
             // the whole geodatabase syncs as one.
             var syncModel = info.SyncCapabilities.SupportsPerLayerSync
                 ? ResourceObjects.Replication.SyncModel.PerLayer
-                : ResourceObjects.Replication.SyncModel.PerGeodatbase;
+                : ResourceObjects.Replication.SyncModel.PerReplica;
             SyncModel(syncModel);
         }
 

@@ -11,12 +11,11 @@ namespace MELSALIO.ArcGIS.Driver.FeatureService
     {
         public void DeleteFeatures(IEnumerable<Feature> features)
         {
-            // Only attributes stored under "objectId" that are boxed ints are kept; missing, null
-            // or other-typed ids are dropped silently, and a missing key may throw depending on
-            // the dictionary.
+            // Ids stored under "objectId" are kept whether boxed as int or as long (as read from
+            // JSON); null ids are dropped, and a missing key may throw depending on the dictionary.
             var ids = features.Select(f => f.Attributes["objectId"])
                 .Where(x => x != null)
-                .OfType<int>();
+                .Select(System.Convert.ToInt32);
 
             DeleteObjectIds(ids);
         }

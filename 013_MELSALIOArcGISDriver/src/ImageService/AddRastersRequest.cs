@@ -33,7 +33,7 @@ namespace MELSALIO.ArcGIS.Driver.ImageService
 		/// <param name="serviceUrl">The service URL.</param>
 		public void ServiceUrl(Uri serviceUrl)
 		{
-			Parameters.Set("serviceUrl", serviceUrl);
+			Parameters.Set("serviceUrl", serviceUrl?.OriginalString);
 		}
 
 		/// <summary>

@@ -19,9 +19,9 @@ namespace MELSALIO.ArcGIS.Driver.ImageService
 
 		public void BoundingBox(double xmin, double ymin, double xmax, double ymax)
 		{
-			// Numbers use the current culture, so a decimal comma would break the comma separated
+			// Numbers use the invariant culture, so a decimal comma never breaks the comma separated
 			// box.
-			Parameters.Set("bbox", String.Format("{0},{1},{2},{3}", xmin, ymin, xmax, ymax));
+			Parameters.Set("bbox", String.Format(System.Globalization.CultureInfo.InvariantCulture, "{0},{1},{2},{3}", xmin, ymin, xmax, ymax));
 		}
 
 		public void BoundingBox(Envelope envelope)

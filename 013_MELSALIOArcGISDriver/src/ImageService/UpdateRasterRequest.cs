@@ -33,7 +33,7 @@ namespace MELSALIO.ArcGIS.Driver.ImageService
 
         public void ServiceUrl(Uri serviceUrl)
         {
-            Parameters.Set("serviceUrl", serviceUrl);
+            Parameters.Set("serviceUrl", serviceUrl?.OriginalString);
         }
 
         public void ComputeStatistics(bool computeStatistics)

@@ -63,7 +63,7 @@ namespace MELSALIO.ArcGIS.Driver.MapService
 		/// <param name="layerId">The 0-based ID of a layer in the Server.</param>
 		/// <param name="req">Additional request options.</param>
 		/// <returns></returns>
-		public virtual async Task<QueryLayerResult> QueryLayerAsync(Uri msUri, int layerId, Action<FeatureService.QueryLayerRequest> req = null)
+		public virtual async Task<QueryLayerResult> QueryLayerAsync(Uri msUri, int layerId, Action<QueryLayerRequest> req = null)
 		{
             // The query is POSTed so long where clauses and geometries are not limited by the
             // address length.

@@ -18,8 +18,8 @@ namespace MELSALIO.ArcGIS.Driver.ResourceObjects
     public bool Success { get; set; }
 
     /// <summary>
-    /// Null when absent and omitted on write. EnsureSuccess passes this value as it is, even when
-    /// null.
+    /// Null when absent and omitted on write. EnsureSuccess stands in an error naming the object
+    /// when it is null.
     /// </summary>
     [JsonProperty("error", NullValueHandling = NullValueHandling.Ignore)]
     public EditResultError Error { get; set; }

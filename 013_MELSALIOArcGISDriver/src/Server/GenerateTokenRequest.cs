@@ -47,7 +47,7 @@ namespace MELSALIO.ArcGIS.Driver.Server
 		/// <param name="referer">The referer.</param>
 		public void Referer(Uri referer)
 		{
-			Parameters.Set("referer", referer);
+			Parameters.Set("referer", referer?.OriginalString);
 		}
 
 		/// <summary>
@@ -78,7 +78,7 @@ namespace MELSALIO.ArcGIS.Driver.Server
 		/// <param name="serverUrl">The server URL.</param>
 		public void ServerUrl(Uri serverUrl)
 		{
-			Parameters.Set("serverURL", serverUrl);
+			Parameters.Set("serverURL", serverUrl?.OriginalString);
 		}
 
 		/// <summary>

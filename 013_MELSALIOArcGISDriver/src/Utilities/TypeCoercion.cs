@@ -29,7 +29,7 @@ namespace MELSALIO.ArcGIS.Driver.Utilities
 		/// <param name="targetType">Type of the target.</param>
 		/// <returns></returns>
 		/// <exception cref="System.ArgumentNullException">targetType</exception>
-		public static object CoerseTo(object value, Type targetType)
+		public static object CoerseTo(this object value, Type targetType)
 		{
 			return CoerseTo(value, targetType, DefaultValueFor(targetType));
 		}
