@@ -11,7 +11,9 @@ namespace PelsaVik.Services.Tenancy.SDK
     public enum DeploymentEnvironment
     {
         Dev,
-        Prod
+        Prod,
+        Development = Dev,
+        Production = Prod
     }
 
     /// <summary>
