@@ -20,8 +20,7 @@ namespace ServiceStubs
     public partial class Program
     {
         /// <summary>
-        /// Raised with each assignment just completed. The bus publishes AssignmentCompletedEvent from it;
-        /// until the bus is there, completing only updates the store.
+        /// Raised with each assignment just completed; the bus (Bus.cs) publishes AssignmentCompletedEvent from it.
         /// </summary>
         public static event Action<StubState, JObject> AssignmentCompleted;
 

@@ -94,11 +94,12 @@ namespace PelsaVik.Redlining.WinService.Editing
                     existingInsert => _edits.Remove(id),
                     existingUpdate =>
                     {
-                        // The update is dropped and replaced by the delete; a delete on top of a
-                        // delete matches no branch, so the existing delete is kept.
+                        // The update is dropped and replaced by the delete.
                         _edits.Remove(id);
                         _edits.Add(id, delete);
-                    });
+                    },
+                    // A delete on top of a delete keeps the existing delete.
+                    existingDelete => { });
             }
             else
             {

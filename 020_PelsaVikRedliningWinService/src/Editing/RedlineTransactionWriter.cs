@@ -6,10 +6,10 @@ namespace PelsaVik.Redlining.WinService.Editing
     using System.Linq;
     using System.Threading.Tasks;
 
-    using ArcGIS.Driver;
-    using ArcGIS.Driver.Extensions;
-    using ArcGIS.Driver.FeatureService;
-    using ArcGIS.Driver.ResourceObjects;
+    using MELSALIO.ArcGIS.Driver;
+    using MELSALIO.ArcGIS.Driver.Extensions;
+    using MELSALIO.ArcGIS.Driver.FeatureService;
+    using MELSALIO.ArcGIS.Driver.ResourceObjects;
 
     using Common.Logging;
 

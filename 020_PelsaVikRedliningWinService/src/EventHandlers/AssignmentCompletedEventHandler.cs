@@ -140,10 +140,16 @@ namespace PelsaVik.Redlining.WinService.EventHandlers
 
                         var getServiceInfoResponse = await _arcgis.FeatureService.GetServiceInfoAsync(uFeatureService);
 
-                        // The delete runs against every layer the service reports, since the
-                        // redline's features may be spread across several layers.
+                        // The delete runs against every layer with a RedlineId field (the layers
+                        // the redline's adds are tagged on), since the redline's features may be
+                        // spread across several layers.
                         foreach (var layer in getServiceInfoResponse.Layers)
                         {
+                            if (!(await _arcgis.FeatureService.GetLayerAsync(uFeatureService, layer.Id)).ContainsField("RedlineId"))
+                            {
+                                continue;
+                            }
+
                             _log.Debug($"Delete redline {redlineId} from layer {layer.Id}");
                             await _arcgis.FeatureService.DeleteFeaturesAsync(
                                 uFeatureService,

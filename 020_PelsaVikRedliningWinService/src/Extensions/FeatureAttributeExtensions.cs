@@ -41,7 +41,7 @@ namespace PelsaVik.Redlining.WinService.Extensions
                         {
                             if (value is int || value is long)
                             {
-                                retval = (T)(object)ArcGIS.Driver.Utilities.UnixDateTimeHelpers.DateTimeFromUnixTimestampMillis(Convert.ToInt64(value));
+                                retval = (T)(object)MELSALIO.ArcGIS.Driver.Utilities.UnixDateTimeHelpers.DateTimeFromUnixTimestampMillis(Convert.ToInt64(value));
                             }
                             else
                             {
@@ -52,7 +52,7 @@ namespace PelsaVik.Redlining.WinService.Extensions
                         {
                             if (value is int || value is long)
                             {
-                                retval = (T)(object)ArcGIS.Driver.Utilities.UnixDateTimeHelpers.DateTimeOffsetFromUnixTimestampMillis(Convert.ToInt64(value));
+                                retval = (T)(object)MELSALIO.ArcGIS.Driver.Utilities.UnixDateTimeHelpers.DateTimeOffsetFromUnixTimestampMillis(Convert.ToInt64(value));
                             }
                             else
                             {

@@ -125,7 +125,7 @@ namespace MELSALIO.Nimbus.Contrib.LargeMessages
 
 			try
 			{
-				container.CreateIfNotExists();
+				container.CreateIfNotExistsAsync().GetAwaiter().GetResult();
 			}
 			catch (Exception e)
 			{
