@@ -15,7 +15,7 @@ namespace PelsaVik.WindowsPresentation
         /// <summary>
         /// The nearest ancestor of the given type, or null.
         /// </summary>
-        public static T TryFindParent<T>(DependencyObject child) where T : DependencyObject
+        public static T TryFindParent<T>(this DependencyObject child) where T : DependencyObject
         {
             var parent = GetParent(child);
             while (parent != null)

@@ -19,8 +19,8 @@ public class OrderAttribute : ExportAttribute {
 		Before = string.IsNullOrEmpty(before) ? string.Empty : before.Trim();
 	}
 
-	public string Before { get; private set; }
-	public string After { get; private set; }
+	public string Before { get; set; }
+	public string After { get; set; }
 
 	public static IEnumerable<string> GetBefore(Type t) =>
 		((OrderAttribute[])Attribute.GetCustomAttributes(t, typeof(OrderAttribute)))

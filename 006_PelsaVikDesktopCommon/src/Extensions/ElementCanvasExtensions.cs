@@ -116,7 +116,7 @@ namespace PelsaVik.Desktop.Common.Extensions
             return position;
         }
 
-        public static void SelectElement(FrameworkElement element, bool allowResize, Canvas? canvas = null, bool multiSel = false)
+        public static void SelectElement(this FrameworkElement element, bool allowResize, Canvas? canvas = null, bool multiSel = false)
         {
             SelectElement(element, allowResize,
                 () => null,
@@ -124,7 +124,7 @@ namespace PelsaVik.Desktop.Common.Extensions
                 canvas, multiSel);
         }
 
-        public static void SelectElement(FrameworkElement element, bool allowResize,
+        public static void SelectElement(this FrameworkElement element, bool allowResize,
             Func<SnapToGridAttributes?> getSnapToGridAttributes, Action<SnapToGridStateChangedEventArgs>? invokeSnapToGridStateChanged,
             Canvas? canvas = null, bool multiSel = false)
         {
@@ -135,7 +135,7 @@ namespace PelsaVik.Desktop.Common.Extensions
                 canvas, multiSel);
         }
 
-        public static void SelectElement(FrameworkElement element, 
+        public static void SelectElement(this FrameworkElement element, 
             bool allowResize,
             Func<SnapToGridAttributes?> getSnapToGridAttributes, 
             Action<SnapToGridStateChangedEventArgs>? invokeSnapToGridStateChanged,
@@ -176,7 +176,7 @@ namespace PelsaVik.Desktop.Common.Extensions
             AddResizeAdorner(element, canvas, getSnapToGridAttributes, invokeSnapToGridStateChanged, adornerDashedLineColor);
         }
 
-        public static void DeselectElement(FrameworkElement? element = null)
+        public static void DeselectElement(this FrameworkElement? element)
         {
             element = element ?? _lastSelected;
             if (element != null) RemoveResizeAdorner(element);
@@ -217,7 +217,7 @@ namespace PelsaVik.Desktop.Common.Extensions
         /// <summary>
         /// The value is kept for adorners created later, and existing ones are updated now.
         /// </summary>
-        public static void ChangeZoomScale(ElementCanvas elementCanvas, double zoomScale)
+        public static void ChangeZoomScale(this ElementCanvas elementCanvas, double zoomScale)
         {
             ZoomScale = zoomScale;
             
@@ -235,7 +235,7 @@ namespace PelsaVik.Desktop.Common.Extensions
             }
         }
         
-        public static void ChangeAllowResize(ElementCanvas elementCanvas, bool allowResize)
+        public static void ChangeAllowResize(this ElementCanvas elementCanvas, bool allowResize)
         {
             foreach (var otherElement in elementCanvas.Children.OfType<FrameworkElement>())
             {
@@ -257,7 +257,7 @@ namespace PelsaVik.Desktop.Common.Extensions
         /// </summary>
         public static bool ElementSizeChanged { get; set; }
 
-        public static void RemoveResizeAdorner(FrameworkElement element)
+        public static void RemoveResizeAdorner(this FrameworkElement element)
         {
             var layer = AdornerLayer.GetAdornerLayer(element);
             var adorners = layer?.GetAdorners(element)?.OfType<OverlayMoveAdorner>();

@@ -1,16 +1,6 @@
 namespace PelsaVik.Desktop.Common.ViewModels
 {
     /// <summary>
-    /// On the loading dialog, None is what shows the progress bar.
-    /// </summary>
-    public enum DialogIcon
-    {
-        None,
-        Ok,
-        Alert,
-    }
-
-    /// <summary>
     /// There is only one outcome. Confirm and CloseDialog both close with Canceled false.
     /// </summary>
     public class MessageDialogViewModel : DialogBase

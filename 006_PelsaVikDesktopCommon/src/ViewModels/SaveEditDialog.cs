@@ -8,7 +8,6 @@ using PelsaVik.Client.Common.Notifications;
 using PelsaVik.Client.Common.Validation;
 using PelsaVik.Client.Common.Validation.Aggregation;
 using PelsaVik.Desktop.Common.Services;
-using PelsaVik.Desktop.Common.Services.Interfaces;
 
 
 namespace PelsaVik.Desktop.Common.ViewModels
@@ -190,7 +189,7 @@ namespace PelsaVik.Desktop.Common.ViewModels
 		/// <summary>
 		/// Raises can change type properties to allow UI to update their guarding properties.
 		/// </summary>
-		public virtual void StateChanged(string propertyName)
+		public virtual void StateChanged(string propertyName = "")
 		{
 			EditDialog.SaveToolTipText = ParentOrChildrenHaveErrors ? Properties.Resources.ValidationErrors_Label : Properties.Resources.Label_Save;
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelsaVik.Client.Common.Notifications;
 using PelsaVik.Client.Common.Validation;
-using PelsaVik.Desktop.Common.Services.Interfaces;
 
 namespace PelsaVik.Desktop.Common.ViewModels
 {

@@ -15,9 +15,10 @@ namespace PelsaVik.Desktop.Common.ViewModels
             Activated += HasActivated_Activated;
         }
 
-        void HasActivated_Activated(object sender, ActivationEventArgs e)
+        Task HasActivated_Activated(object sender, ActivationEventArgs e)
         {
             OnActivated();
+            return Task.CompletedTask;
         }
 
         protected virtual void OnActivated()

@@ -252,7 +252,7 @@ namespace PelsaVik.Desktop.Common.Services.Implementation
             public Task<T> Show()
             {
                 var tcs = new TaskCompletionSource<T>();
-                var view = _viewModel.BindToView(requireViewAwareViewModel: false);
+                var view = _viewModel.BindToView();
                 var adorner = BuildAdorner(_baseView, view, _isBackToBack);
                 var focusedElement = GetFocusedElement();
                 

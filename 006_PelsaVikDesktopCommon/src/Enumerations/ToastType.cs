@@ -1,0 +1,11 @@
+namespace PelsaVik.Desktop.Common.Enumerations
+{
+    public enum ToastType
+    {
+        Information,
+        Status,
+        Alert,
+        Error,
+        Completed
+    }
+}

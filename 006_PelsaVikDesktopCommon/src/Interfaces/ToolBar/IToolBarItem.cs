@@ -1,0 +1,9 @@
+namespace PelsaVik.Desktop.Common.Interfaces.ToolBar
+{
+    /// <summary>
+    /// An item of a toolbar.
+    /// </summary>
+    public interface IToolBarItem
+    {
+    }
+}
