@@ -2,18 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
-using System.Windows;
 using System.Windows.Input;
-using Auth0.Windows;
 using Caliburn.Micro;
 using Common.Logging;
-using Newtonsoft.Json;
-using PelsaVik.Desktop.Auth.Properties;
-using PelsaVik.Services.Common.ResourceObjects;
+using PelsaVik.Client.Auth.Contracts;
+using PelsaVik.Client.Auth.Properties;
+using PelsaVik.Services.Common.SDK.Exceptions;
+using ILog = Common.Logging.ILog;
+using LogManager = Common.Logging.LogManager;
 
-namespace PelsaVik.Desktop.Auth.ViewModels
+namespace PelsaVik.Client.Auth.Desktop.ViewModels
 {
     /// <summary>
     /// View model for the sign-in screen: restores a saved organization and session on load,
@@ -21,10 +20,8 @@ namespace PelsaVik.Desktop.Auth.ViewModels
     /// </summary>
     public sealed class LoginViewModel : Screen
     {
-        private readonly System.Windows.Forms.IWin32Window _window;
         private readonly IAuthenticationSettingsStorage _settingsStorage;
-        private readonly IMinimumRequirementsEvaluator _minimumRequirementEvaluator;
-        private readonly ILog _log;
+        private readonly ILog _log = LogManager.GetLogger(typeof(LoginViewModel));
         private bool _providersLoading;
         private string _organizationName;
         private string _error;
@@ -33,25 +30,12 @@ namespace PelsaVik.Desktop.Auth.ViewModels
         private string _currentOrganizationLabel;
 
         /// <summary>
-        /// Without an evaluator every authenticated user is accepted, because Login treats a null
-        /// evaluator as meeting requirements.
+        /// The auth manager checks the tenant and minimum requirements of a signed-in user.
         /// </summary>
-        public LoginViewModel(IAuthManager authManager, IAuthenticationSettingsStorage settingsStorage, ILog log)
-            : this(authManager, settingsStorage, null, log)
+        public LoginViewModel(IAuthManager authManager, IAuthenticationSettingsStorage settingsStorage)
         {
-        }
-        
-		/// <summary>
-		/// The window handle is read once here, so later Provider instances get the window the auth
-		/// manager had at construction.
-		/// </summary>
-		public LoginViewModel(IAuthManager authManager, IAuthenticationSettingsStorage settingsStorage, IMinimumRequirementsEvaluator minimumRequirementEvaluator, ILog log)
-        {
-            _window = authManager.Window;
             AuthManager = authManager;
             _settingsStorage = settingsStorage;
-            _minimumRequirementEvaluator = minimumRequirementEvaluator;
-            _log = log;
         }
 
         public IAuthManager AuthManager { get; }
@@ -173,9 +157,9 @@ namespace PelsaVik.Desktop.Auth.ViewModels
             }
         }
 
-        private ObservableCollection<Provider> _providers = new ObservableCollection<Provider>();
+        private ObservableCollection<IProvider> _providers = new ObservableCollection<IProvider>();
 
-        public ObservableCollection<Provider> Providers
+        public ObservableCollection<IProvider> Providers
         {
             get { return _providers; }
             set
@@ -245,40 +229,34 @@ namespace PelsaVik.Desktop.Auth.ViewModels
                 try
                 {
                     var previousUser = await _settingsStorage.GetUserAsync();
-                    var refreshToken = await _settingsStorage.GetRefreshTokenAsync();
 
-                    if (!string.IsNullOrWhiteSpace(refreshToken))
+                    // The saved user's tokens carry the refresh tokens.
+                    if (previousUser != null && previousUser.TokenCache.Any())
                     {
-                        if (previousUser != null)
+                        // The saved session is reused only while at least 90 seconds remain on
+                        // every access token. With expiry at 12:00:00 UTC, reuse stops at 11:58:30.
+                        //check to see if enough time is left on the token for what we need to do
+                        if (previousUser.TokenCache.Values.All(t => DateTime.UtcNow < t.AccessTokenExpiration.Subtract(TimeSpan.FromMinutes(1.5))))
                         {
-                            // The saved session is reused only while at least 90 seconds remain on
-                            // the ID token. With expiry at 12:00:00 UTC, reuse stops at 11:58:30.
-                            var tempTime = previousUser.Auth0User.IdTokenExpiresAt.Subtract(TimeSpan.FromMinutes(1.5));
-                            //check to see if enough time is left on the token for what we need to do
-                            if (DateTime.UtcNow < tempTime)
+                            //we can use the existing data
+                            if (!await AuthManager.CheckForRevokedRefreshTokenAsync(previousUser.TokenCache))
                             {
-                                //we can use the existing data
-                                var dUser = await AuthManager.LoginFromRefreshTokenAsync(refreshToken, false);
-
-                                if (dUser == null)
-                                {
-                                    throw new InvalidOperationException("Could not refresh login from refresh token. Please try again.");
-                                }
-
-                                //set the tenant information
-                                previousUser.TenantInfo = AuthManager.TenantInfo;
-                                await AuthManager.SetUser(previousUser);
-                                // Submit loads the provider list even though the user is already
-                                // set.
-                                await Submit(); //open the app if needed
-                                FormLoading = false;
-                                _loading = false;
-                                return; //skip any auth0 server calls
+                                throw new InvalidOperationException("Could not refresh login from refresh token. Please try again.");
                             }
+
+                            //set the tenant information
+                            previousUser.TenantInfo = AuthManager.TenantInfo;
+                            await AuthManager.SetUser(previousUser);
+                            // Submit loads the provider list even though the user is already
+                            // set.
+                            await Submit(); //open the app if needed
+                            FormLoading = false;
+                            _loading = false;
+                            return; //skip any auth0 server calls
                         }
 
                         //need to refresh the tokens
-                        var user = await AuthManager.LoginFromRefreshTokenAsync(refreshToken, true);
+                        var user = await AuthManager.LoginFromRefreshTokenAsync(previousUser.TokenCache);
 
                         if (user == null)
                         {
@@ -291,13 +269,12 @@ namespace PelsaVik.Desktop.Auth.ViewModels
                 }
                 catch (Exception ex)
                 {
-                    // On any failure the client is logged out and both the saved user and refresh
-                    // token are cleared, so the next load will not retry the same bad token.
+                    // On any failure both the saved user and refresh token are cleared, so the
+                    // next load will not retry the same bad token.
                     _log.Error("Could not log in", ex);
 
                     Error = ex.Message + Environment.NewLine + Resources.Login_UnknownErrorExtraMessage;
 
-                    AuthManager?.LoginClient?.Logout(AuthManager.Window);
                     await _settingsStorage.SetUserAsync(null);
                     await _settingsStorage.SetRefreshTokenAsync(null);
                 }
@@ -323,7 +300,7 @@ namespace PelsaVik.Desktop.Auth.ViewModels
             await Submit();
         }
 
-        public async void Login(Provider provider)
+        public async void Login(IProvider provider)
         {
             Error = null;
 
@@ -331,36 +308,16 @@ namespace PelsaVik.Desktop.Auth.ViewModels
 
             try
             {
-                // A null user means no sign-in happened, and no error is shown.
-                var user = await provider.Login(AuthManager.MainApp.Name, AuthManager.OtherAppsToLoginTo);
-
-                if (user != null)
-                {
-                    string failureMessage = null;
-                    // A null evaluator counts as passing. If it refuses, the user is logged out of
-                    // the client and nothing is saved.
-                    if (_minimumRequirementEvaluator?.MeetsRequirements(user, out failureMessage) ?? true)
-                    {
-                        await AuthManager.RetrieveProfileWithIdpToken(user);
-                        // Saving last connection and refresh token comes before SetUser, so the
-                        // stored session exists once the user is set.
-                        await _settingsStorage.SetLastConnectionAsync(provider.ConnectionName);
-                        await _settingsStorage.SetRefreshTokenAsync(user.Auth0User.RefreshToken);
-                        await AuthManager.SetUser(user);
-                    }
-                    else
-                    {
-                        Error = failureMessage;
-                        AuthManager?.LoginClient?.Logout(AuthManager.Window);
-                    }
-                }
+                // The auth manager checks the user, saves the last connection and the user, and
+                // sets it; a cancelled sign-in shows no error.
+                await AuthManager.LoginAsync(provider);
+            }
+            catch (LoginCancelledException)
+            {
             }
             catch (Exception ex)
             {
-                Error = ex.Message + Environment.NewLine +
-                           Resources.Login_UnknownErrorExtraMessage;
-
-                AuthManager?.LoginClient?.Logout(AuthManager.Window);
+                Error = ex.Message;
             }
 
             FormLoading = false;
@@ -399,8 +356,8 @@ namespace PelsaVik.Desktop.Auth.ViewModels
                 }
             }
 
-            // A missing MainApp after initialization counts as an unknown organization.
-            if (AuthManager.MainApp != null)
+            // A missing App after initialization counts as an unknown organization.
+            if (AuthManager.App != null)
             {
                 OrganizationNameSelectionIsVisible = false;
                 ProvidersLoading = true;
@@ -409,7 +366,7 @@ namespace PelsaVik.Desktop.Auth.ViewModels
                 await AuthManager.Initialize(OrganizationName);
                 LoginToLabel = string.Format(Resources.LoginTo_LabelFormat, AuthManager.TenantInfo.TenantAlias);
                 CurrentOrganizationLabel = string.Format(Resources.SwitchOrganization_TextFormat, AuthManager.TenantInfo.TenantId);
-                await GetConnections(AuthManager.MainApp);
+                await GetConnections();
                 ProvidersLoading = false;
             }
             else
@@ -419,71 +376,15 @@ namespace PelsaVik.Desktop.Auth.ViewModels
             }
         }
 
-        private async Task GetConnections(Auth0AppInfoResource app)
+        private async Task GetConnections()
         {
             try
             {
-                // The tenant's Auth0Domain must be an absolute URI or the Uri constructor throws,
-                // which the catch below swallows and leaves the list empty.
-                var client = new HttpClient
+                // The auth manager lists the organization's enabled connections with their display
+                // names.
+                foreach (var provider in await AuthManager.GetConnectionsAsync())
                 {
-                    BaseAddress = new Uri(AuthManager.TenantInfo.Auth0Domain)
-                };
-
-                var response = await client.GetAsync($"/public/api/{app.ClientId}/connections");
-
-                var connections = await response.Content.ReadAsAsync<IEnumerable<Connection>>();
-
-                // Only enabled connections with a corporate, Microsoft or OAuth2 strategy are
-                // listed.
-                var validConnections = connections
-                    .Where(c => c.Status && (
-                                    c.Strategy == "ad" ||
-                                    c.Strategy == "adfs" ||
-                                    c.Strategy == "samlp" ||
-                                    c.Strategy == "windowslive" ||
-                                    c.Strategy == "oauth2"))
-                    .ToArray();
-
-                // The strategy is appended to the corporate label only when two or more corporate
-                // connections exist, e.g. "ad" and "samlp" give two distinguishable entries.
-                var showAdName = validConnections.Count(c => c.Strategy.StartsWith("ad") || c.Strategy == "samlp") >= 2;
-
-                foreach (var connection in validConnections)
-                {
-                    var displayName = string.Empty;
-                    switch (connection.Strategy)
-                    {
-                        case "ad":
-                        case "adfs":
-                        case "samlp":
-                            displayName = showAdName ? $"{Resources.Login_Corporate_Account} ({connection.Strategy.ToUpper()})" : Resources.Login_Corporate_Account;
-                            break;
-                        case "windowslive":
-                            displayName = Resources.Login_Microsoft_Account;
-                            break;
-                        case "oauth2":
-                            // OAuth2 connections are kept only when their name has one of these
-                            // two prefixes; others are skipped.
-                            if (connection.Name.StartsWith("ESRI-Portal"))
-                            {
-                                displayName = Resources.Login_Portal_for_ArcGIS;
-                            }
-                            else if (connection.Name.StartsWith("ESRI-AGOL"))
-                            {
-                                displayName = Resources.Login_ArcGIS_Online;
-                            }
-                            else
-                            {
-                                continue;
-                            }
-
-                            break;
-                        default:
-                            continue;
-                    }
-
-                    Providers.Add(new Provider(displayName, connection.Name, AuthManager.LoginClient, AuthManager.TenantInfo, _window));
+                    Providers.Add(provider);
                 }
             }
             catch (Exception ex)
