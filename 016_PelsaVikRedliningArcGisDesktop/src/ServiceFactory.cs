@@ -3,6 +3,7 @@ using PelsaVik.Redlining.ArcGisDesktop.Extensions;
 using RedliningServiceClient = PelsaVik.Redlining.SDK.RedliningServiceClient;
 using RedliningConfig = PelsaVik.Services.Common.SDK.Config;
 using PelsaVik.Services.Common.ResourceObjects;
+using PelsaVik.Services.Tenancy.Contracts;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 
 namespace PelsaVik.Redlining.ArcGisDesktop
@@ -14,7 +15,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop
         {
             // The tenant must list a service named "Redlining"; its URL becomes the client's base
             // address.
-            var redliningService = tenantInfo.FindService("Redlining");
+            var redliningService = tenantInfo.ServiceResource("Redlining");
             return new RedliningServiceClient(
                 new RedliningConfig
                 {

@@ -87,6 +87,11 @@ Namespace ESRI.ArcGIS.ADF.BaseClasses
 
         Public Overridable Sub OnClick() Implements ICommand.OnClick
         End Sub
+
+        ''' <summary>Replaces the button's bitmap; the host shows it once the command's item is refreshed.</summary>
+        Protected Sub UpdateBitmap(bitmap As System.Drawing.Bitmap)
+            m_bitmap = bitmap
+        End Sub
     End Class
 
 End Namespace

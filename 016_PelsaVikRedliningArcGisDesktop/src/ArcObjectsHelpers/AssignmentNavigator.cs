@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
 using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Framework;
@@ -74,7 +75,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
 
 
         public async Task ClearDefinitionQueryAsync() {
-            var document = (IMapDocument)_app.Document;
+            var document = (IMxDocument)_app.Document;
             IMap map = document.ActiveView.FocusMap;
             // Only an expression of exactly the form written by SetDefinitionQueryAsync is
             // cleared, e.g. "RedlineId = '{0A1B2C3D-...}'", so user-made definition queries on
@@ -130,7 +131,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
             if (redline != null) {
                 Uri uri = await GetFeatureServiceUriAsync(redline);
                 if (uri != null) {
-                    var mapDoc = (IMapDocument)_app.Document;
+                    var mapDoc = (IMxDocument)_app.Document;
                     IMap map = mapDoc.ActiveView.FocusMap;
                     // The layers must be in the map before the filter loop below, or the newly
                     // added service would not get the expression.
@@ -166,7 +167,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
             if (redline != null) {
                 Uri uri = await GetFeatureServiceUriAsync(redline);
                 if (uri != null) {
-                    var mapDoc = (IMapDocument)_app.Document;
+                    var mapDoc = (IMxDocument)_app.Document;
                     IMap map = mapDoc.ActiveView.FocusMap;
                     EnsureMapContainsRedlineLayers(map, uri);
 
@@ -200,7 +201,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
             if (redline != null) {
                 Uri uri = await GetFeatureServiceUriAsync(redline);
                 if (uri != null) {
-                    var mapDoc = (IMapDocument)_app.Document;
+                    var mapDoc = (IMxDocument)_app.Document;
                     IMap map = mapDoc.ActiveView.FocusMap;
                     EnsureMapContainsRedlineLayers(map, uri);
 

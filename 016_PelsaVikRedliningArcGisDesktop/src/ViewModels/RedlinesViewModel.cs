@@ -559,6 +559,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
                 }
                 catch (Exception e)
                 {
+                    ProgressBarIsVisible = false;
                     Log.Error(@"Error completing the redline", e);
                 }
             };

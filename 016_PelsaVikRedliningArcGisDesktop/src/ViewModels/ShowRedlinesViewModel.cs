@@ -22,6 +22,7 @@ using PelsaVik.Redlining.SDK;
 using PelsaVik.Services.Access.SDK;
 using PelsaVik.Services.Access.SDK.Authentication;
 using PelsaVik.Services.Common.SDK;
+using UserEventArgs = PelsaVik.Redlining.ArcGisDesktop.Authentication.UserEventArgs;
 
 namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 {
@@ -518,12 +519,12 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
                 // First loop: fetches everything created after the newest known date, 10 per page,
                 // until the service returns no token. While MaxDate is still
                 // DateTimeOffset.MaxValue, nothing is newer than it.
-                var assignmentPage = await client.Assignments.GetAllAsync
+                var preloadPage = await client.Assignments.GetAllAsync
                     (filter + String.Format(" AND createdOn gt {0}",MaxDate.Value.ToUniversalTime().UtcDateTime.ToString("o")), "createdOn desc", 10, preloadContinuationToken).ConfigureAwait(false);
 
-                preloadContinuationToken = assignmentPage.ContinuationToken;
+                preloadContinuationToken = preloadPage.ContinuationToken;
                     
-                allRetrievedAssignments.AddRange(assignmentPage.Values);
+                allRetrievedAssignments.AddRange(preloadPage.Values);
                     
             } while (!string.IsNullOrEmpty(preloadContinuationToken));
 

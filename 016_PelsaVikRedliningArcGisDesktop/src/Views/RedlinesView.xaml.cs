@@ -1,0 +1,10 @@
+namespace PelsaVik.Redlining.ArcGisDesktop.Views
+{
+    public partial class RedlinesView
+    {
+        public RedlinesView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,44 @@
+using System.Threading.Tasks;
+using PelsaVik.Redlining.ArcGisDesktop.Authentication;
+using PelsaVik.Services.Common.SDK.Exceptions;
+using PelsaVik.Tests;
+using Xunit;
+
+namespace PelsaVik.Redlining.ArcGisDesktop.Tests
+{
+    [Collection(StubServerCollection.Name)]
+    public class SignInTests
+    {
+        private readonly StubServer _stub;
+
+        public SignInTests(StubServer stub)
+        {
+            _stub = stub;
+        }
+
+        [Fact]
+        public async Task Signing_in_gives_the_redlining_client_its_token_and_signing_out_takes_it_away()
+        {
+            var addIn = new AddIn(_stub);
+            UserEventArgs loggedIn = null, loggedOut = null;
+            addIn.Auth.LoggedIn += (sender, e) => loggedIn = e;
+            addIn.Auth.LoggedOut += (sender, e) => loggedOut = e;
+
+            await addIn.Auth.EnsureLoggedIn();
+
+            Assert.True(addIn.Auth.IsLoggedIn);
+            Assert.Equal("auth0|user1", loggedIn.User.UserId);
+            Assert.Same(loggedIn.User, addIn.Auth.LoggedInUser);
+            var client = addIn.Client;
+            Assert.Equal(_stub.BaseUrl + "/redlining/", client.Client.BaseAddress.ToString());
+            await client.Assignments.GetAllAsync();
+
+            addIn.Auth.Logout();
+
+            Assert.False(addIn.Auth.IsLoggedIn);
+            Assert.Null(loggedOut.User);
+            Assert.Null(addIn.Redlines.RedliningClient);
+            await Assert.ThrowsAsync<DetailedHttpRequestException>(() => client.Assignments.GetAllAsync());
+        }
+    }
+}
