@@ -172,7 +172,7 @@ namespace PelsaVik.Desktop.Update
                 return;
             }
 
-            ErrorHandlingExtensions.DefaultLogger.Error(action, someError);
+            ErrorHandlingExtensions.DefaultLogger.Error(someError, action);
         }
 
         /// <summary>

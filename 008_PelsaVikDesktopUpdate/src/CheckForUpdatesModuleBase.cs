@@ -94,7 +94,7 @@ namespace PelsaVik.Desktop.Update
                 // Errors are caught here because the async lambda passed to the dispatcher would
                 // otherwise let them escape with no caller to observe them.
                 _notificationService?.AddMessage(new ErrorNotificationViewModel(ex, nameof(CheckForUpdates)), true);
-                ErrorHandlingExtensions.DefaultLogger.Error(Properties.Resources.ErrorCheckingForAppUpdate, ex);
+                ErrorHandlingExtensions.DefaultLogger.Error(ex, Properties.Resources.ErrorCheckingForAppUpdate);
             }
         }
 

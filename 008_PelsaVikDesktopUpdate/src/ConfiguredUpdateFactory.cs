@@ -37,8 +37,7 @@ namespace PelsaVik.Desktop.Update
         /// <returns></returns>
         public static UpdateInfo ConfigureUpdateInfo(UpdateInfo updateInfo, Version configuredVersion)
         {
-            var releases = updateInfo.ReleasesToApply;
-            releases.OrderBy(r => r.Version);
+            var releases = updateInfo.ReleasesToApply.OrderBy(r => r.Version).ToList();
             var fulls = releases.Where(r => r.IsDelta == false);
             var configuredReleaseList = releases
                 .Where(r => r.IsDelta)

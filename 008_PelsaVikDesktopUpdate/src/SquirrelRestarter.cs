@@ -44,7 +44,7 @@ namespace PelsaVik.Desktop.Update
             catch (Exception e)
             {
                 // Restart failures are logged and never reach the caller.
-                ErrorHandlingExtensions.DefaultLogger.Error("Restart failed.", e);
+                ErrorHandlingExtensions.DefaultLogger.Error(e, "Restart failed.");
             }
         }
 
@@ -58,7 +58,7 @@ namespace PelsaVik.Desktop.Update
                 }
                 catch (Exception e)
                 {
-                    ErrorHandlingExtensions.DefaultLogger.Error("Error restarting via Squirrel.", e);
+                    ErrorHandlingExtensions.DefaultLogger.Error(e, "Error restarting via Squirrel.");
                     // If the Squirrel restart throws, the app falls back to a manual relaunch.
                     ManualRestart(startupEventArgs);
                 }
