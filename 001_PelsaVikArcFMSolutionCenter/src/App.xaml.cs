@@ -16,6 +16,7 @@ using PelsaVik.Desktop.Common.DeepLinking;
 using PelsaVik.WindowsPresentation;
 using Serilog;
 using Serilog.Events;
+using Serilog.Sinks.ApplicationInsights.TelemetryConverters;
 using Serilog.Sinks.SystemConsole.Themes;
 using Squirrel;
 
@@ -56,6 +57,10 @@ namespace PelsaVik.ArcFMSolutionCenter
 
         public App()
         {
+            // Loads App.xaml first, so its resources are in place before the ones added below (the
+            // call Main makes after construction then does nothing).
+            InitializeComponent();
+
             TelemetryConfiguration.Active.InstrumentationKey = ApplicationInsightsApiKey.GetApiKey();
             TelemetryConfiguration.Active.TelemetryChannel = new PersistenceChannel();
 

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Http;
+using System.Reactive.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
@@ -17,6 +18,7 @@ using Akavache;
 using Akavache.Sqlite3;
 using Caliburn.Micro;
 using Common.Logging;
+using LogManager = Common.Logging.LogManager;
 using Microsoft.ApplicationInsights;
 using Microsoft.ApplicationInsights.Channel;
 using Microsoft.ApplicationInsights.Extensibility;
@@ -145,7 +147,7 @@ namespace PelsaVik.ArcFMSolutionCenter
 
             var evaluator = new UserScopeEvaluator(new[] { "Application:SolutionCenter" });
             _authManager = new AuthManager("Solution Center (OIDC)", new[] { "Access" },
-                _settingsStorage, evaluator, new WpfAuth0ClientFactory(), diagnosticHandler: _diagnosticLoggingHandlerFactory.Create(), session: session);
+                _settingsStorage, evaluator, new WpfAuth0ClientFactory(), environmentInitializer: null, diagnosticLoggingHandler: _diagnosticLoggingHandlerFactory.Create(), sessionId: session);
 
             // The resolver is hooked before Initialize, so assemblies loaded during Configure and
             // SelectAssemblies can be found.

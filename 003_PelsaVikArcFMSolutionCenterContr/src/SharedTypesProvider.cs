@@ -23,7 +23,7 @@ public static class SharedTypesProvider
     /// Always includes the fixed set below plus any assemblies passed in; null input is not
     /// allowed.
     /// </summary>
-    public static IEnumerable<AssemblyName> SharedAssemblyNames(IEnumerable<Assembly> others)
+    public static IEnumerable<AssemblyName> SharedAssemblyNames(params Assembly[] others)
     {
         var sharedAssemblies = new HashSet<Assembly>
         {

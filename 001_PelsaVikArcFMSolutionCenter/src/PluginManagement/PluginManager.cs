@@ -171,7 +171,8 @@ public class PluginManager : IPluginManager
             .Subscribe(progressUpdate => { _statusUpdate.Invoke(progressUpdate.Item1, progressUpdate.Item2, progressUpdate.Item3); });
         using (new LogDuration("InitializeAsync PluginManager"))
         {
-            var result = new InitializationResults();
+            var result = new InitializationResults { SkippedLoadingPlugins = _shouldSkipLoadingPlugins };
+            var loadTime = System.Diagnostics.Stopwatch.StartNew();
             await _preInitializationAction(this).ConfigureAwait(false);
             EarlyAccessResources = await _pluginConfiguration.EarlyAccess().ConfigureAwait(false);
 
@@ -214,6 +215,7 @@ public class PluginManager : IPluginManager
                 result.UpdatesFound = updatesFound;
             }
 
+            result.LoadTime = loadTime.Elapsed.TotalMilliseconds;
             return result;
         }
     }

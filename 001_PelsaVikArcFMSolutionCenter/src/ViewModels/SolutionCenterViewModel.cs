@@ -55,8 +55,9 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
     [RegionViewModel(RegionName)]
     [Export(typeof(ISolutionCenterView))]
     [Export(typeof(IDynamicSolutionCenterPaneManager))]
+    [Export(typeof(INavigationInfoProvider))]
     public sealed class SolutionCenterViewModel : Conductor<ISolutionCenterPaneViewModel>.Collection.OneActive, ISolutionCenterView, INotifyPropertyChanged,
-                                                  IDynamicSolutionCenterPaneManager, IHandle<PluginShortcutSet>, IHandle<PluginShortcutUnset>, IHandle<ShowAboutPage>, IHandle<ShowSettingsPage>, IHandle<ActiveItemChanged>
+                                                  IDynamicSolutionCenterPaneManager, INavigationInfoProvider, IHandle<PluginShortcutSet>, IHandle<PluginShortcutUnset>, IHandle<ShowAboutPage>, IHandle<ShowSettingsPage>, IHandle<ActiveItemChanged>
     {
         public const string RegionName    = "SolutionCenter";
         public const string HomePluginName = "Home";
@@ -548,9 +549,14 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
 
         public Task Initialized => _initializer.Task;
 
+        /// <summary>
+        /// Tells plugins' navigation publishers that a Back or Forward is under way.
+        /// </summary>
+        public NavigationInfo NavigationInfo => new NavigationInfo(_navigating);
+
         private async Task InitializeAsync()
         {
-            await ActivateAsync(CancellationToken.None);
+            await ((IActivate)this).ActivateAsync(CancellationToken.None);
 
             base.ActivationProcessed += SolutionCenterViewModel_ActivationProcessed;
 

@@ -20,7 +20,6 @@ using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Client.Auth;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.Security;
-using PelsaVik.Desktop.Common.Composition.Order;
 using PelsaVik.Services.Common.SDK.Extensions;
 using PelsaVik.Services.Common.Extensions;
 

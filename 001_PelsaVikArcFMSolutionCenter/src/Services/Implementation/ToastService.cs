@@ -6,7 +6,6 @@ using PelsaVik.Desktop.Common.Interfaces;
 using PelsaVik.Desktop.Common.Services.Implementation;
 using PelsaVik.Services.Access.SDK;
 using PelsaVik.Services.Common.Security;
-using PelsaVik.Client.Common.Extensions.System;
 using PelsaVik.Services.Common.Extensions;
 using PelsaVik.Services.Common.SDK.Extensions;
 

@@ -1,6 +1,5 @@
 using System.ComponentModel.Composition;
 using Caliburn.Micro;
-using PelsaVik.Desktop.JsonEditor.Events;
 using PelsaVik.Desktop.JsonEditor.Services;
 using Serilog;
 

@@ -1,5 +1,7 @@
 using Caliburn.Micro;
 using Common.Logging;
+using ILog = Common.Logging.ILog;
+using LogManager = Common.Logging.LogManager;
 using Nito.Mvvm;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Messaging;

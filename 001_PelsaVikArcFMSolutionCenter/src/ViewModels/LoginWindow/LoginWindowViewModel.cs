@@ -11,6 +11,7 @@ using System.Windows.Media;
 using Akavache;
 using Caliburn.Micro;
 using Common.Logging;
+using ILog = Common.Logging.ILog;
 using Nito.Mvvm;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
@@ -95,7 +96,7 @@ public sealed class LoginWindowViewModel : Screen, IProductionStatus
 
         // The home button gets only the aggregator and input manager. The other services are
         // passed as null.
-        LeftHeaderViewModel = new HomeButtonViewModel(activeDoc: null, eventAggregator: eventAggregator, inputManager: inputManager, deepLinkService: null, editorWindowViewModel: null, loadingShim: null);
+        LeftHeaderViewModel = new HomeButtonViewModel(solutionCenterView: null, eventAggregator: eventAggregator, inputManager: inputManager);
 
         TitleColor = Brushes.Transparent;
 

@@ -5,8 +5,6 @@ using Caliburn.Micro;
 
 using PelsaVik.WindowsPresentation;
 using PelsaVik.WindowsPresentation.Controls;
-using PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Guide;
-using PelsaVik.ArcFMSolutionCenter.ViewModels.Tabs.Incident;
 
 namespace PelsaVik.ArcFMSolutionCenter.Views.LoginWindow;
 

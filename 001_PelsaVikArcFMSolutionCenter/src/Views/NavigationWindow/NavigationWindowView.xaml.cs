@@ -1,6 +1,5 @@
 using System.Windows;
 
-using PelsaVik.ArcFMSolutionCenter.ViewModels.Tabs;
 using PelsaVik.WindowsPresentation.Controls;
 
 namespace PelsaVik.ArcFMSolutionCenter.Views.NavigationWindow;

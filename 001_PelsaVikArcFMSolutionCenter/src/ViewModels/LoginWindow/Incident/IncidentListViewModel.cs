@@ -212,7 +212,7 @@ public class IncidentListViewModel : Conductor<IncidentCardViewModel>.Collection
         try
         {
             string tenancyServiceUrl = await _authenticationSettingsStorage.GetTenancyServiceUri();
-            TenancyServiceClient tenancyServiceClient = new TenancyServiceClient(null, new Services.Common.SDK.Config
+            TenancyServiceClient tenancyServiceClient = new TenancyServiceClient(null, new PelsaVik.Services.Common.SDK.Config
             {
                 BaseUrl = tenancyServiceUrl
             });

@@ -12,18 +12,16 @@ using Nito.Mvvm;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Contracts.Messaging;
 using PelsaVik.ArcFMSolutionCenter.Messaging;
-using PelsaVik.ArcFMSolutionCenter.Services.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
 using PelsaVik.ArcFMSolutionCenter.PluginManagement;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Client.Common.Notifications;
-using PelsaVik.Desktop.Common.Collections;
 using PelsaVik.Desktop.Common.Composition;
 using PelsaVik.Desktop.Common.Services;
 using PelsaVik.Desktop.Common.ViewModels;
 using PelsaVik.Desktop.Common.ViewModels.Notifications;
-using PelsaVik.KvStorage.Contracts.Models.Values;
 using PelsaVik.ArcFMSolutionCenter.Services;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.About;
 using PelsaVik.Services.Common.SDK;
 
 namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Plugin

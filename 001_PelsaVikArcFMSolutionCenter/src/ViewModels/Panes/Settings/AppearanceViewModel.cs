@@ -7,13 +7,11 @@ using System.Windows.Forms;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Properties;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
-using PelsaVik.Client.Common.Logging;
 using PelsaVik.Client.Common.Notifications;
-using PelsaVik.Client.Common.Utilities;
 using PelsaVik.Client.Common.Validation;
 using PelsaVik.Desktop.Common.Composition;
 using PelsaVik.Desktop.Common.ViewModels;
-using PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
+using static PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
 using PelsaVik.FeatureFlags.Contracts;
 using PelsaVik.KvStorage.SDK.BlobManagement;
 

@@ -7,6 +7,8 @@ using System.Windows.Input;
 using Caliburn.Micro;
 
 using Common.Logging;
+using ILog = Common.Logging.ILog;
+using LogManager = Common.Logging.LogManager;
 
 using JetBrains.Annotations;
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading.Tasks;
 using Caliburn.Micro;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
-using PelsaVik.ArcFMSolutionCenter.Extentions;
 using PelsaVik.ArcFMSolutionCenter.PluginManagement;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.Panes;
 using PelsaVik.Client.Auth.Contracts;

@@ -13,7 +13,7 @@ using PelsaVik.Client.Common.Notifications;
 using PelsaVik.Client.Common.Validation;
 using PelsaVik.Desktop.Common.Composition;
 using PelsaVik.Desktop.Common.ViewModels;
-using PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
+using static PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
 using PelsaVik.FeatureFlags.Contracts;
 using PelsaVik.KvStorage.SDK;
 using PelsaVik.Services.Common.SDK;

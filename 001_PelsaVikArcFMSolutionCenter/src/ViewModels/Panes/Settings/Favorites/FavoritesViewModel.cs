@@ -15,7 +15,7 @@ using PelsaVik.Client.Common.Validation;
 using PelsaVik.Desktop.Common.Composition;
 using PelsaVik.Desktop.Common.Services;
 using PelsaVik.Desktop.Common.ViewModels;
-using PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
+using static PelsaVik.Desktop.Common.ViewModels.SaveEditDialog;
 using PelsaVik.FeatureFlags.Contracts;
 using PelsaVik.KvStorage.Contracts.Resources;
 using PelsaVik.KvStorage.SDK;

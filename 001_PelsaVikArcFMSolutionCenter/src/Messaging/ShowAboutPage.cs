@@ -1,0 +1,8 @@
+namespace PelsaVik.ArcFMSolutionCenter.Messaging;
+
+/// <summary>
+/// Asks the shell to show the About pane.
+/// </summary>
+public class ShowAboutPage
+{
+}

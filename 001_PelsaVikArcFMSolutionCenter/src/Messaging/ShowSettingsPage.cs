@@ -1,0 +1,8 @@
+namespace PelsaVik.ArcFMSolutionCenter.Messaging;
+
+/// <summary>
+/// Asks the shell to show the Settings pane.
+/// </summary>
+public class ShowSettingsPage
+{
+}

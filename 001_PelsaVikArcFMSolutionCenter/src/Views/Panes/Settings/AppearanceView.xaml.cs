@@ -1,0 +1,13 @@
+namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.Settings
+{
+    /// <summary>
+    /// The appearance settings: icon size, background image and its upload.
+    /// </summary>
+    public partial class AppearanceView
+    {
+        public AppearanceView()
+        {
+            InitializeComponent();
+        }
+    }
+}
