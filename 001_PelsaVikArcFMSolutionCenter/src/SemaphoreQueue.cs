@@ -40,32 +40,34 @@ namespace PelsaVik.ArcFMSolutionCenter
         {
             var taskCompletion = new TaskCompletionSource<bool>();
             _queue.Enqueue(taskCompletion);
-            // The continuation completes the oldest queued source, not this call's own, so
-            // whichever semaphore wait finishes first releases the earliest caller.
+            // A granted wait completes the oldest source still waiting, so callers are released in
+            // the order they came; a wait that fails or times out completes its own source, which a
+            // later grant then passes over.
             _semaphore.WaitAsync(milliseconds).ContinueWith(t =>
             {
-                if (_queue.TryDequeue(out var result))
+                if (t.IsFaulted)
                 {
-                    if (t.IsFaulted)
-                    {
-                        result.SetException(t.Exception);
-                    }
-                    else
-                    {
-                        if (t.Result)
-                        {
-                            result.SetResult(true);
-                        }
-                        else
-                        {
-                            // A timeout is reported to the waiter at the head of the queue, which
-                            // may not be the call that timed out.
-                            result.SetException(new TimeoutException("Semaphore took too long to resolve"));
-                        }
-                    }
+                    taskCompletion.TrySetException(t.Exception);
+                }
+                else if (t.Result)
+                {
+                    GrantOldest();
+                }
+                else if (!taskCompletion.TrySetException(new TimeoutException("Semaphore took too long to resolve")))
+                {
+                    // A later wait's grant reached this source before its timeout did, so the
+                    // waiter that grant was meant for waits again.
+                    _semaphore.WaitAsync().ContinueWith(_ => GrantOldest());
                 }
             });
             return taskCompletion.Task;
+        }
+
+        private void GrantOldest()
+        {
+            while (_queue.TryDequeue(out var result) && !result.TrySetResult(true))
+            {
+            }
         }
 
         public void Release()

@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
@@ -196,7 +197,8 @@ public class DependancyInfo
 {
     public DependancyInfo(string line)
     {
-        string[] items = line.Replace("\"", "").Split(',');
+        // Commas inside quoted fields (e.g. "Copyright 2008, 2023") don't split them.
+        string[] items = Regex.Split(line, ",(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)").Select(item => item.Replace("\"", "")).ToArray();
 
         Id = items[0];
         Version = items[1];

@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Runtime.CompilerServices;
+using PelsaVik.ArcFMSolutionCenter.Contracts;
+using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.Header;
+using PelsaVik.Desktop.Common.DeepLinking;
+using PelsaVik.Services.Tenancy.Contracts.Resources;
+using PelsaVik.Tests;
+using Xunit;
+
+namespace PelsaVik.ArcFMSolutionCenter.Tests
+{
+    /// <summary>
+    /// A deep link made by DeepLinkUrlCreator and read back as the app reads its start-up arguments.
+    /// (The instance name is taken from it in App, a WPF Application, so that step doesn't run here.)
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public class DeepLinkTests
+    {
+        private readonly StubServer _stub;
+
+        public DeepLinkTests(StubServer stub)
+        {
+            _stub = stub;
+        }
+
+        [Fact]
+        public void A_link_carries_the_active_tenant_pane_and_extra_parameters_and_reads_back()
+        {
+            var tenant = TestServices.Tenant(_stub, "acme");
+            tenant.Regions = new List<Region> { new Region { RegionId = "eastus", AppGateWay = "gateway-eastus-01" } };
+            var (tenants, _) = Fake<ITenantListProvider>.Create(("ActiveTenant", tenant));
+            var (status, _) = Fake<IProductionStatus>.Create(("IsProduction", false));
+            // The search header builds WPF key gestures when constructed; its search text is all the creator reads.
+            var search = new Lazy<SearchViewModel>(() => (SearchViewModel)RuntimeHelpers.GetUninitializedObject(typeof(SearchViewModel)));
+            var creator = new DeepLinkUrlCreator(search, tenants, status);
+            var args = new DeepLinkArgs { PluginName = "Plugins", InstanceName = "second", DeepLinkTitle = "Plugins", ExtraParameters = { ["layer"] = "roads" } };
+
+            var link = creator.CreateDeepLinkUri(args, httpBasedLink: false);
+            Assert.StartsWith("arcfmsolutioncenter-tests://?", link);
+            Assert.StartsWith("https://eastus-01.geoplatform.example/functions/api/LaunchCustomUriScheme/arcfmsolutioncenter-tests?", creator.CreateDeepLinkUri(args));
+
+            var provider = new DeepLinkProvider<DeepLinkArgs>();
+            provider.ProcessDeepLinkArgs(new[] { "SolutionCenter.exe", link });
+            var read = provider.DeepLinkArgs;
+            Assert.True(provider.DeepLinkRequested);
+            Assert.Equal(("Plugins", "Plugins", "acme", true, "roads"),
+                (read.PluginName, read.DeepLinkTitle, read.RequestedTenantId, read.UseDevTenancyService, read.ExtraParameters["layer"].ToString()));
+            Assert.Equal("second", provider.DeepLinkArgs.InstanceName);
+        }
+    }
+}

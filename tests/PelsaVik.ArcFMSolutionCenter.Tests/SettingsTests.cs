@@ -1,0 +1,47 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Http;
+using System.Reactive.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Akavache;
+using Akavache.Sqlite3;
+using Newtonsoft.Json.Linq;
+using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
+using PelsaVik.Tests;
+using Xunit;
+
+namespace PelsaVik.ArcFMSolutionCenter.Tests
+{
+    /// <summary>
+    /// Feature flags in key-value storage. The settings (KvStorageOperations, ApplicationSettingsManager)
+    /// don't run here: every KvStorageOperations method names 006's ErrorNotificationViewModel, whose
+    /// loading needs PresentationCore, and the background events carry a WPF BitmapImage.
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public class SettingsTests
+    {
+        private readonly StubServer _stub;
+
+        public SettingsTests(StubServer stub)
+        {
+            _stub = stub;
+        }
+
+        [Fact]
+        public async Task Feature_flags_come_from_key_value_storage_and_from_the_secure_cache_when_it_fails()
+        {
+            var flag = "SolutionCenter/" + TestServices.NewId("flag");
+            await TestServices.Kv(_stub).Kv.PutKeyAsync("FeatureFlags/" + flag, true);
+            var user = new TestUser(TestServices.Tenant(_stub, "pelsavik"));
+
+            Assert.True(await new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(_stub), user).IsFeatureEnabledAsync(flag));
+
+            var offline = new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(_stub, "wrong-secret"), user);
+            Assert.True(await offline.IsFeatureEnabledAsync(flag));
+            await Assert.ThrowsAnyAsync<Exception>(() => offline.IsFeatureEnabledAsync("SolutionCenter/" + TestServices.NewId("unknown")));
+        }
+    }
+}

@@ -1,0 +1,138 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
+using PelsaVik.ArcFMSolutionCenter.Contracts;
+using PelsaVik.ArcFMSolutionCenter.Contracts.Messaging;
+using PelsaVik.ArcFMSolutionCenter.Messaging;
+using PelsaVik.ArcFMSolutionCenter.Modules;
+using PelsaVik.ArcFMSolutionCenter.Services;
+using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.Header;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.LoginWindow.Incident.ResourceObjects;
+using PelsaVik.Client.Auth.Contracts;
+using PelsaVik.Desktop.Common.DeepLinking;
+using PelsaVik.Desktop.Update;
+using PelsaVik.Services.Common.ResourceObjects;
+using PelsaVik.Services.Common.SDK.Extensions;
+using PelsaVik.Services.Tenancy.Contracts;
+using PelsaVik.Services.Tenancy.Contracts.Resources;
+using PelsaVik.Tests;
+using Xunit;
+
+namespace PelsaVik.ArcFMSolutionCenter.Tests
+{
+    /// <summary>
+    /// The shell's non-WPF parts: service clients per tenant, deep-link processing, the update feed
+    /// address and the incident query. The tenant switcher (its list, product filter and CSV report)
+    /// and the incident list view model hold WPF types (Visibility, ListCollectionView), so they
+    /// don't load here.
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public class ShellTests
+    {
+        private readonly StubServer _stub;
+
+        public ShellTests(StubServer stub)
+        {
+            _stub = stub;
+        }
+
+        [Fact]
+        public async Task The_service_clients_are_rebuilt_for_the_selected_tenant()
+        {
+            var user = new TestUser(TestServices.Tenant(_stub, "acme"));
+            await user.AddTokens(_stub, TestServices.KvAudience, "https://access.api.example/api/v1/", "https://tenancy.api.example/api/v1/");
+            var events = new EventAggregator();
+            var (status, _) = Fake<IProductionStatus>.Create();
+            var clients = new ServiceClients(events, null, user, null, status, TestServices.ArcFm(_stub));
+            var before = clients.KvStorage;
+            var selected = TestServices.Tenant(_stub, "pelsavik");
+            selected.Services = selected.Services.Where(s => s.Name != "Tenancy").ToList();
+
+            await events.PublishOnCurrentThreadAsync(new InternalSelectedTenantChanged(new SelectedTenantChanged(selected)));
+
+            Assert.NotSame(before, clients.KvStorage);
+            Assert.Equal(selected.ServiceResource("KvStorage").Url, clients.KvStorage.Client.BaseAddress);
+            var key = TestServices.NewId("switch/");
+            await clients.KvStorage.Kv.PutKeyAsync(key, "north");
+            Assert.Equal("north", (string)(await TestServices.Kv(_stub).Kv.GetKeyAsync(key)).Value);
+            // The selected tenant has no tenancy service: the user's own is used.
+            Assert.Equal(user.User.TenantInfo.ServiceResource("Tenancy").Url, clients.Tenancy.Client.BaseAddress);
+        }
+
+        private sealed class Processed : IHandle<DeepLinkProcessed<DeepLinkArgs>>
+        {
+            public List<DeepLinkArgs> Links { get; } = new List<DeepLinkArgs>();
+
+            public Task HandleAsync(DeepLinkProcessed<DeepLinkArgs> message, CancellationToken cancellationToken)
+            {
+                Links.Add(message.DeepLinkArgs);
+                return Task.CompletedTask;
+            }
+        }
+
+        [Fact]
+        public async Task A_reprocessed_deep_link_selects_its_tenant_and_pane_and_is_reported_processed()
+        {
+            var events = new EventAggregator();
+            var (switcher, switches) = Fake<ITenantSwitcher>.Create();
+            var (view, navigation) = Fake<ISolutionCenterView>.Create(("Initialized", Task.CompletedTask));
+            var module = new DeepLinkProcessorModule(new DeepLinkProvider<DeepLinkArgs>(), events,
+                new Lazy<ITenantSwitcher>(() => switcher), new Lazy<ISolutionCenterView>(() => view),
+                new Lazy<SearchViewModel>(() => throw new InvalidOperationException("no search term, no search")));
+            var processed = new Processed();
+            events.SubscribeOnPublishedThread(processed);
+            var link = new DeepLinkArgs { RequestedTenantId = "acme", PluginName = "Home" };
+
+            await events.PublishOnCurrentThreadAsync(new ReprocessDeepLink<DeepLinkArgs>(link));
+
+            Assert.Equal(new object[] { "acme" }, switches.Calls.Single(c => c.Name == nameof(ITenantSwitcher.SelectTenant)).Args);
+            Assert.Contains(navigation.Calls, c => c.Name == nameof(ISolutionCenterView.ShowPaneSelection));
+            Assert.Same(link, Assert.Single(processed.Links));
+        }
+
+        private static string UpdateUrl(string tenancyUri, TenantInfoResource tenant)
+        {
+            var (storage, fake) = Fake<IAuthenticationSettingsStorage>.Create();
+            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenancyServiceUri)] = Task.FromResult(tenancyUri);
+            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenantInfoAsync)] = Task.FromResult(tenant);
+            var update = new AppUpdate(storage, null, null);
+            return (string)typeof(AppUpdateBase).GetField("_updateUrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(update);
+        }
+
+        [Fact]
+        public void Updates_come_from_the_tenants_apps_service_else_from_the_fixed_address()
+        {
+            var tenant = TestServices.Tenant(_stub, "acme");
+            tenant.Services = tenant.Services.Append(new ServiceResource { Name = "Apps", Url = new Uri(_stub.BaseUrl + "/releases/") }).ToList();
+
+            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/develop/", UpdateUrl(_stub.BaseUrl + "/tenancy/", tenant));
+            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/master/", UpdateUrl("https://tenancy.geoplatform.example", tenant));
+            Assert.Equal("https://apps-westus-01-dev.geoplatform.example/apps/geo-solutioncenter/develop/", UpdateUrl(_stub.BaseUrl + "/tenancy/", TestServices.Tenant(_stub, "pelsavik")));
+        }
+
+        /// <summary>
+        /// The queries IncidentListViewModel.RefreshList sends (GetFilter for Closed and High/Critical, then the
+        /// active ones) to the Monitoring service of the public "pelsavik" tenant, read as it reads them.
+        /// </summary>
+        [Fact]
+        public async Task The_incident_board_reads_the_filtered_and_the_active_incidents()
+        {
+            using var client = new HttpClient { BaseAddress = TestServices.Tenant(_stub, "pelsavik").ServiceResource("Monitoring").Url };
+            async Task<IncidentResource[]> Read(string filter) =>
+                (await client.GetAsync(new Uri($"api/v1/incident?q={filter}", UriKind.Relative)).ReadContentAsync<CollectionResponseResource<IncidentResource>>()).Values.ToArray();
+
+            var closed = await Read("select * from c where c.status in('Closed') and c.severity in('High','Critical')");
+            var active = await Read("select * from c where c.status = 'Active'");
+
+            Assert.Equal((IncidentStatus.Closed, IncidentSeverity.Critical, "Storage outage"), (closed.Single().Status, closed.Single().Severity, closed.Single().Title));
+            Assert.Equal(IncidentSeverity.High, active.Single().Severity);
+            Assert.Equal(3, (await Read("select * from c ")).Length);
+        }
+    }
+}
