@@ -46,8 +46,7 @@ namespace Squirrel
         /// <summary>Parses one RELEASES line; anything after '#' is a comment. Throws FormatException on a malformed line.</summary>
         public static ReleaseEntry ParseReleaseEntry(string entry)
         {
-            var line = entry.Split('#')[0].Trim().TrimStart('\uFEFF');
-            var match = EntryLine.Match(line);
+            var match = EntryLine.Match(StripComment(entry));
             if (!match.Success)
             {
                 throw new FormatException("Not a release entry: " + entry);
@@ -59,11 +58,13 @@ namespace Squirrel
         public static List<ReleaseEntry> ParseReleaseFile(string fileContents)
         {
             return fileContents.Split('\r', '\n')
-                .Where(l => l.Split('#')[0].Trim().TrimStart('\uFEFF').Length > 0)
+                .Where(l => StripComment(l).Length > 0)
                 .Select(ParseReleaseEntry)
                 .ToList();
         }
 
         public override string ToString() => $"{SHA1} {Filename} {Filesize}";
+
+        private static string StripComment(string line) => line.Split('#')[0].Trim().TrimStart('\uFEFF');
     }
 }

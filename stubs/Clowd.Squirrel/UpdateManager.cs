@@ -71,7 +71,7 @@ namespace Squirrel
             Directory.CreateDirectory(PackageDirectory);
             foreach (var release in releasesToDownload)
             {
-                var target = Path.Combine(PackageDirectory, Path.GetFileName(release.Filename.Split('?')[0]));
+                var target = PackageFile(PackageDirectory, release);
                 if (File.Exists(target) && Sha1(target) == release.SHA1)
                 {
                     continue;
@@ -95,7 +95,7 @@ namespace Squirrel
             var target = Path.Combine(AppDirectory, "app-" + full.Version);
             if (!Directory.Exists(target))
             {
-                ZipFile.ExtractToDirectory(Path.Combine(updateInfo.PackageDirectory, Path.GetFileName(full.Filename.Split('?')[0])), target);
+                ZipFile.ExtractToDirectory(PackageFile(updateInfo.PackageDirectory, full), target);
             }
             _log?.Info("Applied " + full.Filename);
             return Task.FromResult(target);
@@ -160,6 +160,12 @@ namespace Squirrel
                     yield return (version, folder);
                 }
             }
+        }
+
+        /// <summary>Where a release's package lies in the package folder: its file name, without any query.</summary>
+        private static string PackageFile(string packageDirectory, ReleaseEntry release)
+        {
+            return Path.Combine(packageDirectory, Path.GetFileName(release.Filename.Split('?')[0]));
         }
 
         private static string Sha1(string file)
