@@ -106,11 +106,7 @@ namespace ServiceStubs
 
             static int Number(string text, int fallback) => int.TryParse(text, out var value) ? value : fallback;
 
-            string TenantOf(HttpContext context) =>
-                string.IsNullOrEmpty(context.Request.Query["tenantId"]) ? (string)state.Caller(context)[TenantClaim] : (string)context.Request.Query["tenantId"];
-
-            var api = app.MapGroup("/access/api/v1").AddEndpointFilter(async (context, next) =>
-                state.Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context));
+            var api = app.MapGroup("/access/api/v1").AddEndpointFilter(state.RequireCaller);
 
             foreach (var group in keys.Keys)
             {
@@ -180,7 +176,7 @@ namespace ServiceStubs
                     }
                     if (group is "apikeys" or "users")
                     {
-                        record["tenantId"] ??= TenantOf(context);
+                        record["tenantId"] ??= state.TenantOf(context);
                     }
                     if (group == "users")
                     {

@@ -39,16 +39,10 @@ namespace ServiceStubs
                 return container;
             });
 
-            string Tenant(HttpContext context)
-            {
-                var asked = context.Request.Query["tenantId"].ToString();
-                return asked.Length > 0 ? asked : (string)state.Caller(context)[TenantClaim];
-            }
-
             string SpaceId(HttpContext context, string space) => space switch
             {
-                "kv" => "kv/" + Tenant(context),
-                "my" => "my/" + Tenant(context) + "/" + (string)state.Caller(context)["sub"],
+                "kv" => "kv/" + state.TenantOf(context),
+                "my" => "my/" + state.TenantOf(context) + "/" + (string)state.Caller(context)["sub"],
                 "global" => "global",
                 _ => null
             };
@@ -59,8 +53,7 @@ namespace ServiceStubs
             JObject Stamp(JObject resource)
             {
                 resource["ts"] = DateTimeOffset.UtcNow;
-                resource["etag"] = $"\"{Guid.NewGuid():N}\"";
-                return resource;
+                return WithEtag(resource);
             }
 
             bool Query(HttpContext context, string name) => string.Equals(context.Request.Query[name], "true", StringComparison.OrdinalIgnoreCase);
@@ -234,26 +227,28 @@ namespace ServiceStubs
                 }
             }
 
-            var api = app.MapGroup("/kv/api/v1").AddEndpointFilter(async (context, next) =>
-                state.Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context));
+            ConcurrentDictionary<string, JToken> TenantAcls(HttpContext context) =>
+                acls.GetOrAdd(state.TenantOf(context), _ => new ConcurrentDictionary<string, JToken>(StringComparer.OrdinalIgnoreCase));
+
+            var api = app.MapGroup("/kv/api/v1").AddEndpointFilter(state.RequireCaller);
 
             api.MapGet("/acl", (HttpContext context) => StubState.Json(new JObject
             {
-                ["values"] = new JArray(acls.GetOrAdd(Tenant(context), _ => new ConcurrentDictionary<string, JToken>(StringComparer.OrdinalIgnoreCase))
+                ["values"] = new JArray(TenantAcls(context)
                     .OrderBy(p => p.Key).Select(p => new JObject { ["roleName"] = p.Key, ["keyPolicies"] = p.Value }))
             }));
             api.MapGet("/acl/{role}", (HttpContext context, string role) =>
-                acls.TryGetValue(Tenant(context), out var roles) && roles.TryGetValue(role, out var policies)
+                acls.TryGetValue(state.TenantOf(context), out var roles) && roles.TryGetValue(role, out var policies)
                     ? StubState.Json(new JObject { ["roleName"] = role, ["keyPolicies"] = policies })
                     : Results.NotFound());
             api.MapPut("/acl/{role}", async (HttpContext context, string role) =>
             {
                 var policies = (await StubState.ReadJson(context.Request))?["keyPolicies"] ?? new JObject();
-                acls.GetOrAdd(Tenant(context), _ => new ConcurrentDictionary<string, JToken>(StringComparer.OrdinalIgnoreCase))[role] = policies;
+                TenantAcls(context)[role] = policies;
                 return StubState.Json(new JObject { ["roleName"] = role, ["keyPolicies"] = policies });
             });
             api.MapDelete("/acl/{role}", (HttpContext context, string role) =>
-                acls.TryGetValue(Tenant(context), out var roles) && roles.TryRemove(role, out _) ? Results.NoContent() : Results.NotFound());
+                acls.TryGetValue(state.TenantOf(context), out var roles) && roles.TryRemove(role, out _) ? Results.NoContent() : Results.NotFound());
 
             var verbs = new[] { "GET", "PUT", "DELETE" };
             api.MapMethods("/{space}", verbs, (HttpContext context, string space) => Handle(context, space));

@@ -19,8 +19,7 @@ namespace ServiceStubs
         static partial void MapMonitoring(WebApplication app, StubState state)
         {
             var reports = new ConcurrentQueue<JObject>();
-            var api = app.MapGroup("/monitoring/api/v1/serviceStatus").AddEndpointFilter(async (context, next) =>
-                state.Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context));
+            var api = app.MapGroup("/monitoring/api/v1/serviceStatus").AddEndpointFilter(state.RequireCaller);
 
             api.MapPut("", async (HttpContext context) =>
             {

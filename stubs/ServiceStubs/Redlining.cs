@@ -118,8 +118,7 @@ namespace ServiceStubs
                 return StubState.Json(result);
             }
 
-            var api = app.MapGroup("/redlining/api/v1").AddEndpointFilter(async (context, next) =>
-                state.Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context));
+            var api = app.MapGroup("/redlining/api/v1").AddEndpointFilter(state.RequireCaller);
 
             // Redline types: a changed member replaces the kept one; members sent as null are left as they are.
             void Modify(JObject type, JObject changes)

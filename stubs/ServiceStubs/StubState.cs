@@ -61,6 +61,17 @@ namespace ServiceStubs
                 : null;
         }
 
+        /// <summary>Endpoint filter that answers 401 unless <see cref="Caller"/> finds a valid token.</summary>
+        public async ValueTask<object> RequireCaller(EndpointFilterInvocationContext context, EndpointFilterDelegate next) =>
+            Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context);
+
+        /// <summary>The tenant named by the tenantId query parameter, else the caller's token tenant.</summary>
+        public string TenantOf(HttpContext context)
+        {
+            var asked = context.Request.Query["tenantId"].ToString();
+            return asked.Length > 0 ? asked : (string)Caller(context)[Program.TenantClaim];
+        }
+
         public static IResult Json(JToken body, int status = 200) =>
             Results.Content(body.ToString(Newtonsoft.Json.Formatting.None), "application/json", Encoding.UTF8, status);
 

@@ -68,8 +68,7 @@ namespace ServiceStubs
                     : Results.NotFound());
             }
 
-            var api = app.MapGroup("/tenancy/api/v1/tenants").AddEndpointFilter(async (context, next) =>
-                state.Caller(context.HttpContext) == null ? Results.Unauthorized() : await next(context));
+            var api = app.MapGroup("/tenancy/api/v1/tenants").AddEndpointFilter(state.RequireCaller);
             api.MapGet("", () => StubState.Json(new JObject
             {
                 ["values"] = new JArray(tenants.Value.Values.Select(Resource)),
