@@ -5,7 +5,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Reactive.Linq;
 using System.Runtime.ExceptionServices;
-using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
 using PelsaVik.Client.Auth.Contracts;
@@ -42,9 +41,7 @@ public abstract class ClientTenantInfoProviderBase : ITenantInfoProvider, IInter
 
     public ITenantInfo GetTenantInfo(string tenantId)
     {
-        return _tenants.TryGetValue(tenantId, out var tenant)
-            ? tenant
-            : _tenants.GetOrAdd(tenantId, Run(() => FetchTenantAsync(tenantId)));
+        return _tenants.GetOrAdd(tenantId, id => Run(() => FetchTenantAsync(id)));
     }
 
     public IEnumerable<TenantInfoResource> ListTenantResources()
@@ -84,8 +81,7 @@ public abstract class ClientTenantInfoProviderBase : ITenantInfoProvider, IInter
     /// </summary>
     private static T Run<T>(Func<Task<T>> call)
     {
-        return Task.Factory.StartNew(call, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.Default)
-            .Unwrap().GetAwaiter().GetResult();
+        return Task.Run(call).GetAwaiter().GetResult();
     }
 }
 
