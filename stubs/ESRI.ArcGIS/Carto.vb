@@ -36,11 +36,6 @@ Namespace ESRI.ArcGIS.Carto
         Sub Refresh()
     End Interface
 
-    <ComImport, Guid("F3225635-A308-4717-A8B4-B89CE7459250"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
-    Public Interface IMapDocument
-        ReadOnly Property ActiveView As IActiveView
-    End Interface
-
     <ComImport, Guid("536FE201-5378-4FD1-B2E2-CF7F23D4754E"), InterfaceType(ComInterfaceType.InterfaceIsIUnknown)>
     Public Interface IFeatureLayerDefinition
         Property DefinitionExpression As String
