@@ -2,6 +2,7 @@ using System.Globalization;
 using System.Windows;
 using System.Windows.Data;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
+using PelsaVik.ArcFMSolutionCenter.Modules;
 using PelsaVik.ArcFMSolutionCenter.ViewModels;
 
 namespace PelsaVik.ArcFMSolutionCenter.Converters
@@ -24,8 +25,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Converters
             var plugins = SolutionCenterViewModel?.Plugins;
             if (deepLinkArgs?.PluginName == null || plugins == null)
                 return null;
-            return plugins.FirstOrDefault(p => (p.Plugin as IHaveDeepLinkName)?.DeepLinkName == deepLinkArgs.PluginName)
-                   ?? plugins.FirstOrDefault(p => p.AppName == deepLinkArgs.PluginName);
+            return DeepLinkProcessorModule.FindCard(plugins, deepLinkArgs.PluginName);
         }
 
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture) =>

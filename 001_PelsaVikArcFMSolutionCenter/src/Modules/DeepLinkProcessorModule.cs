@@ -47,6 +47,13 @@ public class DeepLinkProcessorModule : DeepLinkProcessorModuleBase<DeepLinkArgs>
         await _eventAggregator.PublishOnUIThreadAsync(new DeepLinkProcessed<DeepLinkArgs>(message.DeepLinkArgs), cancellationToken);
     }
 
+    /// <summary>
+    /// The card whose deep link name, else whose name, is the given plugin name.
+    /// </summary>
+    internal static PluginCardViewModel FindCard(IEnumerable<PluginCardViewModel> plugins, string pluginName) =>
+        plugins.FirstOrDefault(p => (p.Plugin as IHaveDeepLinkName)?.DeepLinkName == pluginName)
+        ?? plugins.FirstOrDefault(p => p.AppName == pluginName);
+
     private Task Navigate(DeepLinkArgs deepLinkArgs) => Execute.OnUIThreadAsync(async () =>
     {
         var view = _solutionCenterView.Value;
@@ -63,8 +70,7 @@ public class DeepLinkProcessorModule : DeepLinkProcessorModuleBase<DeepLinkArgs>
         }
         else if (!string.IsNullOrWhiteSpace(deepLinkArgs.PluginName))
         {
-            var plugin = view.Plugins.FirstOrDefault(p => (p.Plugin as IHaveDeepLinkName)?.DeepLinkName == deepLinkArgs.PluginName)
-                         ?? view.Plugins.FirstOrDefault(p => p.AppName == deepLinkArgs.PluginName);
+            var plugin = FindCard(view.Plugins, deepLinkArgs.PluginName);
             if (plugin != null)
             {
                 await view.PluginSelected(plugin);

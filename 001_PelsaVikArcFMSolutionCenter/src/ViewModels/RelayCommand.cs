@@ -1,27 +1,14 @@
-using System.Windows.Input;
+using PelsaVik.WindowsPresentation.Data;
 
 namespace PelsaVik.ArcFMSolutionCenter.ViewModels
 {
     /// <summary>
     /// A command that is always enabled and runs the given action with its parameter.
     /// </summary>
-    public class RelayCommand : ICommand
+    public class RelayCommand : DelegateCommand<object>
     {
-        private readonly Action<object> _execute;
-
-        public RelayCommand(Action<object> execute)
+        public RelayCommand(Action<object> execute) : base(execute)
         {
-            _execute = execute ?? throw new ArgumentNullException(nameof(execute));
         }
-
-        public event EventHandler CanExecuteChanged
-        {
-            add { }
-            remove { }
-        }
-
-        public bool CanExecute(object parameter) => true;
-
-        public void Execute(object parameter) => _execute(parameter);
     }
 }
