@@ -92,7 +92,7 @@ namespace MELSALIO.ArcGIS.Tests
             await arcgis.MapService.GetServiceInfoAsync(MapService);
             await arcgis.MapService.GetLayerAsync(MapService, 0);
 
-            var requests = recorder.Requests.ToArray();
+            var requests = recorder.Requests.Select(r => $"{r.RequestUri.PathAndQuery} {r.Content?.ReadAsStringAsync().Result}").ToArray();
             Assert.Equal(5, requests.Length);
             Assert.DoesNotContain("token=", requests[0]);
             Assert.StartsWith("/arcgis/rest/info", requests[1]);

@@ -68,7 +68,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         private async Task<string> Publish(string version, bool signed = true)
         {
             var id = TestServices.NewId("Plugin");
-            var kv = TestServices.Kv(_stub).Kv;
+            var kv = KvStorageClients.Client(_stub).Kv;
             var path = $"Packages/{id}/{version}";
             await kv.PutKeyWithAttachmentAsync(path, "package", TestServices.Attachment(await TestServices.PluginPackage(id, version, signed)));
             await kv.PutKeyAsync("SolutionCenter/" + id, TestServices.Feed(new[] { "SolutionCenter" }, TestServices.Plugin(version, path, Major)));
@@ -78,7 +78,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         [Fact]
         public async Task Feeds_list_the_tenants_apps_newest_compatible_versions_with_early_access_and_fall_back_to_the_cache()
         {
-            var user = TestServices.Kv(_stub, "ada@acme.example");
+            var user = KvStorageClients.Client(_stub, "ada@acme.example");
             var (mine, editors, global) = (TestServices.NewId("Mine"), TestServices.NewId("Editors"), TestServices.NewId("Global"));
             await user.Kv.PutKeyAsync("SolutionCenter/" + mine, TestServices.Feed(new[] { "SolutionCenter" },
                 TestServices.Plugin("1.0.0", "a", Major), TestServices.Plugin("1.1.0-beta", "b", Major), TestServices.Plugin("2.0.0", "c", Major + 1)));
@@ -108,7 +108,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         {
             var id = await Publish("1.2.0");
             var assemblies = new List<Assembly>();
-            var manager = Manager(TestServices.Kv(_stub), "pelsavik", skipLoading: true, assemblies: assemblies);
+            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true, assemblies: assemblies);
             await manager.InitializationNotifier;
             var installed = new List<PluginInstalledEventArgs>();
             var notifications = new List<PluginNotificationMessage>();
@@ -135,7 +135,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         public async Task A_package_whose_signature_does_not_verify_is_refused()
         {
             var id = await Publish("1.0.0", signed: false);
-            var manager = Manager(TestServices.Kv(_stub), "pelsavik", skipLoading: true);
+            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true);
             await manager.InitializationNotifier;
             var notifications = new List<PluginNotificationMessage>();
             using var errors = manager.Notifications.Subscribe(notifications.Add);
@@ -157,7 +157,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             var id = await Publish("1.0.0");
             async Task<PluginManager> Installed()
             {
-                var manager = Manager(TestServices.Kv(_stub), "pelsavik", skipLoading: true);
+                var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true);
                 await manager.InitializationNotifier;
                 await manager.Install(manager.AvailablePlugins.Single(p => p.Id == id));
                 return manager;
@@ -185,7 +185,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             var assemblies = new List<Assembly>();
 
             // As the bootstrapper's PreInitializationAction does for "-installplugin=<dll>".
-            var manager = Manager(TestServices.Kv(_stub), "pelsavik", skipLoading: true, assemblies: assemblies,
+            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true, assemblies: assemblies,
                 preInitialization: m => m.LoadPlugin(dll, true));
             await manager.InitializationNotifier;
 

@@ -34,7 +34,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         public async Task Feature_flags_come_from_key_value_storage_and_from_the_secure_cache_when_it_fails()
         {
             var flag = "SolutionCenter/" + TestServices.NewId("flag");
-            await TestServices.Kv(_stub).Kv.PutKeyAsync("FeatureFlags/" + flag, true);
+            await KvStorageClients.Client(_stub).Kv.PutKeyAsync("FeatureFlags/" + flag, true);
             var user = new TestUser(TestServices.Tenant(_stub, "pelsavik"));
 
             Assert.True(await new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(_stub), user).IsFeatureEnabledAsync(flag));

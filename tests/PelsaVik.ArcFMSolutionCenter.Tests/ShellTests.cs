@@ -46,7 +46,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         public async Task The_service_clients_are_rebuilt_for_the_selected_tenant()
         {
             var user = new TestUser(TestServices.Tenant(_stub, "acme"));
-            await user.AddTokens(_stub, TestServices.KvAudience, "https://access.api.example/api/v1/", "https://tenancy.api.example/api/v1/");
+            await user.AddTokens(_stub, KvStorageClients.Audience, "https://access.api.example/api/v1/", "https://tenancy.api.example/api/v1/");
             var events = new EventAggregator();
             var (status, _) = Fake<IProductionStatus>.Create();
             var clients = new ServiceClients(events, null, user, null, status, TestServices.ArcFm(_stub));
@@ -60,7 +60,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.Equal(selected.ServiceResource("KvStorage").Url, clients.KvStorage.Client.BaseAddress);
             var key = TestServices.NewId("switch/");
             await clients.KvStorage.Kv.PutKeyAsync(key, "north");
-            Assert.Equal("north", (string)(await TestServices.Kv(_stub).Kv.GetKeyAsync(key)).Value);
+            Assert.Equal("north", (string)(await KvStorageClients.Client(_stub).Kv.GetKeyAsync(key)).Value);
             // The selected tenant has no tenancy service: the user's own is used.
             Assert.Equal(user.User.TenantInfo.ServiceResource("Tenancy").Url, clients.Tenancy.Client.BaseAddress);
         }

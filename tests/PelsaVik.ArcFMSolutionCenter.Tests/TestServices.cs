@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
@@ -29,29 +30,16 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
     /// </summary>
     internal static class TestServices
     {
-        public const string KvAudience = "https://kv.api.example/api/v1/";
-
         /// <summary>The application's caches (BlobCache) are kept in a folder of their own; deep links take their scheme from its last dot segment.</summary>
         [System.Runtime.CompilerServices.ModuleInitializer]
         internal static void UseOwnCaches() => Akavache.BlobCache.ApplicationName = Path.Combine(TempDirectory(), "PelsaVik.ArcFMSolutionCenter-tests");
-
-        /// <summary>The seeded service client (tenant pelsavik) or, with an email, the seeded user (tenant acme).</summary>
-        public static KvStorageClient Kv(StubServer stub, string email = null)
-        {
-            var client = new KvStorageClient(new Config { BaseUrl = stub.BaseUrl + "/kv/" });
-            if (email == null)
-                client.UseClientCredentials("service-client", "service-secret", KvAudience, stub.BaseUrl + "/auth/");
-            else
-                client.UseAuthenticator(new UsernamePasswordAuthenticator(email, "Passw0rd!", "solution-center-app", stub.BaseUrl + "/auth/"));
-            return client;
-        }
 
         public static TenantInfoResource Tenant(StubServer stub, string tenantId) => (TenantInfoResource)new PublicTenants(stub.BaseUrl).GetTenantInfo(tenantId);
 
         /// <summary>The services as the service client sees them, over an HttpClientHandler.</summary>
         public static ArcFmServices ArcFm(StubServer stub, string secret = "service-secret")
         {
-            var authenticator = new ClientCredentialsAuthenticator("service-client", secret, KvAudience, stub.BaseUrl + "/auth/");
+            var authenticator = new ClientCredentialsAuthenticator("service-client", secret, KvStorageClients.Audience, stub.BaseUrl + "/auth/");
             return new ArcFmServices(new ArcFmServicesConfig(authenticator, new PublicTenants(stub.BaseUrl), new HttpClientHandler()));
         }
 
@@ -113,19 +101,6 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         };
     }
 
-    internal sealed class PublicTenants : ITenantInfoProvider
-    {
-        private readonly TenancyServiceClient _tenancy;
-
-        public PublicTenants(string baseUrl)
-        {
-            _tenancy = new TenancyServiceClient(new Config { BaseUrl = baseUrl + "/tenancy/" });
-            _tenancy.UseAnonymous();
-        }
-
-        public ITenantInfo GetTenantInfo(string tenantId) => _tenancy.Tenants.GetPublicAsync(tenantId).GetAwaiter().GetResult();
-    }
-
     /// <summary>
     /// A signed-in user of the given tenant holding the service client's tokens for the given audiences.
     /// </summary>
@@ -138,14 +113,10 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
 
         public async Task AddTokens(StubServer stub, params string[] audiences)
         {
-            using var http = new HttpClient();
             foreach (var audience in audiences)
             {
-                var response = await http.PostAsync(stub.Url("auth/oauth/token"), new FormUrlEncodedContent(new Dictionary<string, string>
-                {
-                    ["grant_type"] = "client_credentials", ["client_id"] = "service-client", ["client_secret"] = "service-secret", ["audience"] = audience
-                }));
-                User.TokenCache[audience] = new TokenInfo { AccessToken = (string)JObject.Parse(await response.Content.ReadAsStringAsync())["access_token"] };
+                var header = await new ClientCredentialsAuthenticator("service-client", "service-secret", audience, stub.BaseUrl + "/auth/").AuthenticateAsync();
+                User.TokenCache[audience] = new TokenInfo { AccessToken = AuthenticationHeaderValue.Parse(header).Parameter };
             }
         }
 

@@ -23,7 +23,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task The_repository_prefers_my_flags_then_tenant_then_global()
         {
-            var client = KvStorageTests.Client(_stub);
+            var client = KvStorageClients.Client(_stub);
             var folder = "f" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await client.Global.PutKeyAsync($"FeatureFlags/{folder}/mine", false);
             await client.Kv.PutKeyAsync($"FeatureFlags/{folder}/mine", false);
@@ -44,7 +44,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task A_single_flag_reads_the_tenant_value_and_falls_back_on_an_unexpected_error()
         {
-            var client = KvStorageTests.Client(_stub);
+            var client = KvStorageClients.Client(_stub);
             var name = "single" + Guid.NewGuid().ToString("N");
             await client.Kv.PutKeyAsync($"FeatureFlags/{name}", true);
 

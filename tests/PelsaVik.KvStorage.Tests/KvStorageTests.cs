@@ -17,6 +17,7 @@ using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Services.Tenancy.SDK.Authentication;
 using PelsaVik.Tests;
+using static PelsaVik.Tests.KvStorageClients;
 using Xunit;
 
 namespace PelsaVik.KvStorage.Tests
@@ -24,23 +25,11 @@ namespace PelsaVik.KvStorage.Tests
     [Collection(StubServerCollection.Name)]
     public class KvStorageTests
     {
-        public const string Audience = "https://kv.api.example/api/v1/";
         private readonly StubServer _stub;
 
         public KvStorageTests(StubServer stub)
         {
             _stub = stub;
-        }
-
-        /// <summary>The seeded service client (tenant pelsavik) or, with an email, the seeded user (tenant acme).</summary>
-        public static KvStorageClient Client(StubServer stub, string email = null)
-        {
-            var client = new KvStorageClient(new Config { BaseUrl = stub.BaseUrl + "/kv/" });
-            if (email == null)
-                client.UseClientCredentials("service-client", "service-secret", Audience, stub.BaseUrl + "/auth/");
-            else
-                client.UseAuthenticator(new UsernamePasswordAuthenticator(email, "Passw0rd!", "solution-center-app", stub.BaseUrl + "/auth/"));
-            return client;
         }
 
         private static string Folder() => "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -86,19 +75,6 @@ namespace PelsaVik.KvStorage.Tests
             Assert.Null(await service.Global.GetKeyOrNullAsync(folder + "/banner"));
             Assert.Equal(HttpStatusCode.Unauthorized,
                 (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => new KvStorageClient(new Config { BaseUrl = _stub.BaseUrl + "/kv/" }).Global.GetKeyAsync("x"))).StatusCode);
-        }
-
-        private sealed class PublicTenants : ITenantInfoProvider
-        {
-            private readonly TenancyServiceClient _tenancy;
-
-            public PublicTenants(string baseUrl)
-            {
-                _tenancy = new TenancyServiceClient(new Config { BaseUrl = baseUrl + "/tenancy/" });
-                _tenancy.UseAnonymous();
-            }
-
-            public ITenantInfo GetTenantInfo(string tenantId) => _tenancy.Tenants.GetPublicAsync(tenantId).GetAwaiter().GetResult();
         }
 
         [Fact]

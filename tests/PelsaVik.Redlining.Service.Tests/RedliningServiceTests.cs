@@ -14,6 +14,7 @@ using PelsaVik.Redlining.SDK.Authentication;
 using PelsaVik.Redlining.WinService;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
+using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Tenancy.Contracts.Parameters;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Tests;
@@ -129,13 +130,8 @@ namespace PelsaVik.Redlining.Service.Tests
         private async Task<JObject> StatusReportsAsync()
         {
             var request = new HttpRequestMessage(HttpMethod.Get, _stub.Url("monitoring/api/v1/serviceStatus"));
-            var token = JObject.Parse(await (await Http.PostAsync(_stub.Url("auth/oauth/token"), new FormUrlEncodedContent(new[]
-            {
-                new KeyValuePair<string, string>("grant_type", "client_credentials"),
-                new KeyValuePair<string, string>("client_id", "service-client"),
-                new KeyValuePair<string, string>("client_secret", "service-secret")
-            }))).Content.ReadAsStringAsync());
-            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)token["access_token"]);
+            request.Headers.Authorization = AuthenticationHeaderValue.Parse(await new ClientCredentialsAuthenticator(
+                "service-client", "service-secret", "https://monitoring.api.example/api/v1/", _stub.BaseUrl + "/auth/").AuthenticateAsync());
             return JObject.Parse(await (await Http.SendAsync(request)).Content.ReadAsStringAsync());
         }
 

@@ -4,7 +4,7 @@ using System.Net.Http;
 using System.Threading;
 using System.Threading.Tasks;
 
-namespace PelsaVik.Services.Tests
+namespace PelsaVik.Tests
 {
     /// <summary>
     /// The transport, keeping each request it sends; it can fail the first few sends.
