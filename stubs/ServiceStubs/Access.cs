@@ -5,10 +5,12 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Security.Claims;
 using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using PelsaVik.Services.Common;
 
 namespace ServiceStubs
 {
@@ -212,11 +214,11 @@ namespace ServiceStubs
             api.MapGet("/roles/myscopes", (HttpContext context) =>
             {
                 var caller = state.Caller(context);
-                var tenant = (string)caller[TenantClaim] ?? "";
+                var tenant = (string)caller[WelriNor.TenantId] ?? "";
                 var subject = (string)caller["sub"] ?? "";
                 var roleNames = subject.EndsWith("@clients") && stores.Value["apikeys"].TryGetValue(subject.Substring(0, subject.Length - "@clients".Length), out var apiKey)
                     ? Values(apiKey["roles"]).ToList()
-                    : Values(caller["http://schemas.microsoft.com/ws/2008/06/identity/claims/role"]).ToList();
+                    : Values(caller[ClaimTypes.Role]).ToList();
                 var scopes = new SortedSet<string>(StringComparer.Ordinal);
                 foreach (var role in stores.Value["roles"].Values)
                 {

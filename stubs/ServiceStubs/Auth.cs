@@ -1,9 +1,12 @@
+// Stand-in for the product's sign-in service (Auth0-style /auth/oauth/token and revoke), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using PelsaVik.Services.Common;
 
 namespace ServiceStubs
 {
@@ -13,8 +16,6 @@ namespace ServiceStubs
     /// </summary>
     public partial class Program
     {
-        public const string TenantClaim = "http://schemas.miner.com/claims/TenantID";
-
         static partial void MapAuth(WebApplication app, StubState state)
         {
             var refreshTokens = new ConcurrentDictionary<string, JObject>();
@@ -41,7 +42,7 @@ namespace ServiceStubs
                         ["sub"] = client["clientId"] + "@clients",
                         ["azp"] = client["clientId"],
                         ["scope"] = string.Join(" ", client["scopes"]?.Values<string>() ?? Enumerable.Empty<string>()),
-                        [TenantClaim] = client["tenantId"]
+                        [WelriNor.TenantId] = client["tenantId"]
                     };
                     lifetime = client.Value<int?>("tokenLifetimeSeconds") ?? 3600;
                 }
@@ -60,8 +61,8 @@ namespace ServiceStubs
                         ["azp"] = form["client_id"],
                         ["email"] = user["email"],
                         ["name"] = user["name"],
-                        [TenantClaim] = user["tenantId"],
-                        ["http://schemas.microsoft.com/ws/2008/06/identity/claims/role"] = user["roles"]
+                        [WelriNor.TenantId] = user["tenantId"],
+                        [ClaimTypes.Role] = user["roles"]
                     };
                     lifetime = 3600;
                 }

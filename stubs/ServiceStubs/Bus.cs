@@ -1,3 +1,4 @@
+// Stand-in for an Azure Service Bus namespace (/bus/), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

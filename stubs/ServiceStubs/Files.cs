@@ -1,3 +1,4 @@
+// Stand-in for a plain file server (/files/) that the client downloads read from, part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.IO;

@@ -1,3 +1,4 @@
+// Stand-in for the product's key-value storage service (/kv/), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

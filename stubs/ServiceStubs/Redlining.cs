@@ -1,3 +1,4 @@
+// Stand-in for the product's redlining service (/redlining/), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

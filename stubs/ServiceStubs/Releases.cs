@@ -1,3 +1,4 @@
+// Stand-in for the desktop self-update's release feed server (/releases/), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

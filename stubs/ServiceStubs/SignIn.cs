@@ -1,7 +1,11 @@
+// Stand-in for the sign-in service's connections and userinfo and the Access service's users/self, part of the
+// stub server.
 using System.Linq;
+using System.Security.Claims;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using PelsaVik.Services.Common;
 
 namespace ServiceStubs
 {
@@ -38,9 +42,9 @@ namespace ServiceStubs
                         ["sub"] = user["userId"],
                         ["name"] = user["name"],
                         ["email"] = user["email"],
-                        [TenantClaim] = caller[TenantClaim],
-                        ["http://schemas.miner.com/claims/TenantIDs"] = new JArray(user["tenantId"]),
-                        ["http://schemas.microsoft.com/ws/2008/06/identity/claims/role"] = user["roles"]
+                        [WelriNor.TenantId] = caller[WelriNor.TenantId],
+                        [WelriNor.TenantIds] = new JArray(user["tenantId"]),
+                        [ClaimTypes.Role] = user["roles"]
                     });
             });
 

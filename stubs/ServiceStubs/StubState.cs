@@ -1,3 +1,5 @@
+// The stub server's shared state (seed data, issued tokens) and helpers; the stub server stands in for the
+// product's cloud services.
 using System;
 using System.Collections.Concurrent;
 using System.IO;
@@ -5,6 +7,7 @@ using System.Text;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
+using PelsaVik.Services.Common;
 
 namespace ServiceStubs
 {
@@ -69,7 +72,7 @@ namespace ServiceStubs
         public string TenantOf(HttpContext context)
         {
             var asked = context.Request.Query["tenantId"].ToString();
-            return asked.Length > 0 ? asked : (string)Caller(context)[Program.TenantClaim];
+            return asked.Length > 0 ? asked : (string)Caller(context)[WelriNor.TenantId];
         }
 
         public static IResult Json(JToken body, int status = 200) =>

@@ -1,3 +1,4 @@
+// Stand-in for the product's tenancy service (/tenancy/), part of the stub server.
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
