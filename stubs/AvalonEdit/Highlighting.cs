@@ -1,5 +1,5 @@
 // Stand-in for AvalonEdit's highlighting definitions (part of the text renderer, so plain): HighlightingLoader
-// checks that a document is a named .xshd SyntaxDefinition and gives a definition of that name;
+// checks that a document is a named .xshd SyntaxDefinition and gives a definition;
 // HighlightingManager is the resolver passed to it. Nothing draws colours: the TextEditor stand-in shows plain text.
 using System.Xml;
 using System.Xml.Linq;
@@ -8,7 +8,6 @@ namespace ICSharpCode.AvalonEdit.Highlighting
 {
     public interface IHighlightingDefinition
     {
-        string Name { get; }
     }
 
     public class HighlightingManager
@@ -30,17 +29,11 @@ namespace ICSharpCode.AvalonEdit.Highlighting.Xshd
             {
                 throw new XmlException("Not a named xshd SyntaxDefinition");
             }
-            return new Definition(name);
+            return new Definition();
         }
 
         private sealed class Definition : IHighlightingDefinition
         {
-            public Definition(string name)
-            {
-                Name = name;
-            }
-
-            public string Name { get; }
         }
     }
 }

@@ -76,8 +76,6 @@ namespace Azure.Storage.DataMovement
             _completion = completion;
         }
 
-        public bool HasCompleted => _completion.IsCompleted;
-
         public async Task WaitForCompletionAsync(CancellationToken cancellationToken = default)
         {
             var cancelled = new TaskCompletionSource<bool>();
