@@ -14,123 +14,124 @@ using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Services.Tenancy.SDK.Authentication;
 
-namespace PelsaVik.Client.Auth;
-
-/// <summary>
-/// Tenant lookups for a client signed in to the well-known tenancy service of one environment.
-/// Each list read from the service is kept in the user-account blob cache under the provider's
-/// cache name, and that copy is returned when the service cannot be reached. Single tenants come
-/// from the last list, else from the service, and are then remembered.
-/// </summary>
-public abstract class ClientTenantInfoProviderBase : ITenantInfoProvider, IInternalTenantListProvider
+namespace PelsaVik.Client.Auth
 {
-    private readonly string _cacheName;
-    private readonly ConcurrentDictionary<string, TenantInfoResource> _tenants = new(StringComparer.OrdinalIgnoreCase);
-
-    protected ClientTenantInfoProviderBase(string cacheName, DeploymentEnvironment environment, HttpClientHandler handler)
+    /// <summary>
+    /// Tenant lookups for a client signed in to the well-known tenancy service of one environment.
+    /// Each list read from the service is kept in the user-account blob cache under the provider's
+    /// cache name, and that copy is returned when the service cannot be reached. Single tenants come
+    /// from the last list, else from the service, and are then remembered.
+    /// </summary>
+    public abstract class ClientTenantInfoProviderBase : ITenantInfoProvider, IInternalTenantListProvider
     {
-        _cacheName = cacheName;
-        Client = new TenancyServiceClient(handler, new Config { BaseUrl = WellknownTenancyServiceUrl.For(environment) });
-    }
+        private readonly string _cacheName;
+        private readonly ConcurrentDictionary<string, TenantInfoResource> _tenants = new ConcurrentDictionary<string, TenantInfoResource>(StringComparer.OrdinalIgnoreCase);
 
-    protected TenancyServiceClient Client { get; }
-
-    protected abstract Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync();
-
-    protected abstract Task<TenantInfoResource> FetchTenantAsync(string tenantId);
-
-    public ITenantInfo GetTenantInfo(string tenantId)
-    {
-        return _tenants.GetOrAdd(tenantId, id => Run(() => FetchTenantAsync(id)));
-    }
-
-    public IEnumerable<TenantInfoResource> ListTenantResources()
-    {
-        var tenants = Run(ListAsync);
-        foreach (var tenant in tenants)
+        protected ClientTenantInfoProviderBase(string cacheName, DeploymentEnvironment environment, HttpClientHandler handler)
         {
-            _tenants[tenant.TenantId] = tenant;
+            _cacheName = cacheName;
+            Client = new TenancyServiceClient(handler, new Config { BaseUrl = WellknownTenancyServiceUrl.For(environment) });
         }
-        return tenants;
-    }
 
-    private async Task<List<TenantInfoResource>> ListAsync()
-    {
-        try
+        protected TenancyServiceClient Client { get; }
+
+        protected abstract Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync();
+
+        protected abstract Task<TenantInfoResource> FetchTenantAsync(string tenantId);
+
+        public ITenantInfo GetTenantInfo(string tenantId)
         {
-            var tenants = (await FetchTenantsAsync().ConfigureAwait(false)).ToList();
-            await BlobCache.UserAccount.InsertObject(_cacheName, tenants);
+            return _tenants.GetOrAdd(tenantId, id => Run(() => FetchTenantAsync(id)));
+        }
+
+        public IEnumerable<TenantInfoResource> ListTenantResources()
+        {
+            var tenants = Run(ListAsync);
+            foreach (var tenant in tenants)
+            {
+                _tenants[tenant.TenantId] = tenant;
+            }
             return tenants;
         }
-        catch (Exception e)
+
+        private async Task<List<TenantInfoResource>> ListAsync()
         {
             try
             {
-                return await BlobCache.UserAccount.GetObject<List<TenantInfoResource>>(_cacheName);
+                var tenants = (await FetchTenantsAsync().ConfigureAwait(false)).ToList();
+                await BlobCache.UserAccount.InsertObject(_cacheName, tenants);
+                return tenants;
             }
-            catch (KeyNotFoundException)
+            catch (Exception e)
             {
-                ExceptionDispatchInfo.Capture(e).Throw();
-                throw;
+                try
+                {
+                    return await BlobCache.UserAccount.GetObject<List<TenantInfoResource>>(_cacheName);
+                }
+                catch (KeyNotFoundException)
+                {
+                    ExceptionDispatchInfo.Capture(e).Throw();
+                    throw;
+                }
             }
+        }
+
+        /// <summary>
+        /// Runs the call on the default scheduler and waits, so a caller's UI context cannot deadlock it.
+        /// </summary>
+        private static T Run<T>(Func<Task<T>> call)
+        {
+            return Task.Run(call).GetAwaiter().GetResult();
         }
     }
 
     /// <summary>
-    /// Runs the call on the default scheduler and waits, so a caller's UI context cannot deadlock it.
+    /// For a user of the operating tenant: every tenant, read with the user's own sign-in.
     /// </summary>
-    private static T Run<T>(Func<Task<T>> call)
+    public class ClientMultiTenantTenantInfoProvider : ClientTenantInfoProviderBase
     {
-        return Task.Run(call).GetAwaiter().GetResult();
-    }
-}
+        public const string CacheName = nameof(ClientMultiTenantTenantInfoProvider);
 
-/// <summary>
-/// For a user of the operating tenant: every tenant, read with the user's own sign-in.
-/// </summary>
-public class ClientMultiTenantTenantInfoProvider : ClientTenantInfoProviderBase
-{
-    public const string CacheName = nameof(ClientMultiTenantTenantInfoProvider);
+        public ClientMultiTenantTenantInfoProvider(DeploymentEnvironment environment, IAuthenticator authenticator, HttpClientHandler handler)
+            : base(CacheName, environment, handler)
+        {
+            Client.UseAuthenticator(authenticator);
+        }
 
-    public ClientMultiTenantTenantInfoProvider(DeploymentEnvironment environment, IAuthenticator authenticator, HttpClientHandler handler)
-        : base(CacheName, environment, handler)
-    {
-        Client.UseAuthenticator(authenticator);
-    }
+        protected override async Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync()
+        {
+            return (await Client.Tenants.GetAllAsync().ConfigureAwait(false)).Values;
+        }
 
-    protected override async Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync()
-    {
-        return (await Client.Tenants.GetAllAsync().ConfigureAwait(false)).Values;
+        protected override Task<TenantInfoResource> FetchTenantAsync(string tenantId)
+        {
+            return Client.Tenants.GetAsync(tenantId);
+        }
     }
 
-    protected override Task<TenantInfoResource> FetchTenantAsync(string tenantId)
+    /// <summary>
+    /// For a user of other tenants: the public records of the tenants the user belongs to.
+    /// </summary>
+    public class ClientManyTenantTenantInfoProvider : ClientTenantInfoProviderBase
     {
-        return Client.Tenants.GetAsync(tenantId);
-    }
-}
+        public const string CacheName = nameof(ClientManyTenantTenantInfoProvider);
+        private readonly IReadOnlyCollection<string> _tenantIds;
 
-/// <summary>
-/// For a user of other tenants: the public records of the tenants the user belongs to.
-/// </summary>
-public class ClientManyTenantTenantInfoProvider : ClientTenantInfoProviderBase
-{
-    public const string CacheName = nameof(ClientManyTenantTenantInfoProvider);
-    private readonly IReadOnlyCollection<string> _tenantIds;
+        public ClientManyTenantTenantInfoProvider(DeploymentEnvironment environment, IEnumerable<string> tenantIds, HttpClientHandler handler)
+            : base(CacheName, environment, handler)
+        {
+            _tenantIds = tenantIds.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+            Client.UseAnonymous();
+        }
 
-    public ClientManyTenantTenantInfoProvider(DeploymentEnvironment environment, IEnumerable<string> tenantIds, HttpClientHandler handler)
-        : base(CacheName, environment, handler)
-    {
-        _tenantIds = tenantIds.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
-        Client.UseAnonymous();
-    }
+        protected override async Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync()
+        {
+            return await Task.WhenAll(_tenantIds.Select(FetchTenantAsync)).ConfigureAwait(false);
+        }
 
-    protected override async Task<IEnumerable<TenantInfoResource>> FetchTenantsAsync()
-    {
-        return await Task.WhenAll(_tenantIds.Select(FetchTenantAsync)).ConfigureAwait(false);
-    }
-
-    protected override Task<TenantInfoResource> FetchTenantAsync(string tenantId)
-    {
-        return Client.Tenants.GetPublicAsync(tenantId);
+        protected override Task<TenantInfoResource> FetchTenantAsync(string tenantId)
+        {
+            return Client.Tenants.GetPublicAsync(tenantId);
+        }
     }
 }
