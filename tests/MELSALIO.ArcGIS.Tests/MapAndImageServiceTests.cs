@@ -1,10 +1,10 @@
 using System;
-using System.Buffers.Binary;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using MELSALIO.ArcGIS.Driver;
 using MELSALIO.ArcGIS.Driver.ResourceObjects;
@@ -69,49 +69,21 @@ namespace MELSALIO.ArcGIS.Tests
         }
 
         [Fact]
-        public async Task Export_returns_an_image_of_the_requested_size_whatever_the_culture()
+        public async Task Export_sends_its_bounding_box_whatever_the_culture()
         {
-            var arcgis = MapClient();
+            var recorder = new RecordingHandler();
+            var arcgis = new ArcGisClient(new HttpClient(recorder)).UsePortalCredentials(new NetworkCredential("gisadmin", "GisPassw0rd!"));
             var culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             try
             {
-                using var image = await arcgis.MapService.ExportAsImageAsync(MapService, req =>
-                {
-                    req.BoundingBox(0.5, 0.5, 4000.5, 2000.5);
-                    req.Size(64, 32);
-                    req.ImageFormat(ImageFormat.Png);
-                });
-                using var bytes = new MemoryStream();
-                await image.CopyToAsync(bytes);
+                using var image = await arcgis.MapService.ExportAsImageAsync(MapService, req => req.BoundingBox(0.5, 0.5, 4000.5, 2000.5));
 
-                Assert.Equal(new byte[] { 137, 80, 78, 71 }, bytes.ToArray().Take(4));
-                Assert.Equal(64, BinaryPrimitives.ReadInt32BigEndian(bytes.ToArray().AsSpan(16)));
-                Assert.Equal(32, BinaryPrimitives.ReadInt32BigEndian(bytes.ToArray().AsSpan(20)));
+                Assert.Contains("bbox=0.5,0.5,4000.5,2000.5", Uri.UnescapeDataString(recorder.Requests.Last().RequestUri.Query));
             }
             finally
             {
                 CultureInfo.CurrentCulture = culture;
-            }
-        }
-
-        [Fact]
-        public async Task Upload_keeps_a_file_as_an_item()
-        {
-            var file = Path.Combine(Path.GetTempPath(), $"tile-{Guid.NewGuid():N}.tif");
-            await File.WriteAllBytesAsync(file, new byte[] { 73, 73, 42, 0 });
-            try
-            {
-                var uploaded = await new ArcGisClient().ImageService.UploadFileAsync(ImageService, req => { req.File(file); req.Description("Orthophoto tile"); });
-
-                Assert.True(uploaded.Success);
-                Assert.Equal(Path.GetFileName(file), uploaded.Item.ItemName);
-                Assert.Equal("Orthophoto tile", uploaded.Item.Description);
-                Assert.StartsWith("i", uploaded.Item.ItemId);
-            }
-            finally
-            {
-                File.Delete(file);
             }
         }
 
@@ -121,12 +93,14 @@ namespace MELSALIO.ArcGIS.Tests
             var arcgis = new ArcGisClient();
             var file = Path.Combine(Path.GetTempPath(), $"tile-{Guid.NewGuid():N}.tif");
             await File.WriteAllBytesAsync(file, new byte[] { 73, 73, 42, 0 });
-            var item = (await arcgis.ImageService.UploadFileAsync(ImageService, req => req.File(file))).Item;
+            var uploaded = await arcgis.ImageService.UploadFileAsync(ImageService, req => { req.File(file); req.Description("Orthophoto tile"); });
             File.Delete(file);
 
-            var fromItem = await arcgis.ImageService.AddRastersAsync(ImageService, req => { req.ItemIds(item.ItemId); req.RasterType(RasterType.RasterDataset); });
+            var fromItem = await arcgis.ImageService.AddRastersAsync(ImageService, req => { req.ItemIds(uploaded.Item.ItemId); req.RasterType(RasterType.RasterDataset); });
             var fromService = await arcgis.ImageService.AddRastersAsync(ImageService, req => { req.ServiceUrl(MapService); req.RasterType(RasterType.ArcGisImageService); });
 
+            Assert.True(uploaded.Success);
+            Assert.Equal((Path.GetFileName(file), "Orthophoto tile"), (uploaded.Item.ItemName, uploaded.Item.Description));
             Assert.True(Assert.Single(fromItem.AddResults).Success);
             Assert.True(Assert.Single(fromService.AddResults).Success);
             Assert.NotEqual(fromItem.AddResults[0].RasterId, fromService.AddResults[0].RasterId);

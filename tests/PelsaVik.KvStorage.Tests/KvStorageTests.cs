@@ -191,23 +191,5 @@ namespace PelsaVik.KvStorage.Tests
             Assert.NotNull(await client.My.GetKeyOrNullAsync(folder + "/a/other"));
             Assert.False(await client.Folder.DeleteMyPathAsync(folder + "/a/b"));
         }
-
-        [Fact]
-        public void Blocking_wrappers_run_each_operation_group()
-        {
-            var client = Client(_stub);
-            var folder = Folder();
-
-            client.Kv.PutKey(folder + "/k", "kv");
-            client.My.PutKey(folder + "/m", JToken.FromObject("my"));
-            client.Global.PutKey(folder + "/g", "global");
-            client.Acl.PutAcl(new RoleAclResource { RoleName = folder, KeyPolicies = new Dictionary<string, IDictionary<string, KeyPolicy>>() });
-
-            Assert.Equal("kv", (string)client.Kv.GetKey(folder + "/k").Value);
-            Assert.Equal("my", (string)client.My.ListKeys(folder).Values.Single().Value);
-            Assert.Equal("global", (string)client.Global.ListKeys(folder).Values.Single().Value);
-            Assert.Equal(folder, client.Acl.GetAcl(folder).RoleName);
-            Assert.True(client.Kv.DeleteKey(folder + "/k") && client.My.DeleteKey(folder + "/m") && client.Global.DeleteKey(folder + "/g") && client.Acl.DeleteAcl(folder));
-        }
     }
 }

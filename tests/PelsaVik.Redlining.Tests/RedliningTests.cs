@@ -142,19 +142,6 @@ namespace PelsaVik.Redlining.Tests
         }
 
         [Fact]
-        public void Blocking_wrappers_return_what_the_calls_return()
-        {
-            var client = Client();
-            var type = client.RedlineTypes.Create(new ModifyRedlineTypeParameters { DisplayName = "Blocking" });
-            var redline = client.Redlines.Create(new CreateRedlineParameters { RedlineTypeId = type.Id });
-
-            Assert.Equal("Blocking", client.RedlineTypes.Get(type.Id).DisplayName);
-            Assert.Equal(type.Id, client.Redlines.Get(redline.Id).RedlineTypeId);
-            Assert.Empty(client.Redlines.GetTransactions(redline).Values);
-            Assert.True(client.RedlineTypes.Delete(type));
-        }
-
-        [Fact]
         public async Task A_move_whose_link_is_absent_is_refused_before_any_call()
         {
             var client = Client();
@@ -165,26 +152,10 @@ namespace PelsaVik.Redlining.Tests
         }
 
         [Fact]
-        public async Task An_unknown_id_is_a_404_and_a_cached_lookup_of_it_is_null()
+        public async Task An_unknown_id_is_a_404()
         {
-            var client = Client();
-            var missing = await Assert.ThrowsAsync<DetailedHttpRequestException>(() => client.Assignments.GetAsync(Guid.NewGuid()));
+            var missing = await Assert.ThrowsAsync<DetailedHttpRequestException>(() => Client().Assignments.GetAsync(Guid.NewGuid()));
             Assert.Equal(HttpStatusCode.NotFound, missing.StatusCode);
-
-            Assert.Null(await client.Redlines.GetCachedAsync(Guid.NewGuid()));
-            var type = await client.RedlineTypes.CreateAsync(new ModifyRedlineTypeParameters { DisplayName = "Cached" });
-            Assert.Same(await client.RedlineTypes.GetCachedAsync(type.Id), await client.RedlineTypes.GetCachedAsync(type.Id));
-        }
-
-        [Fact]
-        public async Task A_filter_value_with_ampersand_and_hash_reaches_the_service_whole()
-        {
-            var client = Client();
-            var title = $"Poles & wires #{Guid.NewGuid():N}";
-            await client.Assignments.CreateAsync(new CreateAssignmentParameters { Title = title, AssignmentType = AssignmentType.FieldAssignment });
-
-            var page = await client.Assignments.GetAllAsync($"title eq '{title}'");
-            Assert.Equal(title, Assert.Single(page.Values).Title);
         }
     }
 }

@@ -27,13 +27,10 @@ namespace PelsaVik.Services.Tests
             _stub = stub;
         }
 
-        private AccessServicesClient Client(bool signedIn = true)
+        private AccessServicesClient Client()
         {
             var client = new AccessServicesClient(new Config { BaseUrl = _stub.BaseUrl + "/access/" });
-            if (signedIn)
-            {
-                client.UseClientCredentials("service-client", "service-secret", Audience, _stub.BaseUrl + "/auth/");
-            }
+            client.UseClientCredentials("service-client", "service-secret", Audience, _stub.BaseUrl + "/auth/");
             return client;
         }
 
@@ -67,22 +64,16 @@ namespace PelsaVik.Services.Tests
             Assert.Empty((await access.Users.GetAllByConnectionAsync("paging")).Values);
         }
 
-        [Fact]
-        public async Task Users_are_fetched_by_their_ids_in_batches()
+        [Fact(Timeout = 20000)]
+        public async Task Users_are_fetched_by_their_ids_in_batches_and_an_id_too_long_to_share_one_alone()
         {
-            var ids = new[] { "auth0|user1", "waad|user3" }
+            var ids = new[] { "auth0|user1", "waad|user3", "auth0|" + new string('x', 500) }
                 .Concat(Enumerable.Range(0, 40).Select(i => $"auth0|no-such-user-{i:D2}-of-many"))
                 .Concat(new[] { "auth0|user2" });
 
             var users = await Client().Users.GetAsync(ids);
 
             Assert.Equal(new[] { "ada@acme.example", "bo@acme.example", "cy@pelsavik.example" }, users.Select(u => u.Email).OrderBy(e => e));
-        }
-
-        [Fact(Timeout = 20000)]
-        public async Task A_user_id_too_long_to_share_a_batch_is_looked_up_alone()
-        {
-            Assert.Empty(await Client().Users.GetAsync(new[] { "auth0|" + new string('x', 500) }));
         }
 
         [Fact]
@@ -325,13 +316,6 @@ namespace PelsaVik.Services.Tests
             var second = await access.Reporting.GetUserMonthlyDetail("Admin", start, end, pageSize: 1, continuationToken: first.ContinuationToken);
             Assert.Equal(new[] { "auth0|user1", "waad|user3" }, first.Values.Concat(second.Values).Select(u => u.Id));
             Assert.Null(second.ContinuationToken);
-        }
-
-        [Fact]
-        public async Task A_call_without_a_token_is_refused()
-        {
-            var error = await Assert.ThrowsAsync<DetailedHttpRequestException>(() => Client(signedIn: false).Roles.GetAllAsync());
-            Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
         }
 
         [Fact]

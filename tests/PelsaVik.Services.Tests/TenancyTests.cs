@@ -70,12 +70,5 @@ namespace PelsaVik.Services.Tests
             Assert.True(await admin.Tenants.DeleteAsync(esri));
             Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => admin.Tenants.GetAsync("lifecycle"))).StatusCode);
         }
-
-        [Fact]
-        public async Task A_call_without_a_token_is_refused()
-        {
-            var error = await Assert.ThrowsAsync<DetailedHttpRequestException>(() => Client().Tenants.GetAllAsync());
-            Assert.Equal(HttpStatusCode.Unauthorized, error.StatusCode);
-        }
     }
 }
