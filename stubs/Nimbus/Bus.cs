@@ -125,17 +125,18 @@ namespace Nimbus
 
         private async Task DeliverAsync<TBusEvent>(BrokeredMessage message, Type handlerType) where TBusEvent : IBusEvent
         {
-            var body = message.Properties.TryGetValue(MessagePropertyKeys.LargeBodyBlobIdentifier, out var blobId)
-                ? Encoding.UTF8.GetString(await _configuration.LargeMessageStorage.Store.Retrieve((string)blobId).ConfigureAwait(false))
-                : message.Body;
-            var busEvent = JsonConvert.DeserializeObject<TBusEvent>(body);
-            _configuration.Logger.Debug("Delivering {0} {1} (delivery {2})", typeof(TBusEvent).Name, message.MessageId, message.DeliveryCount);
-
             using (var scope = CreateScope())
             {
                 var interceptors = Resolve<InboundInterceptor>(scope, _configuration.InboundInterceptorTypes).ToList();
+                // A body that cannot be read or deserialized fails like a handler: the interceptors see a null event.
+                var busEvent = default(TBusEvent);
                 try
                 {
+                    var body = message.Properties.TryGetValue(MessagePropertyKeys.LargeBodyBlobIdentifier, out var blobId)
+                        ? Encoding.UTF8.GetString(await _configuration.LargeMessageStorage.Store.Retrieve((string)blobId).ConfigureAwait(false))
+                        : message.Body;
+                    busEvent = JsonConvert.DeserializeObject<TBusEvent>(body);
+                    _configuration.Logger.Debug("Delivering {0} {1} (delivery {2})", typeof(TBusEvent).Name, message.MessageId, message.DeliveryCount);
                     foreach (var interceptor in interceptors)
                     {
                         await interceptor.OnEventHandlerExecuting(busEvent, message).ConfigureAwait(false);

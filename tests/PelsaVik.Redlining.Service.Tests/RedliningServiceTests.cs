@@ -5,6 +5,7 @@ using System.Net;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
+using System.Text;
 using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using PelsaVik.Redlining.Contracts.Parameters;
@@ -232,7 +233,7 @@ namespace PelsaVik.Redlining.Service.Tests
         });
 
         [Fact]
-        public Task A_failing_handler_is_retried_then_dead_lettered() => RunningAsync(async () =>
+        public Task A_failing_handler_or_an_unreadable_message_is_retried_then_dead_lettered_with_its_exception() => RunningAsync(async () =>
         {
             var client = Redlining();
             var redline = await client.Redlines.CreateAsync(new CreateRedlineParameters
@@ -240,14 +241,19 @@ namespace PelsaVik.Redlining.Service.Tests
                 RedlineTypeId = Guid.NewGuid(), FeatureServiceUri = _stub.Url("arcgis/rest/services/Missing/FeatureServer")
             });
             var field = await CompleteFieldAssignmentAsync(client, redline.Id);
+            var unreadable = "not JSON " + Guid.NewGuid();
+            await Http.PostAsync($"{_stub.BaseUrl}/bus/{Subscription.Split('/')[0]}/messages", new StringContent(new JObject { ["body"] = unreadable }.ToString(), Encoding.UTF8, "application/json"));
 
-            var deadLetter = await EventuallyAsync(
+            Task<JToken> DeadLetterAsync(string bodyPart) => EventuallyAsync(
                 async () => JObject.Parse(await Http.GetStringAsync($"{_stub.BaseUrl}/bus/{Subscription}/deadletters"))["values"]
-                    .FirstOrDefault(m => (string)JObject.Parse((string)m["body"])["AssignmentId"] == field.Id.ToString()),
+                    .FirstOrDefault(m => ((string)m["body"]).Contains(bodyPart)),
                 found => found != null);
+            var failed = await DeadLetterAsync(field.Id.ToString());
+            var unread = await DeadLetterAsync(unreadable);
 
-            Assert.Equal(5, (int)deadLetter["deliveryCount"]);
-            Assert.False(string.IsNullOrEmpty((string)deadLetter["properties"]["ExceptionType"]));
+            Assert.Equal((5, 5), ((int)failed["deliveryCount"], (int)unread["deliveryCount"]));
+            Assert.False(string.IsNullOrEmpty((string)failed["properties"]["ExceptionType"]));
+            Assert.Equal(typeof(Newtonsoft.Json.JsonReaderException).FullName, (string)unread["properties"]["ExceptionType"]);
             Assert.Empty((await client.Assignments.GetAllAsync($"associatedRedline eq '{redline.Id}' AND assignmentType eq 'EnterpriseAssignment'")).Values);
         });
     }
