@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using MELSALIO.ArcGIS.Driver;
 using Newtonsoft.Json.Linq;
 using PelsaVik.Redlining.Contracts.Parameters;
 using PelsaVik.Redlining.Contracts.Resources;
@@ -15,8 +16,9 @@ namespace PelsaVik.Examples
     public static partial class Program
     {
         /// <summary>
-        /// Redlining: a redline type, a redline with a transaction of edits and a field assignment on it,
-        /// which is assigned, started and completed; then the completed assignments of the redline are listed.
+        /// Redlining: a redline type, a redline on the stub's feature service with two transactions of edits and a field
+        /// assignment on it, which is assigned, started and completed; then the completed assignments of the redline are
+        /// listed, and what the redlining service wrote for it is read back.
         /// </summary>
         private static async Task RunRedliningAsync(TenantInfoResource tenant)
         {
@@ -29,17 +31,25 @@ namespace PelsaVik.Examples
             {
                 DisplayName = "Pole changes", DefaultSettings = new RedlineTypeServiceSettings { RedlineServiceUri = featureService }
             });
-            var redline = await redlining.Redlines.CreateAsync(new CreateRedlineParameters { RedlineTypeId = type.Id });
-            var transaction = await redlining.Redlines.CreateTransactionAsync(redline.Id, new CreateRedlineTransactionParameters
+            var redline = await redlining.Redlines.CreateAsync(new CreateRedlineParameters { RedlineTypeId = type.Id, FeatureServiceUri = featureService });
+            Guid pole = Guid.NewGuid(), dropped = Guid.NewGuid();
+            foreach (var edits in new[]
             {
-                FeatureServiceUri = featureService,
-                Edits = new FeatureEditResource[]
+                new FeatureEditResource[]
                 {
-                    new FeatureEditResource.Insert { Id = Guid.NewGuid(), LayerId = 0, Geometry = JToken.Parse("{\"x\":10.75,\"y\":59.91}"), Attributes = { ["NAME"] = "New pole" } },
-                    new FeatureEditResource.Delete { Id = Guid.NewGuid(), LayerId = 0 }
+                    new FeatureEditResource.Insert { Id = pole, LayerId = 0, Geometry = JToken.Parse("{\"x\":1100.0,\"y\":2100.0}"), Attributes = { ["Comment"] = "New pole", ["Status"] = 1 } },
+                    new FeatureEditResource.Insert { Id = dropped, LayerId = 0, Geometry = JToken.Parse("{\"x\":1150.0,\"y\":2150.0}"), Attributes = { ["Comment"] = "Dropped" } }
+                },
+                new FeatureEditResource[]
+                {
+                    new FeatureEditResource.Update { Id = pole, LayerId = 0, Attributes = { ["Status"] = 2 } },
+                    new FeatureEditResource.Delete { Id = dropped, LayerId = 0 }
                 }
-            });
-            Console.WriteLine($"Redline {redline.Id} ({type.DisplayName}): transaction {transaction.Id} with {transaction.Edits.Count} edits");
+            })
+            {
+                var transaction = await redlining.Redlines.CreateTransactionAsync(redline.Id, new CreateRedlineTransactionParameters { FeatureServiceUri = featureService, Edits = edits });
+                Console.WriteLine($"Redline {redline.Id} ({type.DisplayName}): transaction {transaction.Id} with {transaction.Edits.Count} edits");
+            }
 
             var assignment = await redlining.Assignments.CreateAsync(new CreateAssignmentParameters
             {
@@ -52,6 +62,22 @@ namespace PelsaVik.Examples
 
             var page = await redlining.Assignments.GetAllAsync($"associatedRedline eq '{redline.Id}' AND status eq 'Completed'", "createdOn desc");
             Console.WriteLine("Completed on this redline: " + string.Join(", ", page.Values.Select(a => a.Title)));
+
+            // The redlining service (020), where it runs, writes the redline's net edits to the feature service and opens an enterprise assignment.
+            AssignmentResource enterprise = null;
+            for (var attempt = 0; attempt < 20 && enterprise == null; attempt++)
+            {
+                await Task.Delay(500);
+                enterprise = (await redlining.Assignments.GetAllAsync($"associatedRedline eq '{redline.Id}' AND assignmentType eq 'EnterpriseAssignment'")).Values.FirstOrDefault();
+            }
+            if (enterprise == null)
+            {
+                Console.WriteLine("No enterprise assignment after 10 s: is the redlining service running?");
+                return;
+            }
+            var written = await new ArcGisClient().MapService.QueryLayerAsync(featureService, 0, req => { req.Where($"RedlineId='{redline.Id.ToString("B").ToUpperInvariant()}'"); req.AllOutFields(); });
+            Console.WriteLine($"Enterprise assignment {enterprise.Title}; the redline in layer 0: " +
+                string.Join("; ", written.Features.Select(f => $"{f.Attributes["OBJECTID"]} {f.Attributes["GlobalID"]} {f.Attributes["Comment"]}, status {f.Attributes["Status"]}")));
         }
     }
 }
