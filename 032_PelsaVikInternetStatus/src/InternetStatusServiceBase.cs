@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Net.Sockets;
 using System.Threading;
 using Common.Logging;
@@ -8,12 +9,13 @@ namespace PelsaVik.InternetStatus
 {
     /// <summary>
     /// Checks reachability at once on Startup and then every CheckInterval, by opening a TCP
-    /// connection to the host and port of ProbeUri; the connection must be made within
+    /// connection to the host and port of ProbeUri (the host's appSettings
+    /// "InternetStatus.ProbeUrl", else a public test page); the connection must be made within
     /// ProbeTimeout.
     /// </summary>
     public abstract class InternetStatusServiceBase : IInternetStatusService
     {
-        private static readonly Uri DefaultProbeUri = new Uri("http://www.msftconnecttest.com/");
+        private const string DefaultProbeUrl = "http://www.msftconnecttest.com/";
 
         private readonly object _sync = new object();
         private Timer _timer;
@@ -29,7 +31,7 @@ namespace PelsaVik.InternetStatus
 
         protected ILog Log { get; }
 
-        protected virtual Uri ProbeUri => DefaultProbeUri;
+        protected virtual Uri ProbeUri => new Uri(ConfigurationManager.AppSettings["InternetStatus.ProbeUrl"] ?? DefaultProbeUrl);
 
         protected virtual TimeSpan CheckInterval => TimeSpan.FromSeconds(30);
 

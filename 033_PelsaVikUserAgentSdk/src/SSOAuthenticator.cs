@@ -1,15 +1,18 @@
 using System;
+using System.Configuration;
 using System.Linq;
 using System.Threading.Tasks;
+using Akavache;
 using PelsaVik.Client.Auth;
 using PelsaVik.Client.Auth.Contracts;
+using PelsaVik.Client.Auth.Desktop;
 
 namespace PelsaVik.UserAgent.Sdk
 {
     /// <summary>
     /// What an application asks of the sign-in agent: its Auth0 app, the services to get tokens for
-    /// and the roles of which the user must hold one; and the agent's own parts, its kept settings
-    /// (organization, tenancy address, last connection, user) and its sign-in page.
+    /// and the roles of which the user must hold one; and, in place of the agent's own, the kept
+    /// settings (organization, tenancy address, last connection, user) and the sign-in page.
     /// </summary>
     public class SSOAuthenticatorConfiguration
     {
@@ -26,7 +29,9 @@ namespace PelsaVik.UserAgent.Sdk
 
     /// <summary>
     /// Client of the local sign-in agent: one sign-in shared through the agent, made with the
-    /// client sign-in classes (AuthManager) and reported as LoginStates.
+    /// client sign-in classes (AuthManager) and reported as LoginStates. A caller that gives no
+    /// settings or sign-in page gets the agent's own: its settings kept in the blob caches (set
+    /// BlobCache.ApplicationName first), and AgentSignInPage.
     /// </summary>
     public class SSOAuthenticator
     {
@@ -36,16 +41,32 @@ namespace PelsaVik.UserAgent.Sdk
         public SSOAuthenticator(Action<SSOAuthenticatorConfiguration> configure)
         {
             configure?.Invoke(_configuration);
+            _configuration.Settings = _configuration.Settings ?? new AuthenticationSettingsStorage(BlobCache.Secure, BlobCache.UserAccount);
+            _configuration.SignInHost = _configuration.SignInHost ?? AgentSignInPage;
         }
+
+        /// <summary>
+        /// The agent's own sign-in page.
+        /// </summary>
+        public static IAuth0ClientFactory AgentSignInPage { get; set; } = new WpfAuth0ClientFactory();
 
         public event Action<LoginStates> LoginStatusChanged;
 
         public User LoggedInUser() => _manager?.User;
 
         /// <summary>
-        /// The agent is there when its settings and its sign-in page are.
+        /// The agent is there when it knows an organization to sign in to.
         /// </summary>
-        public bool UserAgentInstalled() => _configuration.Settings != null && _configuration.SignInHost != null;
+        public bool UserAgentInstalled() => !string.IsNullOrEmpty(Task.Run(OrganizationNameAsync).GetAwaiter().GetResult());
+
+        /// <summary>
+        /// The organization the agent keeps, else the host's appSettings "OrganizationName".
+        /// </summary>
+        private async Task<string> OrganizationNameAsync()
+        {
+            var kept = await _configuration.Settings.GetOrganizationNameAsync();
+            return string.IsNullOrEmpty(kept) ? ConfigurationManager.AppSettings["OrganizationName"] : kept;
+        }
 
         /// <summary>
         /// The agent's installer is not served, so installing fails once the progress is closed.
@@ -69,7 +90,7 @@ namespace PelsaVik.UserAgent.Sdk
             var manager = Manager();
             if (manager.App == null)
             {
-                await manager.Initialize(await _configuration.Settings.GetOrganizationNameAsync());
+                await manager.Initialize(await OrganizationNameAsync());
             }
             var providers = (await manager.GetConnectionsAsync()).ToList();
             var lastConnection = await _configuration.Settings.GetLastConnectionAsync();

@@ -38,11 +38,15 @@ namespace ServiceStubs
                         ["sub"] = user["userId"],
                         ["name"] = user["name"],
                         ["email"] = user["email"],
+                        ["picture"] = state.BaseUrl + "/auth/picture.png",
                         [TenantClaim] = caller[TenantClaim],
                         ["http://schemas.miner.com/claims/TenantIDs"] = new JArray(user["tenantId"]),
                         ["http://schemas.microsoft.com/ws/2008/06/identity/claims/role"] = user["roles"]
                     });
             });
+
+            // The profile picture userinfo points at: a blank image, as no art is rebuilt.
+            app.MapGet("/auth/picture.png", () => Results.File(BlankPng(64, 64), "image/png"));
 
             // The literal "self" segment wins over the Access area's users/{id} route.
             app.MapGet("/access/api/v1/users/self", (HttpContext context) =>

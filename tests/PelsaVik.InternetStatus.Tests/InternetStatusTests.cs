@@ -1,4 +1,5 @@
 using System;
+using System.Configuration;
 using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
@@ -11,21 +12,22 @@ namespace PelsaVik.InternetStatus.Tests
 {
     public class InternetStatusTests
     {
-        private class LoopbackStatusService : InternetStatusServiceBase
+        private class StatusService : InternetStatusServiceBase
         {
-            private readonly int _port;
-
-            public LoopbackStatusService(int port) : base(null)
+            public StatusService() : base(null)
             {
-                _port = port;
             }
-
-            protected override Uri ProbeUri => new Uri($"http://127.0.0.1:{_port}/");
         }
 
+        /// <summary>The first check of a service whose host's appSettings point its probe at the port.</summary>
         private static ConnectivityStatus FirstCheck(int port)
         {
-            var service = new LoopbackStatusService(port);
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            config.AppSettings.Settings.Remove("InternetStatus.ProbeUrl");
+            config.AppSettings.Settings.Add("InternetStatus.ProbeUrl", $"http://127.0.0.1:{port}/");
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+            var service = new StatusService();
             service.Startup();
             try
             {

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Concurrent;
+using System.Configuration;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
-using ESRI.ArcGIS.esriSystem;
+using ESRI.ArcGIS.Framework;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Client.Auth.Tests;
 using PelsaVik.Redlining.ArcGisDesktop;
@@ -20,8 +23,10 @@ using UserEventArgs = PelsaVik.Redlining.ArcGisDesktop.Authentication.UserEventA
 namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 {
     /// <summary>
-    /// The add-in's parts as RedliningExtension.Startup joins them (its sign-in handlers included),
-    /// short of its WPF application; the sign-in agent signs in the stub's seeded user.
+    /// The add-in's parts as RedliningExtension.Startup joins them, with the extension's own sign-in handlers,
+    /// on the host's appSettings and UI thread (made in the test method itself, before its first await, so that
+    /// the test runs on it); Startup itself cannot run here, as it also creates the WPF application. The sign-in
+    /// agent keeps its own settings; only its sign-in page is the test's.
     /// </summary>
     internal sealed class AddIn
     {
@@ -35,25 +40,27 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
                 UriParser.Register(new GenericUriParser(GenericUriParserOptions.GenericAuthority), "pack", -1);
             }
             Akavache.BlobCache.ApplicationName = "PelsaVik.Redlining.ArcGisDesktop.Tests";
+            SSOAuthenticator.AgentSignInPage = new PasswordSignInHost();
         }
 
-        public AddIn(StubServer stub)
+        public AddIn(StubServer stub, string organization = "acme")
         {
+            Configure(stub, organization);
+            SynchronizationContext.SetSynchronizationContext(Host);
             var authenticator = new SSOAuthenticator(x =>
             {
-                x.AppName = "SolutionCenter";
-                x.ServicesToLoginTo = new[] { "Access", "Redlining" };
+                x.AppName = "ArcFM Mobile (OIDC)";
+                x.ServicesToLoginTo = new[] { "Access", "TaskServices", "Redlining" };
                 x.MinimumAllowedRoles = new[] { "Admin", "Coordinator", "Analyst" };
-                x.Settings = new MemorySettingsStorage { OrganizationName = "acme", TenancyServiceUri = stub.BaseUrl + "/tenancy/" };
-                x.SignInHost = new PasswordSignInHost();
             });
-            Auth = new AuthManagerAdapter(IntPtr.Zero, authenticator, null, new ArcObjectsStatusBar(new StatusBarClass()));
+            Auth = new AuthManagerAdapter(IntPtr.Zero, authenticator, null, new ArcObjectsStatusBar(new ApplicationClass().StatusBar));
             Redlines = new RedlineManager(new ServiceFactory());
             var extension = new RedliningExtension();
             typeof(RedliningExtension).GetField("_redlineManager", Private).SetValue(extension, Redlines);
-            Auth.LoggedIn += Handler(extension, "AuthManagerOnLoggedIn");
-            Auth.LoggedOut += Handler(extension, "AuthManagerOnLoggedOut");
+            Hook(extension, "AuthManagerOnLoggedIn", "AuthManagerOnLoggedOut");
         }
+
+        public HostContext Host { get; } = new HostContext();
 
         public AuthManagerAdapter Auth { get; }
 
@@ -71,37 +78,89 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         }
 
         /// <summary>
-        /// The pane's view model with what its WPF-bound constructor and LoggedIn handler set (its
-        /// list, the user and the redlining client).
+        /// The pane's view model as RedlinePane takes it from the container, short of the WPF collection
+        /// view its importing constructor builds: its list, redline manager and sign-in handlers.
         /// </summary>
-        public ShowRedlinesViewModel Pane()
+        private ShowRedlinesViewModel Pane()
         {
             var pane = new ShowRedlinesViewModel();
             typeof(ShowRedlinesViewModel).GetField("<Items>k__BackingField", Private).SetValue(pane, new BindableCollection<RedlinesViewModel>());
-            typeof(ShowRedlinesViewModel).GetField("_loggedInUser", Private).SetValue(pane, User);
-            typeof(ShowRedlinesViewModel).GetField("_redliningServiceClient", Private).SetValue(pane, Client);
+            typeof(ShowRedlinesViewModel).GetField("_redlineManager", Private).SetValue(pane, Redlines);
+            Hook(pane, "authManager_LoggedIn", "authManager_LoggedOut");
             return pane;
         }
 
         /// <summary>
-        /// A card as the pane lists it: made, filled from its assignment and added.
+        /// The pane, listing on sign-in; its LoggedIn handler ends at the WPF dispatcher (see RedlinePaneTests).
         /// </summary>
-        public async Task<RedlinesViewModel> Card(ShowRedlinesViewModel pane, AssignmentResource assignment)
+        public async Task<ShowRedlinesViewModel> SignedInPane()
         {
-            var card = new RedlinesViewModel(assignment, User, pane, Client, null, null);
-            await card.UpdateFromResource(assignment);
-            pane.Items.Add(card);
-            return card;
+            var pane = Pane();
+            await Auth.EnsureLoggedIn();
+            Xunit.Assert.IsType<System.IO.FileNotFoundException>(Host.Thrown());
+            return pane;
         }
 
-        public Task<AssignmentResource> Create(string type = AssignmentType.EnterpriseAssignment) =>
-            Client.Assignments.CreateAsync(new CreateAssignmentParameters { Title = "Check the redline", AssignmentType = type, AssociatedRedline = Guid.NewGuid() });
+        public Task<AssignmentResource> Create(string type = AssignmentType.EnterpriseAssignment, AssignmentResource parent = null) =>
+            Client.Assignments.CreateAsync(new CreateAssignmentParameters
+            {
+                Title = "Check the redline", AssignmentType = type, AssociatedRedline = Guid.NewGuid(),
+                Parent = parent == null ? null : new ParentAssignmentResource { HRef = parent.HRef }
+            });
 
-        public static T Call<T>(object target, string method) => (T)target.GetType().GetMethod(method, Private).Invoke(target, null);
+        /// <summary>Writes the host's appSettings the add-in reads, as the ArcMap example's App.config on the stub's port.</summary>
+        private static void Configure(StubServer stub, string organization)
+        {
+            var config = ConfigurationManager.OpenExeConfiguration(ConfigurationUserLevel.None);
+            var settings = config.AppSettings.Settings;
+            settings.Clear();
+            settings.Add("TenancyServiceUrl", stub.BaseUrl + "/tenancy/");
+            if (organization != null)
+            {
+                settings.Add("OrganizationName", organization);
+            }
+            config.Save(ConfigurationSaveMode.Modified);
+            ConfigurationManager.RefreshSection("appSettings");
+        }
 
-        public static void Set(object target, string field, object value) => target.GetType().GetField(field, Private).SetValue(target, value);
+        private void Hook(object target, string loggedIn, string loggedOut)
+        {
+            EventHandler<UserEventArgs> Handler(string method) => (EventHandler<UserEventArgs>)Delegate.CreateDelegate(
+                typeof(EventHandler<UserEventArgs>), target, target.GetType().GetMethod(method, Private));
+            Auth.LoggedIn += Handler(loggedIn);
+            Auth.LoggedOut += Handler(loggedOut);
+        }
+    }
 
-        private static EventHandler<UserEventArgs> Handler(RedliningExtension extension, string method) =>
-            (EventHandler<UserEventArgs>)Delegate.CreateDelegate(typeof(EventHandler<UserEventArgs>), extension, typeof(RedliningExtension).GetMethod(method, Private));
+    /// <summary>
+    /// The host's UI thread as the add-in's async void handlers need it: it runs what they post and keeps
+    /// what they throw, as ArcMap reports it.
+    /// </summary>
+    internal sealed class HostContext : SynchronizationContext
+    {
+        private readonly BlockingCollection<Exception> _thrown = new BlockingCollection<Exception>();
+
+        public override void Post(SendOrPostCallback d, object state) => ThreadPool.QueueUserWorkItem(_ => Send(d, state));
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            var outer = Current;
+            SetSynchronizationContext(this);
+            try
+            {
+                d(state);
+            }
+            catch (Exception e)
+            {
+                _thrown.Add(e);
+            }
+            finally
+            {
+                SetSynchronizationContext(outer);
+            }
+        }
+
+        /// <summary>What a handler threw next, waiting up to ten seconds.</summary>
+        public Exception Thrown() => _thrown.TryTake(out var e, TimeSpan.FromSeconds(10)) ? e : null;
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using PelsaVik.Redlining.ArcGisDesktop.ViewModels;
@@ -10,6 +11,10 @@ using Xunit;
 
 namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 {
+    /// <summary>
+    /// The pane lists on sign-in, on a filter change and on a refresh; each ends, once the list is made, by
+    /// refreshing its WPF collection view on the WPF dispatcher, which cannot load here (FileNotFoundException).
+    /// </summary>
     [Collection(StubServerCollection.Name)]
     public class RedlinePaneTests
     {
@@ -20,80 +25,90 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             _stub = stub;
         }
 
-        [Fact]
-        public async Task The_list_asks_for_my_or_available_enterprise_work_in_a_date_window_and_pages_on_with_the_continuation_token()
+        private static async Task<RedlinesViewModel> Listed(ShowRedlinesViewModel pane, AssignmentResource assignment)
         {
-            var addIn = await AddIn.SignedIn(_stub);
+            await Assert.ThrowsAsync<FileNotFoundException>(pane.RefreshRedlines);
+            return pane.Items.Single(card => card.Assignment.Id == assignment.Id);
+        }
+
+        [Fact]
+        public async Task Signing_in_lists_open_enterprise_work_the_filters_narrow_it_a_refresh_adds_newer_work_once_and_it_pages_on()
+        {
+            var earlier = await (await AddIn.SignedIn(_stub)).Create();
+            var addIn = new AddIn(_stub);
+            var pane = await addIn.SignedInPane();
+            List<Guid> Ids() => pane.Items.Select(card => card.Assignment.Id).ToList();
+            Assert.Contains(earlier.Id, Ids());
             var client = addIn.Client;
             var field = await addIn.Create(AssignmentType.FieldAssignment);
             var available = await addIn.Create();
             var mine = await client.Assignments.AssignAsync(await addIn.Create(), addIn.User.UserId);
             var others = await client.Assignments.AssignAsync(await addIn.Create(), "auth0|user2");
-            var pane = addIn.Pane();
 
-            async Task<List<Guid>> Listed(bool myWork, bool availableWork)
+            List<Guid> Filtered(bool myWork, bool availableWork)
             {
                 pane.FilterMyWork = myWork;
                 pane.FilterAvailableWork = availableWork;
-                pane.ContinuationToken = null;
-                return (await pane.GetAssignments(client, AddIn.Call<string>(pane, "CreateQueryFilter"))).Select(a => a.Id).ToList();
+                pane.FilterClicked();
+                Assert.IsType<FileNotFoundException>(addIn.Host.Thrown());
+                return Ids();
             }
 
-            var mineListed = await Listed(true, false);
+            var mineListed = Filtered(true, false);
             Assert.Contains(mine.Id, mineListed);
             Assert.DoesNotContain(available.Id, mineListed);
-            var availableListed = await Listed(false, true);
+            var availableListed = Filtered(false, true);
             Assert.Contains(available.Id, availableListed);
             Assert.DoesNotContain(mine.Id, availableListed);
             Assert.DoesNotContain(field.Id, availableListed);
-            var both = await Listed(true, true);
+            var both = Filtered(true, true);
             Assert.Contains(mine.Id, both);
             Assert.Contains(available.Id, both);
             Assert.DoesNotContain(others.Id, both);
 
-            // Newer than the newest listed and up to it: each once.
-            AddIn.Set(pane, "MaxDate", (DateTimeOffset?)mine.CreatedOn);
-            var window = await Listed(false, false);
-            Assert.Equal(window.Distinct(), window);
-            Assert.Contains(available.Id, window);
-            Assert.Contains(mine.Id, window);
-            Assert.Contains(others.Id, window);
+            // A refresh adds what is newer than the newest listed and reads the rest again: each once.
+            var newer = await addIn.Create();
+            await Assert.ThrowsAsync<FileNotFoundException>(pane.RefreshRedlines);
+            Assert.Contains(newer.Id, Ids());
+            Assert.Equal(Ids().Distinct(), Ids());
 
+            var more = new List<Guid>();
             for (var i = 0; i < 11; i++)
             {
-                await addIn.Create();
+                more.Add((await addIn.Create()).Id);
             }
-            AddIn.Set(pane, "MaxDate", (DateTimeOffset?)DateTimeOffset.MaxValue);
-            var firstPage = await Listed(false, true);
+            var firstPage = Filtered(false, true);
             Assert.Equal(10, firstPage.Count);
             while (!string.IsNullOrEmpty(pane.ContinuationToken))
             {
                 await pane.FetchNextAssignmentPage();
             }
-            var later = pane.Items.Select(card => card.Assignment.Id).ToList();
-            Assert.NotEmpty(later);
-            Assert.Empty(later.Intersect(firstPage));
-            Assert.Contains(available.Id, firstPage.Concat(later));
+            Assert.Equal(Ids().Distinct(), Ids());
+            Assert.Superset(more.Append(available.Id).ToHashSet(), Ids().ToHashSet());
         }
 
         [Fact]
-        public async Task The_card_assigns_to_me_unassigns_takes_ownership_and_completes_through_the_service()
+        public async Task The_card_shows_the_field_work_and_assigns_to_me_unassigns_takes_ownership_and_completes_through_the_service()
         {
-            var addIn = await AddIn.SignedIn(_stub);
+            var addIn = new AddIn(_stub);
+            var pane = await addIn.SignedInPane();
             var client = addIn.Client;
-            var pane = addIn.Pane();
-            var card = await addIn.Card(pane, await addIn.Create());
+            var fieldWork = await client.Assignments.StartAsync(await client.Assignments.AssignAsync(await addIn.Create(AssignmentType.FieldAssignment), addIn.User.UserId));
+            fieldWork = await client.Assignments.CompleteAsync(fieldWork);
+            var card = await Listed(pane, await addIn.Create(parent: fieldWork));
 
+            Assert.Equal(("ada@acme.example", "Available", true), (card.FieldOwner, card.AssignedTo, card.AssignToMeIsVisible));
             await card.AssignToMe();
             var assigned = await client.Assignments.GetAsync(card.Assignment.Id);
             Assert.Equal((AssignmentStatus.InProgress, addIn.User.UserId), (assigned.Status, assigned.AssignedTo));
-            Assert.Equal(AssignmentStatus.InProgress, card.Assignment.Status);
+            Assert.Equal(("ada@acme.example", true, true), (card.AssignedTo, card.UnassignIsVisible, card.CompleteIsVisible));
 
             await card.Unassign();
             var declined = await client.Assignments.GetAsync(card.Assignment.Id);
             Assert.Equal((AssignmentStatus.Available, (string)null), (declined.Status, declined.AssignedTo));
 
-            var taken = await addIn.Card(pane, await client.Assignments.AssignAsync(await addIn.Create(), "auth0|user2"));
+            var taken = await Listed(pane, await client.Assignments.AssignAsync(await addIn.Create(parent: fieldWork), "auth0|user2"));
+            Assert.Equal(("bo@acme.example", true), (taken.AssignedTo, taken.TakeOwnershipIsVisible));
             taken.TakeOwnership();
             Assert.True(taken.ConfirmationPanelIsVisible);
             await taken.Yes();
@@ -102,22 +117,23 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             taken.Complete();
             await taken.Yes();
             Assert.Equal(AssignmentStatus.Completed, (await client.Assignments.GetAsync(taken.Assignment.Id)).Status);
-            Assert.Equal(new[] { card }, pane.Items);
+            Assert.DoesNotContain(taken, pane.Items);
+            Assert.Contains(card, pane.Items);
         }
 
         [Fact]
         public async Task A_completion_the_service_refuses_keeps_the_card_and_hides_its_progress()
         {
-            var addIn = await AddIn.SignedIn(_stub);
-            var pane = addIn.Pane();
-            var card = await addIn.Card(pane, await addIn.Create());
+            var addIn = new AddIn(_stub);
+            var pane = await addIn.SignedInPane();
+            var card = await Listed(pane, await addIn.Create());
 
             card.Complete();
             await card.Yes();
 
             Assert.Equal(AssignmentStatus.Available, (await addIn.Client.Assignments.GetAsync(card.Assignment.Id)).Status);
             Assert.False(card.ProgressBarIsVisible);
-            Assert.Equal(new[] { card }, pane.Items);
+            Assert.Contains(card, pane.Items);
         }
     }
 }

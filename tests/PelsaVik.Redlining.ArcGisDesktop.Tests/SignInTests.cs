@@ -1,3 +1,5 @@
+using System.Linq;
+using System.Net.Http;
 using System.Threading.Tasks;
 using PelsaVik.Redlining.ArcGisDesktop.Authentication;
 using PelsaVik.Services.Common.SDK.Exceptions;
@@ -9,6 +11,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
     [Collection(StubServerCollection.Name)]
     public class SignInTests
     {
+        private static readonly HttpClient Http = new HttpClient();
         private readonly StubServer _stub;
 
         public SignInTests(StubServer stub)
@@ -17,8 +20,10 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         }
 
         [Fact]
-        public async Task Signing_in_gives_the_redlining_client_its_token_and_signing_out_takes_it_away()
+        public async Task Signing_in_through_the_agent_gives_the_redlining_client_its_token_and_signing_out_takes_it_away()
         {
+            // The agent counts as installed only once it knows an organization (here from the host's appSettings).
+            Assert.False(new AddIn(_stub, organization: null).Auth.UserAgentInstalled);
             var addIn = new AddIn(_stub);
             UserEventArgs loggedIn = null, loggedOut = null;
             addIn.Auth.LoggedIn += (sender, e) => loggedIn = e;
@@ -29,6 +34,10 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             Assert.True(addIn.Auth.IsLoggedIn);
             Assert.Equal("auth0|user1", loggedIn.User.UserId);
             Assert.Same(loggedIn.User, addIn.Auth.LoggedInUser);
+            Assert.Equal(new[] { "https://access.api.example/api/v1/", "https://redlining.api.example/api/v1/", "https://tasks.api.example/api/v1/" },
+                loggedIn.User.TokenCache.Keys.OrderBy(k => k));
+            // The sign-in button shows the profile's picture.
+            Assert.Equal("image/png", (await Http.GetAsync(loggedIn.User.Auth0User.Picture)).Content.Headers.ContentType.MediaType);
             var client = addIn.Client;
             Assert.Equal(_stub.BaseUrl + "/redlining/", client.Client.BaseAddress.ToString());
             await client.Assignments.GetAllAsync();
