@@ -1,6 +1,7 @@
 ' Stands in for the ESRI ArcObjects Carto library (namespace ESRI.ArcGIS.Carto): the map and its view,
 ' layers, layer enumerations, definition queries and the server layer factories. MapClass and
-' FeatureLayerClass are the host's map and layers; nothing is drawn.
+' FeatureLayerClass are the host's map and layers; nothing is drawn. A server layer is a group of the service's
+' layers, which read their fields and features from the service.
 Imports System.Collections.Generic
 Imports System.Linq
 Imports System.Runtime.InteropServices
@@ -76,18 +77,25 @@ Namespace ESRI.ArcGIS.Carto
         End Sub
     End Class
 
-    ''' <summary>The host's map, which is also its data view. The stand-in has no group layers, so every layer is at the top level.</summary>
+    ''' <summary>The host's map, which is also its data view.</summary>
     Public Class MapClass
         Implements IMap, IActiveView
         Private ReadOnly _layers As New List(Of ILayer)
 
+        ''' <summary>Recursive, a group layer is followed by the layers it holds.</summary>
         Public ReadOnly Property Layers(uid As UID, recursive As Boolean) As IEnumLayer Implements IMap.Layers
             Get
-                If uid Is Nothing Then Return New EnumLayer(_layers)
+                Dim all = If(recursive, _layers.SelectMany(AddressOf WithSublayers), _layers)
+                If uid Is Nothing Then Return New EnumLayer(all)
                 Dim iid = New Guid(Convert.ToString(uid.Value))
-                Return New EnumLayer(_layers.Where(Function(layer) layer.GetType().GetInterfaces().Any(Function(i) i.GUID = iid)))
+                Return New EnumLayer(all.Where(Function(layer) layer.GetType().GetInterfaces().Any(Function(i) i.GUID = iid)))
             End Get
         End Property
+
+        Private Shared Function WithSublayers(layer As ILayer) As IEnumerable(Of ILayer)
+            Dim group = TryCast(layer, GroupLayerClass)
+            Return If(group Is Nothing, {layer}, {layer}.Concat(group.Layers.SelectMany(AddressOf WithSublayers)))
+        End Function
 
         Public Sub AddLayer(layer As ILayer) Implements IMap.AddLayer
             _layers.Add(layer)
@@ -103,12 +111,21 @@ Namespace ESRI.ArcGIS.Carto
 
         Public Property Extent As IEnvelope = New EnvelopeClass() Implements IActiveView.Extent
 
-        ''' <summary>Redraws the view; the stand-in draws nothing, so only the count of refreshes is kept.</summary>
+        ''' <summary>Redraws the view; the stand-in draws nothing.</summary>
         Public Sub Refresh() Implements IActiveView.Refresh
-            RefreshCount += 1
+        End Sub
+    End Class
+
+    ''' <summary>A layer holding other layers, as a service's layers are added to the map.</summary>
+    Friend Class GroupLayerClass
+        Implements ILayer, IGroupLayer
+
+        Public Sub New(layers As IEnumerable(Of ILayer))
+            Me.Layers = layers.ToList()
         End Sub
 
-        Public Property RefreshCount As Integer
+        Public ReadOnly Property Layers As List(Of ILayer)
+        Public Property Expanded As Boolean Implements IGroupLayer.Expanded
     End Class
 
     ''' <summary>A layer showing the features of one feature class, filtered by its definition expression.</summary>
@@ -141,7 +158,7 @@ Namespace ESRI.ArcGIS.Carto
         End Property
     End Class
 
-    ''' <summary>Makes the layer of a server object: one feature layer whose workspace path is the server object's URL.</summary>
+    ''' <summary>Makes the layer of a server object: a group of the service's layers, whose workspace path is the server object's URL.</summary>
     Public Class FeatureServerLayerFactoryClass
         Implements ILayerFactory
         Public Function Create(name As IName) As IEnumLayer Implements ILayerFactory.Create
@@ -149,7 +166,7 @@ Namespace ESRI.ArcGIS.Carto
         End Function
     End Class
 
-    ''' <summary>Makes the layer of a server object: one feature layer whose workspace path is the server object's URL.</summary>
+    ''' <summary>Makes the layer of a server object: a group of the service's layers, whose workspace path is the server object's URL.</summary>
     Public Class MapServerLayerFactoryClass
         Implements ILayerFactory
         Public Function Create(name As IName) As IEnumLayer Implements ILayerFactory.Create
@@ -159,8 +176,10 @@ Namespace ESRI.ArcGIS.Carto
 
     Friend Module ServerLayers
         Function Create(name As IName) As IEnumLayer
-            Dim serverObjectName = DirectCast(name, GISClient.IAGSServerObjectName)
-            Return New EnumLayer({New FeatureLayerClass(New MemoryFeatureClass(serverObjectName.URL))})
+            Dim url = DirectCast(name, GISClient.IAGSServerObjectName).URL
+            Dim layers = GISClient.ArcGisRest.Read(url)("layers").Select(
+                Function(layer) DirectCast(New FeatureLayerClass(New ServiceFeatureClass(url, layer.Value(Of Integer)("id"))), ILayer))
+            Return New EnumLayer({New GroupLayerClass(layers)})
         End Function
     End Module
 

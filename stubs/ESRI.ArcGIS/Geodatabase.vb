@@ -1,11 +1,12 @@
 ' Stands in for the ESRI ArcObjects Geodatabase library (namespace ESRI.ArcGIS.Geodatabase): feature classes,
-' query filters, cursors, fields, datasets and workspaces. MemoryFeatureClass is the host's data: features
-' held in memory, searched with a where clause of "Field = 'value'" terms joined by AND.
+' query filters, cursors, fields, datasets and workspaces. A service layer's feature class reads its features
+' from the ArcGIS Server service, which applies the where clause.
 Imports System.Collections.Generic
 Imports System.Linq
 Imports System.Runtime.InteropServices
-Imports System.Text.RegularExpressions
 Imports ESRI.ArcGIS.Geometry
+Imports ESRI.ArcGIS.GISClient
+Imports Newtonsoft.Json.Linq
 
 Namespace ESRI.ArcGIS.Geodatabase
 
@@ -74,12 +75,10 @@ Namespace ESRI.ArcGIS.Geodatabase
 
     Friend Class Feature
         Implements IFeature
-        Public Sub New(extent As IEnvelope, values As Object())
+        Public Sub New(extent As IEnvelope)
             Me.Extent = extent
-            Me.Values = values
         End Sub
         Public ReadOnly Property Extent As IEnvelope Implements IFeature.Extent
-        Public ReadOnly Property Values As Object()
     End Class
 
     Friend Class FeatureCursor
@@ -93,24 +92,22 @@ Namespace ESRI.ArcGIS.Geodatabase
         End Function
     End Class
 
-    ''' <summary>A feature class of the host's map: its workspace path (for a feature service, the service URL), field names and features.</summary>
-    Public Class MemoryFeatureClass
+    ''' <summary>
+    ''' A layer of a feature (or map) service: its fields are read from the layer's description, its features
+    ''' queried from the service on each search with the filter's where clause (1=1 when empty), page by page.
+    ''' </summary>
+    Friend Class ServiceFeatureClass
         Implements IFeatureClass, ITableFields, IDataset
-        Private Shared ReadOnly Term As New Regex("\A\s*(?<field>\w+)\s*=\s*'(?<value>[^']*)'\s*\z")
+        Private ReadOnly _layerUrl As String
         Private ReadOnly _fields As List(Of String)
-        Private ReadOnly _features As New List(Of Feature)
 
-        Public Sub New(workspacePathName As String, ParamArray fieldNames As String())
-            Workspace = New Workspace(workspacePathName)
-            _fields = fieldNames.ToList()
+        Public Sub New(serviceUrl As String, layerId As Integer)
+            Workspace = New Workspace(serviceUrl)
+            _layerUrl = serviceUrl & "/" & layerId
+            _fields = ArcGisRest.Read(_layerUrl)("fields").Select(Function(field) field.Value(Of String)("name")).ToList()
         End Sub
 
         Public ReadOnly Property Workspace As IWorkspace Implements IDataset.Workspace
-
-        ''' <summary>Adds a feature with the given extent and one value per field, in field order.</summary>
-        Public Sub AddFeature(extent As IEnvelope, ParamArray values As Object())
-            _features.Add(New Feature(extent, values))
-        End Sub
 
         Public ReadOnly Property FieldCount As Integer Implements ITableFields.FieldCount
             Get
@@ -124,21 +121,29 @@ Namespace ESRI.ArcGIS.Geodatabase
             End Get
         End Property
 
-        ''' <summary>An empty where clause matches every feature; a clause of another form throws a COMException.</summary>
         Public Function Search(filter As IQueryFilter, recycling As Boolean) As IFeatureCursor Implements IFeatureClass.Search
-            Dim where = If(filter?.WhereClause, String.Empty)
-            Dim tests As New List(Of Func(Of Feature, Boolean))
-            If where.Trim().Length > 0 Then
-                For Each part In Regex.Split(where, "\s+AND\s+", RegexOptions.IgnoreCase)
-                    Dim match = Term.Match(part)
-                    If Not match.Success Then Throw New COMException("Invalid where clause: " & where)
-                    Dim index = _fields.FindIndex(Function(name) String.Equals(name, match.Groups("field").Value, StringComparison.OrdinalIgnoreCase))
-                    If index < 0 Then Throw New COMException("Field not found: " & match.Groups("field").Value)
-                    Dim value = match.Groups("value").Value
-                    tests.Add(Function(feature) String.Equals(Convert.ToString(feature.Values(index)), value, StringComparison.Ordinal))
-                Next
-            End If
-            Return New FeatureCursor(_features.Where(Function(feature) tests.All(Function(test) test(feature))).Cast(Of IFeature)().ToList())
+            Dim where = If(String.IsNullOrWhiteSpace(filter?.WhereClause), "1=1", filter.WhereClause)
+            Dim features As New List(Of IFeature)
+            Dim page As JObject
+            Do
+                page = ArcGisRest.Read(_layerUrl & "/query", "where=" & Uri.EscapeDataString(where) & "&resultOffset=" & features.Count & "&")
+                features.AddRange(page("features").Select(Function(feature) New Feature(Extent(feature.Value(Of JObject)("geometry")))))
+            Loop While page.Value(Of Boolean?)("exceededTransferLimit").GetValueOrDefault()
+            Return New FeatureCursor(features)
+        End Function
+
+        ''' <summary>The envelope of a geometry's points (its x and y, or the coordinates of its paths, rings or points); empty without one.</summary>
+        Private Shared Function Extent(geometry As JObject) As IEnvelope
+            Dim envelope As New EnvelopeClass()
+            If geometry Is Nothing Then Return envelope
+            Dim points As IEnumerable(Of JToken()) = If(geometry("x") IsNot Nothing,
+                {New JToken() {geometry("x"), geometry("y")}},
+                geometry.Descendants().OfType(Of JArray)().Where(Function(a) a.Count >= 2 AndAlso a(0).Type <> JTokenType.Array).Select(Function(a) New JToken() {a(0), a(1)}))
+            For Each point In points
+                Dim x = point(0).ToObject(Of Double)(), y = point(1).ToObject(Of Double)()
+                envelope.Union(New EnvelopeClass() With {.XMin = x, .YMin = y, .XMax = x, .YMax = y})
+            Next
+            Return envelope
         End Function
     End Class
 

@@ -47,12 +47,6 @@ Namespace ESRI.ArcGIS.Geometry
         Public Property YMin As Double = Double.NaN Implements IEnvelope.YMin
         Public Property XMax As Double = Double.NaN Implements IEnvelope.XMax
         Public Property YMax As Double = Double.NaN Implements IEnvelope.YMax
-        Public ReadOnly Property SpatialReference As ISpatialReference
-            Get
-                Return _spatialReference
-            End Get
-        End Property
-        Private _spatialReference As ISpatialReference
 
         Public ReadOnly Property IsEmpty As Boolean Implements IEnvelope.IsEmpty
             Get
@@ -75,7 +69,6 @@ Namespace ESRI.ArcGIS.Geometry
         End Sub
 
         Public Sub Project(newReferenceSystem As ISpatialReference) Implements IEnvelope.Project
-            _spatialReference = newReferenceSystem
         End Sub
 
         Public Sub Union(other As IEnvelope) Implements IEnvelope.Union
@@ -102,9 +95,7 @@ Namespace ESRI.ArcGIS.Geometry
         End Property
 
         Public Function Clone() As IClone Implements IClone.Clone
-            Dim copy = New EnvelopeClass() With {.XMin = XMin, .YMin = YMin, .XMax = XMax, .YMax = YMax}
-            copy._spatialReference = _spatialReference
-            Return copy
+            Return New EnvelopeClass() With {.XMin = XMin, .YMin = YMin, .XMax = XMax, .YMax = YMax}
         End Function
     End Class
 

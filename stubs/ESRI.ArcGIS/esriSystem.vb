@@ -102,7 +102,6 @@ Namespace ESRI.ArcGIS.esriSystem
             _progressBar.MinRange = min
             _progressBar.MaxRange = max
             _progressBar.Position = min
-            _progressBar.Visible = True
         End Sub
 
         Public ReadOnly Property ProgressBar As IStepProgressor Implements IStatusBar.ProgressBar
@@ -117,10 +116,7 @@ Namespace ESRI.ArcGIS.esriSystem
             End Get
         End Property
 
-        Public Property AnimationPlaying As Boolean
-
         Public Sub PlayProgressAnimation(playAnimation As Boolean) Implements IStatusBar.PlayProgressAnimation
-            AnimationPlaying = playAnimation
         End Sub
     End Class
 
@@ -132,7 +128,6 @@ Namespace ESRI.ArcGIS.esriSystem
 
         Public Property MinRange As Integer Implements IStepProgressor.MinRange
         Public Property MaxRange As Integer Implements IStepProgressor.MaxRange
-        Public Property Visible As Boolean
 
         Public Property Position As Integer Implements IStepProgressor.Position
             Get
@@ -145,20 +140,17 @@ Namespace ESRI.ArcGIS.esriSystem
         End Property
 
         Public Sub Hide() Implements IStepProgressor.Hide
-            Visible = False
         End Sub
     End Class
 
+    ''' <summary>Nothing is drawn, so showing and hiding change nothing.</summary>
     Public Class AnimationProgressorClass
         Implements IAnimationProgressor
-        Public Property Visible As Boolean
 
         Public Sub Show() Implements IAnimationProgressor.Show
-            Visible = True
         End Sub
 
         Public Sub Hide() Implements IAnimationProgressor.Hide
-            Visible = False
         End Sub
     End Class
 

@@ -1,5 +1,5 @@
-// Stand-in for an ArcGIS Server site with its portal under /arcgis/: feature, map and image services,
-// server info and health check, portal root, generateToken and community/self, on in-memory data
+// Stand-in for an ArcGIS Server site with its portal under /arcgis/: its services catalog, feature, map and
+// image services, server info and health check, portal root, generateToken and community/self, on in-memory data
 // seeded under "arcgis" in seed.json. Like ArcGIS, it answers failures as HTTP 200 with an
 // {"error":{code,message,details}} body; a secured service asks for a token (499) and refuses an
 // unknown or expired one (498).
@@ -189,6 +189,12 @@ namespace ServiceStubs
             }));
 
             // ---- service and layer information ---------------------------------------------------
+            app.MapGet("/arcgis/rest/services", () => StubState.Json(new JObject
+            {
+                ["currentVersion"] = seed.Value["server"]["currentVersion"],
+                ["folders"] = new JArray(),
+                ["services"] = new JArray(services.Value.Values.Select(s => new JObject { ["name"] = s.Seed["name"], ["type"] = s.Seed["type"] }))
+            }));
             const string ServicePath = "/arcgis/rest/services/{name}/{type:regex(^(FeatureServer|MapServer|ImageServer)$)}";
             app.MapGet(ServicePath, Handle((p, request) =>
             {

@@ -1,14 +1,16 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
-using System.Linq;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading.Tasks;
 using Akavache.Sqlite3;
 using ESRI.ArcGIS.ArcMapUI;
 using ESRI.ArcGIS.Carto;
+using ESRI.ArcGIS.esriSystem;
 using ESRI.ArcGIS.Framework;
-using ESRI.ArcGIS.Geodatabase;
 using ESRI.ArcGIS.Geometry;
+using ESRI.ArcGIS.GISClient;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers;
 using PelsaVik.Redlining.ArcGisDesktop.ViewModels;
@@ -52,31 +54,36 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         }
 
         [Fact]
-        public void Navigation_finds_the_redlines_features_by_its_where_clause_and_unions_their_extents()
+        public async Task Navigation_finds_the_redlines_features_in_the_services_layers_and_unions_their_extents()
         {
-            // ZoomToAsync and PanToAsync pump WinForms messages (not here) around this step.
-            var service = new Uri(_stub.BaseUrl + "/arcgis/rest/services/Redlines/FeatureServer");
+            var service = _stub.Url("arcgis/rest/services/Redlines/FeatureServer");
             var redlineId = Guid.NewGuid();
-            var esriId = redlineId.ToString("B").ToUpperInvariant();
-            var document = (IMxDocument)new ApplicationClass().Document;
-            var map = document.ActiveView.FocusMap;
-            IEnvelope Box(double xMin, double yMin, double xMax, double yMax) => new EnvelopeClass { XMin = xMin, YMin = yMin, XMax = xMax, YMax = yMax };
-            var points = new MemoryFeatureClass(service.ToString(), "RedlineId");
-            points.AddFeature(Box(0, 0, 10, 10), esriId);
-            points.AddFeature(Box(100, 100, 110, 110), Guid.NewGuid().ToString("B").ToUpperInvariant());
-            var lines = new MemoryFeatureClass(service.ToString(), "RedlineId");
-            lines.AddFeature(Box(20, 5, 30, 20), esriId);
-            var elsewhere = new MemoryFeatureClass(_stub.BaseUrl + "/arcgis/rest/services/Other/FeatureServer", "RedlineId");
-            elsewhere.AddFeature(Box(500, 500, 510, 510), esriId);
-            foreach (var featureClass in new[] { points, lines, elsewhere, new MemoryFeatureClass(service.ToString(), "Name") })
+            using (var http = new HttpClient())
             {
-                map.AddLayer(new FeatureLayerClass(featureClass));
+                string Point(Guid id, int x, int y) => $"{{\"attributes\":{{\"RedlineId\":\"{id.ToString("B").ToUpperInvariant()}\"}},\"geometry\":{{\"x\":{x},\"y\":{y}}}}}";
+                var features = $"[{Point(redlineId, 100, 200)},{Point(redlineId, 300, 50)},{Point(Guid.NewGuid(), 5000, 5000)}]";
+                (await http.PostAsync(service + "/0/addFeatures", new FormUrlEncodedContent(new Dictionary<string, string> { ["features"] = features, ["f"] = "json" }))).EnsureSuccessStatusCode();
+            }
+            // ArcObjectsFactory finds the connection factory by its ProgID only where COM registers it (Windows):
+            // here the test adds the service's layers as MapExtensions.AddFeatureServiceLayer does, with the
+            // stand-in's factory. ZoomToAsync and PanToAsync take this step inside the host's progress
+            // animation, which pumps WinForms messages (not here).
+            var map = ((IMxDocument)new ApplicationClass().Document).ActiveView.FocusMap;
+            IPropertySet properties = new PropertySetClass();
+            properties.SetProperty("URL", _stub.BaseUrl + "/arcgis/rest/services");
+            var names = new AGSServerConnectionFactoryClass().Open(properties, 0).ServerObjectNames;
+            for (var name = names.Next(); name != null; name = names.Next())
+            {
+                if (name.Type == "FeatureServer")
+                {
+                    map.AddLayer(new FeatureServerLayerFactoryClass().Create(name).Next());
+                }
             }
 
             var extent = (IEnvelope)typeof(AssignmentNavigator).GetMethod("GetRedlineEnvelope", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { map, service, redlineId });
 
-            Assert.Equal((0d, 0d, 30d, 20d), (extent.XMin, extent.YMin, extent.XMax, extent.YMax));
+            Assert.Equal((100d, 50d, 300d, 200d), (extent.XMin, extent.YMin, extent.XMax, extent.YMax));
         }
     }
 }
