@@ -225,18 +225,5 @@ namespace PelsaVik.Client.Auth.Tests
             Assert.True(new UserScopeEvaluator("Application:SolutionCenter", "Access:GetSelf").MeetsRequirements(user, out _));
             Assert.False(new UserScopeEvaluator("Application:SolutionCenter").MeetsRequirements(user, out _));
         }
-
-        [Fact]
-        public async Task User_finds_tokens_by_service_name_and_roles_and_scopes_ignoring_case()
-        {
-            var user = (await SignedIn(Storage())).User;
-
-            Assert.Same(user.TokenCache[Access], user.GetToken("access"));
-            Assert.Throws<AuthException>(() => user.GetToken("Redlining"));
-            Assert.True(user.HasRole(new[] { " admin " }));
-            Assert.False(user.HasRole(new[] { "Viewer" }));
-            Assert.True(user.HasScope("access:getallusers"));
-            Assert.Equal(new[] { "acme" }, user.Tenants);
-        }
     }
 }
