@@ -57,22 +57,31 @@ Namespace ESRI.ArcGIS.Carto
         Function Create(name As IName) As IEnumLayer
     End Interface
 
-    Friend Class EnumLayer
-        Implements IEnumLayer
-        Private ReadOnly _layers As List(Of ILayer)
+    ''' <summary>The host's enumerations, of layers and of server object names, over a list.</summary>
+    Friend Class Enumeration
+        Implements IEnumLayer, GISClient.IAGSEnumServerObjectName
+        Private ReadOnly _items As List(Of Object)
         Private _index As Integer
 
-        Public Sub New(layers As IEnumerable(Of ILayer))
-            _layers = layers.ToList()
+        Public Sub New(items As IEnumerable(Of Object))
+            _items = items.ToList()
         End Sub
 
-        Public Function [Next]() As ILayer Implements IEnumLayer.Next
-            If _index >= _layers.Count Then Return Nothing
+        Private Function NextItem() As Object
+            If _index >= _items.Count Then Return Nothing
             _index += 1
-            Return _layers(_index - 1)
+            Return _items(_index - 1)
         End Function
 
-        Public Sub Reset() Implements IEnumLayer.Reset
+        Public Function NextLayer() As ILayer Implements IEnumLayer.Next
+            Return DirectCast(NextItem(), ILayer)
+        End Function
+
+        Public Function NextName() As GISClient.IAGSServerObjectName Implements GISClient.IAGSEnumServerObjectName.Next
+            Return DirectCast(NextItem(), GISClient.IAGSServerObjectName)
+        End Function
+
+        Public Sub Reset() Implements IEnumLayer.Reset, GISClient.IAGSEnumServerObjectName.Reset
             _index = 0
         End Sub
     End Class
@@ -86,9 +95,9 @@ Namespace ESRI.ArcGIS.Carto
         Public ReadOnly Property Layers(uid As UID, recursive As Boolean) As IEnumLayer Implements IMap.Layers
             Get
                 Dim all = If(recursive, _layers.SelectMany(AddressOf WithSublayers), _layers)
-                If uid Is Nothing Then Return New EnumLayer(all)
+                If uid Is Nothing Then Return New Enumeration(all)
                 Dim iid = New Guid(Convert.ToString(uid.Value))
-                Return New EnumLayer(all.Where(Function(layer) layer.GetType().GetInterfaces().Any(Function(i) i.GUID = iid)))
+                Return New Enumeration(all.Where(Function(layer) layer.GetType().GetInterfaces().Any(Function(i) i.GUID = iid)))
             End Get
         End Property
 
@@ -179,7 +188,7 @@ Namespace ESRI.ArcGIS.Carto
             Dim url = DirectCast(name, GISClient.IAGSServerObjectName).URL
             Dim layers = GISClient.ArcGisRest.Read(url)("layers").Select(
                 Function(layer) DirectCast(New FeatureLayerClass(New ServiceFeatureClass(url, layer.Value(Of Integer)("id"))), ILayer))
-            Return New EnumLayer({New GroupLayerClass(layers)})
+            Return New Enumeration({New GroupLayerClass(layers)})
         End Function
     End Module
 

@@ -1,7 +1,6 @@
 ' Stands in for the ESRI ArcObjects GISClient library (namespace ESRI.ArcGIS.GISClient): connections to an
 ' ArcGIS Server catalog and the names of its server objects. Callers create the connection factory by its
 ' ProgID, esriGISClient.AGSServerConnectionFactory; the server is asked over its REST API.
-Imports System.Collections.Generic
 Imports System.Linq
 Imports System.Net
 Imports System.Runtime.InteropServices
@@ -59,7 +58,7 @@ Namespace ESRI.ArcGIS.GISClient
 
         Public ReadOnly Property ServerObjectNames As IAGSEnumServerObjectName Implements IAGSServerConnection.ServerObjectNames
             Get
-                Return New EnumServerObjectName(ArcGisRest.Read(_catalogUrl)("services").Select(
+                Return New Carto.Enumeration(ArcGisRest.Read(_catalogUrl)("services").Select(
                     Function(service) New AGSServerObjectName(_catalogUrl, service.Value(Of String)("name"), service.Value(Of String)("type"))))
             End Get
         End Property
@@ -77,26 +76,6 @@ Namespace ESRI.ArcGIS.GISClient
         Public ReadOnly Property Name As String Implements IAGSServerObjectName.Name
         Public ReadOnly Property [Type] As String Implements IAGSServerObjectName.Type
         Public ReadOnly Property URL As String Implements IAGSServerObjectName.URL
-    End Class
-
-    Friend Class EnumServerObjectName
-        Implements IAGSEnumServerObjectName
-        Private ReadOnly _names As List(Of IAGSServerObjectName)
-        Private _index As Integer
-
-        Public Sub New(names As IEnumerable(Of IAGSServerObjectName))
-            _names = names.ToList()
-        End Sub
-
-        Public Function [Next]() As IAGSServerObjectName Implements IAGSEnumServerObjectName.Next
-            If _index >= _names.Count Then Return Nothing
-            _index += 1
-            Return _names(_index - 1)
-        End Function
-
-        Public Sub Reset() Implements IAGSEnumServerObjectName.Reset
-            _index = 0
-        End Sub
     End Class
 
     ''' <summary>Reads an ArcGIS Server REST resource as JSON; its {"error":...} answer throws a COMException, as ArcObjects reports a server's errors.</summary>
