@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Configuration;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -18,6 +19,7 @@ using PelsaVik.Redlining.Contracts.Resources;
 using PelsaVik.Redlining.SDK;
 using PelsaVik.Tests;
 using PelsaVik.UserAgent.Sdk;
+using Xunit;
 using UserEventArgs = PelsaVik.Redlining.ArcGisDesktop.Authentication.UserEventArgs;
 
 namespace PelsaVik.Redlining.ArcGisDesktop.Tests
@@ -97,7 +99,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         {
             var pane = Pane();
             await Auth.EnsureLoggedIn();
-            Xunit.Assert.IsType<System.IO.FileNotFoundException>(Host.Thrown());
+            Assert.IsType<FileNotFoundException>(Host.Thrown());
             return pane;
         }
 
