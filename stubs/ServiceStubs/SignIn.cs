@@ -42,11 +42,15 @@ namespace ServiceStubs
                         ["sub"] = user["userId"],
                         ["name"] = user["name"],
                         ["email"] = user["email"],
+                        ["picture"] = state.BaseUrl + "/auth/picture.png",
                         [WelriNor.TenantId] = caller[WelriNor.TenantId],
                         [WelriNor.TenantIds] = new JArray(user["tenantId"]),
                         [ClaimTypes.Role] = user["roles"]
                     });
             });
+
+            // The profile picture userinfo points at: a blank image, as no art is rebuilt.
+            app.MapGet("/auth/picture.png", () => Results.File(BlankPng(64, 64), "image/png"));
 
             // The literal "self" segment wins over the Access area's users/{id} route.
             app.MapGet("/access/api/v1/users/self", (HttpContext context) =>
