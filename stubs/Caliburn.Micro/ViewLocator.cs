@@ -2,9 +2,10 @@
 // model X.ViewModels.FooViewModel (generic arity dropped) has the view X.Views.FooView, looked up
 // in AssemblySource and the view model's own assembly; binding sets the view's DataContext, binds
 // its named elements by convention and attaches the view to a view-aware view model. View.Model
-// shows a model's view in a ContentControl.
+// shows a model's view in a ContentControl; lists of view models show each item's view that way.
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Windows;
@@ -64,9 +65,9 @@ namespace Caliburn.Micro
     /// <summary>
     /// Binds a view to its view model: sets the DataContext, binds the view's named elements by
     /// convention and attaches the view to a view-aware view model. A named button (or menu item)
-    /// calls the view model's method of that name, enabled by its Can{Name} property when there is
-    /// one; another named element shows the property of that name through its usual property,
-    /// unless the markup already binds that property.
+    /// calls the view model's method of that name (or of that name with Async), enabled by its
+    /// Can{Name} property when there is one; another named element shows the property of that name
+    /// through its usual property, unless the markup already binds that property.
     /// </summary>
     public static class ViewModelBinder
     {
@@ -106,7 +107,8 @@ namespace Caliburn.Micro
         private static void BindByConvention(object viewModel, FrameworkElement element)
         {
             var type = viewModel.GetType();
-            var method = type.GetMethod(element.Name, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
+            var method = type.GetMethod(element.Name, BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null)
+                ?? type.GetMethod(element.Name + "Async", BindingFlags.Public | BindingFlags.Instance, null, Type.EmptyTypes, null);
             if (method != null && (element is ButtonBase || element is MenuItem))
             {
                 RoutedEventHandler click = (sender, e) => method.Invoke(viewModel, null);
@@ -134,14 +136,17 @@ namespace Caliburn.Micro
                 case ToggleButton _:
                     BindIfUnbound(element, ToggleButton.IsCheckedProperty, element.Name, null);
                     break;
-                case ItemsControl _:
-                    BindIfUnbound(element, ItemsControl.ItemsSourceProperty, element.Name, null);
+                case ItemsControl itemsControl:
+                    BindItems(type, property, itemsControl);
                     break;
                 case ContentControl _:
                     BindIfUnbound(element, simple ? ContentControl.ContentProperty : View.ModelProperty, element.Name, null);
                     break;
                 case RangeBase _:
                     BindIfUnbound(element, RangeBase.ValueProperty, element.Name, null);
+                    break;
+                case Image _:
+                    BindIfUnbound(element, Image.SourceProperty, element.Name, null);
                     break;
                 default:
                     if (property.PropertyType == typeof(bool))
@@ -150,6 +155,63 @@ namespace Caliburn.Micro
                         BindIfUnbound(element, UIElement.VisibilityProperty, element.Name, null);
                     break;
             }
+        }
+
+        /// <summary>
+        /// Binds the items, unless the markup binds them itself. A selector also selects the view
+        /// model's Selected, Active or Current{Singular} where it has one. View models among the items
+        /// show their own views: in a tab control as its content, headed by their DisplayName; in
+        /// another items control as its item template, unless it has its own or a display path.
+        /// </summary>
+        private static void BindItems(Type type, PropertyInfo property, ItemsControl itemsControl)
+        {
+            if (BindingOperations.GetBindingBase(itemsControl, ItemsControl.ItemsSourceProperty) != null)
+                return;
+            itemsControl.SetBinding(ItemsControl.ItemsSourceProperty, new Binding(property.Name));
+
+            var singular = property.Name.EndsWith("ies")
+                ? property.Name.Substring(0, property.Name.Length - 3) + "y"
+                : property.Name.EndsWith("s") ? property.Name.Substring(0, property.Name.Length - 1) : property.Name;
+            var selected = new[] { "Selected", "Active", "Current" }.Select(p => p + singular).FirstOrDefault(n => type.GetProperty(n) != null);
+            if (itemsControl is Selector && selected != null)
+                BindIfUnbound(itemsControl, Selector.SelectedItemProperty, selected, null);
+
+            if (!HoldsViewModels(property.PropertyType))
+                return;
+            if (itemsControl is TabControl tabControl)
+            {
+                if (tabControl.ContentTemplate == null)
+                    tabControl.ContentTemplate = ModelTemplate();
+                if (tabControl.ItemTemplate == null && string.IsNullOrEmpty(tabControl.DisplayMemberPath))
+                    tabControl.DisplayMemberPath = nameof(IHaveDisplayName.DisplayName);
+            }
+            else if (itemsControl.ItemTemplate == null && itemsControl.ItemTemplateSelector == null && string.IsNullOrEmpty(itemsControl.DisplayMemberPath))
+            {
+                itemsControl.ItemTemplate = ModelTemplate();
+            }
+        }
+
+        /// <summary>
+        /// Whether a collection's items are view models: their type is an interface or notifies of
+        /// its changes. A collection view does not tell its item type; its items count as view models.
+        /// </summary>
+        private static bool HoldsViewModels(Type collectionType)
+        {
+            var itemType = collectionType.GetInterfaces().Concat(new[] { collectionType })
+                .Where(t => t.IsGenericType && t.GetGenericTypeDefinition() == typeof(IEnumerable<>))
+                .Select(t => t.GetGenericArguments()[0])
+                .FirstOrDefault();
+            return itemType == null || itemType.IsInterface || typeof(INotifyPropertyChanged).IsAssignableFrom(itemType);
+        }
+
+        /// <summary>
+        /// A template showing its item's view: a ContentControl whose View.Model is the item.
+        /// </summary>
+        private static DataTemplate ModelTemplate()
+        {
+            var host = new FrameworkElementFactory(typeof(ContentControl));
+            host.SetBinding(View.ModelProperty, new Binding());
+            return new DataTemplate { VisualTree = host };
         }
 
         private static void BindIfUnbound(FrameworkElement element, DependencyProperty property, string path, IValueConverter converter)

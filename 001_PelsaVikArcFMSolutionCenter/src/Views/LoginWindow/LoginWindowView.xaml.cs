@@ -12,8 +12,8 @@ public partial class LoginWindowView : ModernWindow
 {
     public LoginWindowView()
     {
-        // Builds the window from its XAML; the Back button binds to a view-model member of the
-        // same name.
+        // Builds the window from its XAML; its named elements bind to view-model members of the
+        // same names.
         InitializeComponent();
     }
 
