@@ -93,22 +93,33 @@ namespace PelsaVik.ArcFMSolutionCenter
             // The name includes the session id, so each Windows session gets its own copy per
             // instance name. A later launch sees canOpen false as long as this handle stays open,
             // even after ownership is released below.
-            _m = new Mutex(true, $"{InstanceName.ToLower()}Mutex-{processSession}", out var canOpen);
+            var mutexName = $"{InstanceName.ToLower()}Mutex-{processSession}";
+            _m = new Mutex(true, mutexName, out var canOpen);
 
             //allow multiple instances if there's a requested instance name
             if (!canOpen)
             {
                 Log.Information("App is already running. exiting.");
 
+                // From here on only the running copy's handle keeps the mutex in being.
+                _m.Dispose();
+
                 if (deepLinkProvider.DeepLinkRequested)
                 {
                     // A second launch hands its deep link to the running copy over the named pipe
-                    // instead of opening a window.
+                    // instead of opening a window. The running copy listens only once signed in,
+                    // so this waits as long as that copy holds its mutex.
                     var client = DeepLinkNamedPipeFactory.EstablishChannelToNamedPipe(PipeName);
 
                     client.SendStartupArgs(new SendStartupArgsParameters
                     {
                         StartupArgs = { deepLinkProvider.DeepLinkArgs.RawArgs }
+                    }, () =>
+                    {
+                        if (!Mutex.TryOpenExisting(mutexName, out var running))
+                            return false;
+                        running.Dispose();
+                        return true;
                     });
                 }
 

@@ -24,16 +24,34 @@ namespace PelsaVik.Client.DeepLinking
     /// </summary>
     public static class DeepLinkNamedPipeFactory
     {
+        private static readonly TimeSpan RetryDelay = TimeSpan.FromSeconds(1);
+
         /// <summary>
         /// Listens on the pipe until the returned handle is disposed. Each set of startup
-        /// arguments received is parsed by the processor's provider and then processed.
+        /// arguments received is parsed by the processor's provider and then processed. While
+        /// another listener holds the pipe, it tries again every second.
         /// </summary>
         public static IDisposable StartNamedPipe<TDeepLinkArgs>(IDeepLinkProcessor<TDeepLinkArgs> processor, string pipeName)
             where TDeepLinkArgs : IDeepLinkArgs
         {
             var cancellation = new CancellationTokenSource();
             Task.Run(() => ListenAsync(processor, pipeName, cancellation.Token));
-            return cancellation;
+            return new Listening(cancellation);
+        }
+
+        /// <summary>
+        /// Stops the listener when disposed (disposing its cancellation source would not).
+        /// </summary>
+        private sealed class Listening : IDisposable
+        {
+            private readonly CancellationTokenSource _cancellation;
+
+            public Listening(CancellationTokenSource cancellation)
+            {
+                _cancellation = cancellation;
+            }
+
+            public void Dispose() => _cancellation.Cancel();
         }
 
         /// <summary>
@@ -67,10 +85,11 @@ namespace PelsaVik.Client.DeepLinking
                 }
                 catch (Exception)
                 {
-                    // Stopped, or a broken or malformed hand-off, which is dropped while the pipe
-                    // keeps listening.
+                    // Stopped; or the pipe is held by another listener, or a hand-off broke or was
+                    // malformed (it is dropped): the pipe is opened again after a pause.
                     if (cancellationToken.IsCancellationRequested)
                         return;
+                    await Task.WhenAny(Task.Delay(RetryDelay, cancellationToken)).ConfigureAwait(false);
                 }
             }
         }
@@ -78,7 +97,7 @@ namespace PelsaVik.Client.DeepLinking
 
     public class DeepLinkNamedPipeClient
     {
-        private const int ConnectTimeoutMilliseconds = 5000;
+        private const int ConnectTimeoutMilliseconds = 1000;
         private readonly string _pipeName;
 
         internal DeepLinkNamedPipeClient(string pipeName)
@@ -87,14 +106,26 @@ namespace PelsaVik.Client.DeepLinking
         }
 
         /// <summary>
-        /// Connects to the running instance and sends the arguments; throws
-        /// <see cref="TimeoutException"/> when nothing listens on the pipe.
+        /// Connects to the running instance and sends the arguments. While nothing listens on the
+        /// pipe it waits, for a second at a time as long as <paramref name="keepWaiting"/> says the
+        /// running instance is still there (it may not listen yet); then it throws
+        /// <see cref="TimeoutException"/>.
         /// </summary>
-        public void SendStartupArgs(SendStartupArgsParameters parameters)
+        public void SendStartupArgs(SendStartupArgsParameters parameters, Func<bool> keepWaiting = null)
         {
             using (var client = new NamedPipeClientStream(".", _pipeName, PipeDirection.Out))
             {
-                client.Connect(ConnectTimeoutMilliseconds);
+                while (true)
+                {
+                    try
+                    {
+                        client.Connect(ConnectTimeoutMilliseconds);
+                        break;
+                    }
+                    catch (TimeoutException) when (keepWaiting?.Invoke() == true)
+                    {
+                    }
+                }
                 using (var writer = new StreamWriter(client, new UTF8Encoding(false)))
                     writer.WriteLine(JsonConvert.SerializeObject(parameters));
             }
