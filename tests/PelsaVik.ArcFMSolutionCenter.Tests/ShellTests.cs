@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
-using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -14,21 +13,18 @@ using PelsaVik.ArcFMSolutionCenter.Services;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.Header;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.LoginWindow.Incident.ResourceObjects;
-using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Desktop.Common.DeepLinking;
-using PelsaVik.Desktop.Update;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK.Extensions;
 using PelsaVik.Services.Tenancy.Contracts;
-using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Tests;
 using Xunit;
 
 namespace PelsaVik.ArcFMSolutionCenter.Tests
 {
     /// <summary>
-    /// The shell's non-WPF parts: service clients per tenant, deep-link processing, the update feed
-    /// address and the incident query. The tenant switcher (its list, product filter and CSV report)
+    /// The shell's non-WPF parts: service clients per tenant, deep-link processing and the incident
+    /// query. The tenant switcher (its list, product filter and CSV report)
     /// and the incident list view model hold WPF types (Visibility, ListCollectionView), so they
     /// don't load here.
     /// </summary>
@@ -94,26 +90,6 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.Equal(new object[] { "acme" }, switches.Calls.Single(c => c.Name == nameof(ITenantSwitcher.SelectTenant)).Args);
             Assert.Contains(navigation.Calls, c => c.Name == nameof(ISolutionCenterView.ShowPaneSelection));
             Assert.Same(link, Assert.Single(processed.Links));
-        }
-
-        private static string UpdateUrl(string tenancyUri, TenantInfoResource tenant)
-        {
-            var (storage, fake) = Fake<IAuthenticationSettingsStorage>.Create();
-            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenancyServiceUri)] = Task.FromResult(tenancyUri);
-            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenantInfoAsync)] = Task.FromResult(tenant);
-            var update = new AppUpdate(storage, null, null);
-            return (string)typeof(AppUpdateBase).GetField("_updateUrl", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(update);
-        }
-
-        [Fact]
-        public void Updates_come_from_the_tenants_apps_service_else_from_the_fixed_address()
-        {
-            var tenant = TestServices.Tenant(_stub, "acme");
-            tenant.Services = tenant.Services.Append(new ServiceResource { Name = "Apps", Url = new Uri(_stub.BaseUrl + "/releases/") }).ToList();
-
-            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/develop/", UpdateUrl(_stub.BaseUrl + "/tenancy/", tenant));
-            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/master/", UpdateUrl("https://tenancy.geoplatform.example", tenant));
-            Assert.Equal("https://apps-westus-01-dev.geoplatform.example/apps/geo-solutioncenter/develop/", UpdateUrl(_stub.BaseUrl + "/tenancy/", TestServices.Tenant(_stub, "pelsavik")));
         }
 
         /// <summary>

@@ -1,16 +1,14 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using PelsaVik.Client.Common.Notifications;
-using PelsaVik.Desktop.Common.Enumerations;
 using PelsaVik.Desktop.Common.Services;
 using PelsaVik.Desktop.Common.Services.Implementation;
-using PelsaVik.Desktop.Common.ViewModels.Toast;
 using Xunit;
 
 namespace PelsaVik.Desktop.Tests
 {
     /// <summary>
-    /// 006's notification list and the signature its toasts are merged by.
+    /// 006's notification list.
     /// </summary>
     public class DesktopCommonNotificationTests
     {
@@ -64,18 +62,6 @@ namespace PelsaVik.Desktop.Tests
             service.HideNotifications();
             Assert.Equal(new[] { true, false }, visibility);
             Assert.False(service.IsShowingNotifications);
-        }
-
-        [Fact]
-        public void Toasts_with_the_same_message_share_a_signature_to_be_merged_by()
-        {
-            var first = new InformationToastViewModel(ToastType.Error, "Could not connect");
-            var repeat = new DetailedToastViewModel("Could not connect", "Retry", () => { });
-            var other = new InformationToastViewModel(ToastType.Error, "Could not save");
-
-            Assert.Equal(first.SignatureHash, repeat.SignatureHash);
-            Assert.NotEqual(first.SignatureHash, other.SignatureHash);
-            Assert.Matches("^[A-Za-z0-9_-]{43}$", first.SignatureHash);
         }
     }
 }

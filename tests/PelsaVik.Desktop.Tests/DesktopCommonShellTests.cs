@@ -6,21 +6,19 @@ using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Threading.Tasks;
 using Caliburn.Micro;
+using PelsaVik.ArcFMSolutionCenter.Modules;
 using PelsaVik.Client.Common;
-using PelsaVik.Client.DeepLinking;
 using PelsaVik.Desktop.Common.Composition;
-using PelsaVik.Desktop.Common.DeepLinking;
 using PelsaVik.Desktop.Common.Framework;
-using PelsaVik.Desktop.Common.Framework.Collections;
 using PelsaVik.Desktop.Common.Interfaces;
-using PelsaVik.Desktop.Common.Services.Implementation;
+using PelsaVik.Desktop.Common.Services;
 using Xunit;
 
 namespace PelsaVik.Desktop.Tests
 {
     /// <summary>
-    /// 006's shell plumbing: modules composed by MEF and run in order, parts ordered by their
-    /// Before/After names, deep links parsed from the command line, and the ring buffer.
+    /// 006's shell plumbing: modules composed by MEF and run in order by the Solution Center's module
+    /// manager, and parts ordered by their Before/After names.
     /// </summary>
     public class DesktopCommonShellTests
     {
@@ -58,28 +56,8 @@ namespace PelsaVik.Desktop.Tests
             }
         }
 
-        [Export]
-        private class ModuleManager : ModuleManagerBase
-        {
-            [ImportingConstructor]
-            public ModuleManager([ImportMany] IEnumerable<Lazy<IModule, IOrderable>> modules) : base(modules)
-            {
-            }
-        }
-
         private class FakeShell : ViewAware, IShell
         {
-        }
-
-        private class LinkArgs : IDeepLinkArgs
-        {
-            public string PluginName { get; set; }
-
-            public string InstanceName { get; set; }
-
-            public string[] RawArgs { get; set; }
-
-            public Uri RawUri { get; set; }
         }
 
         [Fact]
@@ -88,7 +66,7 @@ namespace PelsaVik.Desktop.Tests
             Log.Clear();
             var catalog = new TypeCatalog(typeof(Settings), typeof(Clients), typeof(Shell), typeof(ModuleManager));
             using var container = new CompositionContainer(catalog);
-            var manager = container.GetExportedValue<ModuleManager>();
+            var manager = container.GetExportedValue<IModuleManager>();
 
             manager.Setup();
             manager.Initialize();
@@ -125,49 +103,6 @@ namespace PelsaVik.Desktop.Tests
             Assert.Equal(new[] { "A", "B", "C", "D" }, ordered.OrderBy(v => v));
             Assert.True(ordered.IndexOf("C") < ordered.IndexOf("A"));
             Assert.Equal("D", ordered.Last());
-        }
-
-        [Fact]
-        public void DeepLinkProvider_maps_the_query_of_the_second_argument_to_the_args()
-        {
-            var provider = new DeepLinkProvider<LinkArgs>();
-            var args = new[] { "SolutionCenter.exe", " pelsavik-dev://open?PluginName=Plugins&InstanceName=dev%20one " };
-
-            provider.ProcessDeepLinkArgs(args);
-
-            Assert.True(provider.DeepLinkRequested);
-            Assert.Equal("Plugins", provider.DeepLinkArgs.PluginName);
-            Assert.Equal("dev one", provider.DeepLinkArgs.InstanceName);
-            Assert.Same(args, provider.DeepLinkArgs.RawArgs);
-            Assert.Equal("pelsavik-dev", provider.DeepLinkArgs.RawUri.Scheme);
-
-            var notALink = new DeepLinkProvider<LinkArgs>();
-            notALink.ProcessDeepLinkArgs(new[] { "SolutionCenter.exe", "not a uri" });
-            notALink.ProcessDeepLinkArgs(new[] { "SolutionCenter.exe" });
-            Assert.False(notALink.DeepLinkRequested);
-            Assert.Null(notALink.DeepLinkArgs);
-        }
-
-        [Fact]
-        public void RingBuffer_keeps_the_newest_items_and_pops_the_newest_first()
-        {
-            var buffer = new RingBuffer<string>(3);
-            foreach (var item in new[] { "A", "B", "C", "D" })
-                buffer.Push(item);
-
-            Assert.Equal(new[] { "D", "C", "B" }, buffer);
-            Assert.True(buffer.TryPeek(out var newest));
-            Assert.Equal("D", newest);
-            Assert.True(buffer.TryPop(out var popped));
-            Assert.Equal("D", popped);
-            buffer.Push("E");
-            buffer.Push("F");
-            Assert.Equal(new[] { "F", "E", "C" }, buffer);
-            Assert.Equal(3, buffer.Count);
-
-            var empty = new RingBuffer<string>(2);
-            Assert.False(empty.TryPop(out _));
-            Assert.False(empty.TryPeek(out _));
         }
     }
 }

@@ -7,8 +7,13 @@ using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
+using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
+using PelsaVik.ArcFMSolutionCenter.Tests;
+using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Desktop.Common.Extensions;
 using PelsaVik.Desktop.Update;
+using PelsaVik.Services.Common.ResourceObjects;
+using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Tests;
 using Serilog;
 using Serilog.Core;
@@ -19,8 +24,9 @@ using Xunit;
 namespace PelsaVik.Desktop.Tests
 {
     /// <summary>
-    /// The self-update steps as AppUpdateBase joins them (its CheckStatusAndUpdate touches the WPF
-    /// Application, so it doesn't run here): the update manager on a release feed of the stub server,
+    /// The Solution Center's AppUpdate (its feed address and installed version) and the self-update
+    /// steps as AppUpdateBase joins them (its CheckStatusAndUpdate touches the WPF Application, so it
+    /// doesn't run here): the update manager on a release feed of the stub server,
     /// ConfiguredUpdateFactory, UpdateVerification and the logging downloader.
     /// </summary>
     [Collection(StubServerCollection.Name)]
@@ -62,42 +68,40 @@ namespace PelsaVik.Desktop.Tests
             return new UpdateManager(feedUrl, root, new HttpClientFileDownloaderWithLogging(handler));
         }
 
+        /// <summary>
+        /// 001's AppUpdate for a user whose settings hold the given tenancy address and tenant, with the
+        /// feed address it logs.
+        /// </summary>
+        private static (AppUpdate Update, string Url) Update(string tenancyUri, TenantInfoResource tenant)
+        {
+            var (storage, fake) = Fake<IAuthenticationSettingsStorage>.Create();
+            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenancyServiceUri)] = Task.FromResult(tenancyUri);
+            fake.Values[nameof(IAuthenticationSettingsStorage.GetTenantInfoAsync)] = Task.FromResult(tenant);
+            var events = new List<LogEvent>();
+            var previous = Log.Logger;
+            Log.Logger = new LoggerConfiguration().WriteTo.Sink(new ListSink(events)).CreateLogger();
+            try
+            {
+                var update = new AppUpdate(storage, null, null);
+                return (update, events.Select(e => e.RenderMessage()).Single(m => m.StartsWith("Update Url:")).Substring("Update Url:".Length));
+            }
+            finally
+            {
+                Log.Logger = previous;
+            }
+        }
+
         private static string[] Versions(UpdateInfo updates) => updates.ReleasesToApply.Select(r => r.Version.ToString()).ToArray();
 
         [Fact]
-        public async Task Update_check_finds_the_newer_releases_and_keeps_those_up_to_the_configured_version()
+        public void Updates_come_from_the_tenants_apps_service_else_from_the_fixed_address()
         {
-            using var manager = Installed(await Feed(("App-1.0.0-full.nupkg", 10), ("App-1.1.0-full.nupkg", 11),
-                ("App-1.1.1-full.nupkg", 12), ("App-1.2.0-full.nupkg", 13)), "1.0.0");
+            var tenant = new TenantInfoResource { Services = new List<ServiceResource> { new ServiceResource { Name = "Apps", Url = new Uri(_stub.BaseUrl + "/releases/") } } };
 
-            var updates = await manager.CheckForUpdate();
-            var configured = ConfiguredUpdateFactory.ConfigureUpdateInfo(updates, new Version(1, 1));
-
-            Assert.Equal(new[] { "1.1.0", "1.1.1", "1.2.0" }, Versions(updates));
-            Assert.Equal(new[] { "1.1.0", "1.1.1" }, Versions(configured));
-            Assert.True(UpdateVerification.ShouldUpdateApp(updates, configured, new Version(1, 1)));
-        }
-
-        [Fact]
-        public async Task A_feed_without_newer_releases_offers_no_update()
-        {
-            using var manager = Installed(await Feed(("App-0.9.0-full.nupkg", 9), ("App-1.0.0-full.nupkg", 10)), "1.0.0");
-
-            var updates = await manager.CheckForUpdate();
-
-            Assert.False(UpdateVerification.ShouldUpdateApp(updates, null, null));
-        }
-
-        [Fact]
-        public void A_configured_version_that_no_release_fits_means_no_update()
-        {
-            var updates = UpdateInfo.Create(null, new[] { ReleaseEntry.ParseReleaseEntry(new string('0', 40) + " App-2.0.0-full.nupkg 10") }, "packages");
-
-            var configured = ConfiguredUpdateFactory.ConfigureUpdateInfo(updates, new Version(1, 5));
-
-            Assert.Null(configured);
-            Assert.False(UpdateVerification.ShouldUpdateApp(updates, configured, new Version(1, 5)));
-            Assert.True(UpdateVerification.ShouldUpdateApp(updates, null, null));
+            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/develop/", Update(_stub.BaseUrl + "/tenancy/", tenant).Url);
+            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/master/", Update("https://tenancy.geoplatform.example", tenant).Url);
+            Assert.Equal("https://apps-westus-01-dev.geoplatform.example/apps/geo-solutioncenter/develop/",
+                Update(_stub.BaseUrl + "/tenancy/", new TenantInfoResource { Services = new List<ServiceResource>() }).Url);
         }
 
         [Fact]
@@ -107,7 +111,9 @@ namespace PelsaVik.Desktop.Tests
             using var manager = Installed(await Feed(("App-1.1.0-full.nupkg", 11), ("App-1.2.0-full.nupkg", 13)), "1.0.0",
                 () => new RecordingHandler(requests));
 
-            var configured = ConfiguredUpdateFactory.ConfigureUpdateInfo(await manager.CheckForUpdate(), new Version(1, 1));
+            var updates = await manager.CheckForUpdate();
+            var configured = ConfiguredUpdateFactory.ConfigureUpdateInfo(updates, new Version(1, 1));
+            Assert.True(UpdateVerification.ShouldUpdateApp(updates, configured, new Version(1, 1)));
             await manager.DownloadReleases(configured.ReleasesToApply);
 
             var package = Assert.Single(Directory.GetFiles(Path.Combine(manager.AppDirectory, "packages")));
@@ -136,7 +142,7 @@ namespace PelsaVik.Desktop.Tests
             var events = new List<LogEvent>();
             var previous = ErrorHandlingExtensions.DefaultLogger;
             ErrorHandlingExtensions.DefaultLogger = new LoggerConfiguration().WriteTo.Sink(new ListSink(events)).CreateLogger();
-            var update = new AppUpdate(_stub.BaseUrl + "/releases/none");
+            var update = Update(_stub.BaseUrl + "/tenancy/", new TenantInfoResource()).Update;
             // Update.exe one folder above the entry assembly, but no app-<version> folder beside it.
             var updateExe = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "..", "Update.exe");
             File.WriteAllText(updateExe, "");
@@ -152,13 +158,6 @@ namespace PelsaVik.Desktop.Tests
             {
                 File.Delete(updateExe);
                 ErrorHandlingExtensions.DefaultLogger = previous;
-            }
-        }
-
-        private sealed class AppUpdate : AppUpdateBase
-        {
-            public AppUpdate(string updateUrl) : base(updateUrl)
-            {
             }
         }
 

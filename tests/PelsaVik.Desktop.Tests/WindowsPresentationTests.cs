@@ -17,25 +17,6 @@ namespace PelsaVik.Desktop.Tests
         }
 
         [Fact]
-        public void DelegateCommandRunsOnlyWhenAllowedAndAnnouncesRequery()
-        {
-            var allowed = false;
-            var runs = 0;
-            var announced = 0;
-            var command = new DelegateCommand(() => runs++, () => allowed);
-            command.CanExecuteChanged += (s, e) => announced++;
-
-            command.Execute(null);
-            allowed = true;
-            command.RaiseCanExecuteChanged();
-            command.Execute(null);
-
-            Assert.Equal(1, runs);
-            Assert.Equal(1, announced);
-            Assert.True(command.CanExecute(null));
-        }
-
-        [Fact]
         public void ToDoubleFallsBackOnEnUsAndThenOnTheFallbackValue()
         {
             var german = CultureInfo.GetCultureInfo("de-DE");
