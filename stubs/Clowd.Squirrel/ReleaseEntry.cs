@@ -25,7 +25,6 @@ namespace Squirrel
             SHA1 = sha1.ToUpperInvariant();
             Filename = filename;
             Filesize = filesize;
-            PackageName = match.Groups["name"].Value;
             Version = SemanticVersion.Parse(match.Groups["version"].Value);
             IsDelta = string.Equals(match.Groups["kind"].Value, "delta", StringComparison.OrdinalIgnoreCase);
         }
@@ -36,8 +35,6 @@ namespace Squirrel
         public string Filename { get; }
 
         public long Filesize { get; }
-
-        public string PackageName { get; }
 
         public SemanticVersion Version { get; }
 

@@ -1,8 +1,9 @@
 // Stand-in for Clowd.Squirrel's UpdateManager and IUpdateManager. Real work: the install layout
 // (<AppDirectory>/Update.exe beside app-<version> folders, packages under <AppDirectory>/packages), reading the
 // feed's RELEASES over HTTP, picking the releases newer than the installed version, downloading the chosen
-// packages with their size and SHA1 checked. Installing (unpacking a full package into app-<version>),
-// the uninstaller registry entry and restarting belong to the Windows installer host and are plain here.
+// packages with their size and SHA1 checked, applying (unpacking the newest full package into app-<version>) and
+// restarting (starting the executable of the newest app-<version>, then ending this process). The uninstaller
+// registry entry belongs to the Windows installer host and is plain here.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;

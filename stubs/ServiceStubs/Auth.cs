@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Concurrent;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -10,6 +12,9 @@ namespace ServiceStubs
     /// <summary>
     /// Sign-in stand-in: issues unsigned JWTs for the seeded clients and users. A user's sign-in with the
     /// offline_access scope also gets a refresh token, which renews the same claims until /auth/oauth/revoke drops it.
+    /// The interactive sign-in (OIDC code flow) has no page: authorize returns straight to the redirect URI with a
+    /// code for the seeded user of the tenant its scope names ("tenantId:..."), which the authorization_code grant
+    /// exchanges once, its PKCE verifier checked.
     /// </summary>
     public partial class Program
     {
@@ -18,6 +23,45 @@ namespace ServiceStubs
         static partial void MapAuth(WebApplication app, StubState state)
         {
             var refreshTokens = new ConcurrentDictionary<string, JObject>();
+            var codes = new ConcurrentDictionary<string, JObject>();
+            app.MapGet("/auth/.well-known/openid-configuration", () => StubState.Json(new JObject
+            {
+                ["issuer"] = state.BaseUrl + "/auth/",
+                ["authorization_endpoint"] = state.BaseUrl + "/auth/authorize",
+                ["token_endpoint"] = state.BaseUrl + "/auth/oauth/token",
+                ["userinfo_endpoint"] = state.BaseUrl + "/auth/userinfo",
+                ["revocation_endpoint"] = state.BaseUrl + "/auth/oauth/revoke",
+                ["jwks_uri"] = state.BaseUrl + "/auth/.well-known/jwks.json",
+                ["response_types_supported"] = new JArray("code"),
+                ["grant_types_supported"] = new JArray("authorization_code", "refresh_token", "password", "client_credentials"),
+                ["code_challenge_methods_supported"] = new JArray("S256"),
+                ["id_token_signing_alg_values_supported"] = new JArray("none")
+            }));
+            // The tokens are unsigned, so there is no key to publish.
+            app.MapGet("/auth/.well-known/jwks.json", () => StubState.Json(new JObject { ["keys"] = new JArray() }));
+            app.MapGet("/auth/authorize", (HttpRequest request) =>
+            {
+                var query = request.Query;
+                var scope = query["scope"].ToString();
+                var tenantId = scope.Split(' ').FirstOrDefault(s => s.StartsWith("tenantId:"))?.Substring("tenantId:".Length);
+                var user = state.Seed["users"].Children<JObject>().FirstOrDefault(u => tenantId == null || (string)u["tenantId"] == tenantId);
+                var code = Guid.NewGuid().ToString("N");
+                if (user != null)
+                {
+                    codes[code] = new JObject
+                    {
+                        ["user"] = user,
+                        ["client_id"] = query["client_id"].ToString(),
+                        ["scope"] = scope,
+                        ["audience"] = query["audience"].ToString(),
+                        ["nonce"] = query["nonce"].ToString(),
+                        ["code_challenge"] = query["code_challenge"].ToString()
+                    };
+                }
+                var answer = user == null ? "error=access_denied&error_description=" + Uri.EscapeDataString("No user of tenant " + tenantId) : "code=" + code;
+                return Results.Redirect(query["redirect_uri"] + (query["redirect_uri"].ToString().Contains('?') ? "&" : "?") + answer +
+                                        "&state=" + Uri.EscapeDataString(query["state"].ToString()));
+            });
             app.MapPost("/auth/oauth/revoke", (HttpRequest request) =>
                 refreshTokens.TryRemove(request.Form["token"].ToString(), out _) ? Results.Ok() : Results.BadRequest());
             app.MapPost("/auth/oauth/token", async (HttpRequest request) =>
@@ -45,14 +89,25 @@ namespace ServiceStubs
                     };
                     lifetime = client.Value<int?>("tokenLifetimeSeconds") ?? 3600;
                 }
-                else if (grant == "password")
+                else if (grant == "password" || grant == "authorization_code")
                 {
-                    var user = state.Seed["users"].Children<JObject>().FirstOrDefault(u =>
-                        string.Equals((string)u["email"], (string)form["username"], StringComparison.OrdinalIgnoreCase) &&
-                        (string)u["password"] == (string)form["password"]);
+                    JObject issued = null;
+                    var user = grant == "password"
+                        ? state.Seed["users"].Children<JObject>().FirstOrDefault(u =>
+                            string.Equals((string)u["email"], (string)form["username"], StringComparison.OrdinalIgnoreCase) &&
+                            (string)u["password"] == (string)form["password"])
+                        : codes.TryRemove((string)form["code"] ?? "", out issued) && (string)issued["client_id"] == (string)form["client_id"] &&
+                          ((string)issued["code_challenge"] == "" || Sha256Base64Url((string)form["code_verifier"] ?? "") == (string)issued["code_challenge"])
+                            ? (JObject)issued["user"]
+                            : null;
                     if (user == null)
                     {
-                        return StubState.Json(new JObject { ["error"] = "invalid_grant", ["error_description"] = "Wrong email or password." }, 403);
+                        return StubState.Json(new JObject { ["error"] = "invalid_grant", ["error_description"] = grant == "password" ? "Wrong email or password." : "Unknown or used code." }, 403);
+                    }
+                    // A code's sign-in asked for its scope, audience and nonce at authorize.
+                    foreach (var name in new[] { "scope", "audience", "nonce" }.Where(n => (string)issued?[n] is { Length: > 0 }))
+                    {
+                        form[name] = issued[name];
                     }
                     claims = new JObject
                     {
@@ -89,10 +144,14 @@ namespace ServiceStubs
                 };
                 if (grant != "client_credentials")
                 {
-                    answer["id_token"] = state.IssueToken(new JObject { ["sub"] = claims["sub"], ["aud"] = form["client_id"], ["name"] = claims["name"], ["email"] = claims["email"] },
-                        TimeSpan.FromSeconds(lifetime));
+                    var identity = new JObject { ["sub"] = claims["sub"], ["aud"] = form["client_id"], ["name"] = claims["name"], ["email"] = claims["email"] };
+                    if (form["nonce"] != null)
+                    {
+                        identity["nonce"] = form["nonce"];
+                    }
+                    answer["id_token"] = state.IssueToken(identity, TimeSpan.FromSeconds(lifetime));
                 }
-                if (grant == "password" && ((string)form["scope"] ?? "").Split(' ').Contains("offline_access"))
+                if ((grant == "password" || grant == "authorization_code") && ((string)form["scope"] ?? "").Split(' ').Contains("offline_access"))
                 {
                     var refreshToken = Guid.NewGuid().ToString("N");
                     refreshTokens[refreshToken] = claims;
@@ -101,5 +160,8 @@ namespace ServiceStubs
                 return StubState.Json(answer);
             });
         }
+
+        private static string Sha256Base64Url(string text) =>
+            Convert.ToBase64String(SHA256.HashData(Encoding.ASCII.GetBytes(text))).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     }
 }
