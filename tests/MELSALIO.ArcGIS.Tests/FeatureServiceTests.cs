@@ -9,18 +9,15 @@ using Xunit;
 
 namespace MELSALIO.ArcGIS.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class FeatureServiceTests
+    public class FeatureServiceTests : StubServerTests
     {
-        private readonly StubServer _stub;
         private readonly ArcGisClient _arcgis = new ArcGisClient();
 
-        public FeatureServiceTests(StubServer stub)
+        public FeatureServiceTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
-        private Uri FeatureService => _stub.Url("arcgis/rest/services/Redlines/FeatureServer");
+        private Uri FeatureService => Stub.Url("arcgis/rest/services/Redlines/FeatureServer");
 
         private static Feature Feature(params (string Name, object Value)[] attributes) =>
             new Feature { Attributes = attributes.ToDictionary(a => a.Name, a => a.Value, StringComparer.OrdinalIgnoreCase) };

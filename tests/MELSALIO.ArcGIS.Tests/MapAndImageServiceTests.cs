@@ -13,22 +13,18 @@ using Xunit;
 
 namespace MELSALIO.ArcGIS.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class MapAndImageServiceTests
+    public class MapAndImageServiceTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public MapAndImageServiceTests(StubServer stub)
+        public MapAndImageServiceTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         // The map service is secured: each client signs in with the portal user of the seed.
         private ArcGisClient MapClient() => new ArcGisClient().UsePortalCredentials(new NetworkCredential("gisadmin", "GisPassw0rd!"));
 
-        private Uri MapService => _stub.Url("arcgis/rest/services/Network/MapServer");
+        private Uri MapService => Stub.Url("arcgis/rest/services/Network/MapServer");
 
-        private Uri ImageService => _stub.Url("arcgis/rest/services/Imagery/ImageServer");
+        private Uri ImageService => Stub.Url("arcgis/rest/services/Imagery/ImageServer");
 
         [Fact]
         public async Task Map_service_information_and_layers_are_read()

@@ -13,19 +13,15 @@ using Xunit;
 
 namespace MELSALIO.ArcGIS.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class ServerAndPortalTests
+    public class ServerAndPortalTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public ServerAndPortalTests(StubServer stub)
+        public ServerAndPortalTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
-        private Uri MapService => _stub.Url("arcgis/rest/services/Network/MapServer");
+        private Uri MapService => Stub.Url("arcgis/rest/services/Network/MapServer");
 
-        private Uri Portal => _stub.Url("arcgis");
+        private Uri Portal => Stub.Url("arcgis");
 
         private static void SignIn(GenerateTokenRequest req)
         {
@@ -57,7 +53,7 @@ namespace MELSALIO.ArcGIS.Tests
             var info = await arcgis.Server.GetServerInfoAsync(MapService);
             var health = await arcgis.Server.HealthCheckAsync(MapService);
 
-            Assert.Equal(_stub.BaseUrl + "/arcgis/sharing/rest/generateToken", info.AuthInfo.TokenServicesUrl);
+            Assert.Equal(Stub.BaseUrl + "/arcgis/sharing/rest/generateToken", info.AuthInfo.TokenServicesUrl);
             Assert.True(health.Success);
         }
 

@@ -15,20 +15,16 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
     /// A deep link made by DeepLinkUrlCreator and read back as the app reads its start-up arguments.
     /// (The instance name is taken from it in App, a WPF Application, so that step doesn't run here.)
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class DeepLinkTests
+    public class DeepLinkTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public DeepLinkTests(StubServer stub)
+        public DeepLinkTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public void A_link_carries_the_active_tenant_pane_and_extra_parameters_and_reads_back()
         {
-            var tenant = TestServices.Tenant(_stub, "acme");
+            var tenant = TestServices.Tenant(Stub, "acme");
             tenant.Regions = new List<Region> { new Region { RegionId = "eastus", AppGateWay = "gateway-eastus-01" } };
             var (tenants, _) = Fake<ITenantListProvider>.Create(("ActiveTenant", tenant));
             var (status, _) = Fake<IProductionStatus>.Create(("IsProduction", false));

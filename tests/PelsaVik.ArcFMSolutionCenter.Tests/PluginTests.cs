@@ -22,16 +22,13 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
     /// <summary>
     /// The plugin manager on the key-value storage feeds and package attachments of the stub server.
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public sealed class PluginTests : IDisposable
+    public sealed class PluginTests : StubServerTests, IDisposable
     {
         private static readonly int Major = PluginMetaDataExtensions.SCMajorVersion;
-        private readonly StubServer _stub;
         private readonly string _root = TestServices.TempDirectory();
 
-        public PluginTests(StubServer stub)
+        public PluginTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         public void Dispose()
@@ -48,11 +45,11 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
                 IsProduction = true,
                 SkipLoadingPlugins = skipLoading,
                 KvStorageClient = client,
-                UserInfoProvider = new TestUser(TestServices.Tenant(_stub, tenantId)),
+                UserInfoProvider = new TestUser(TestServices.Tenant(Stub, tenantId)),
                 AssemblySource = new TestAssemblySource { Assemblies = assemblies ?? new List<Assembly>() },
                 Cache = new PluginCache(new SQLitePersistentBlobCache(Path.Combine(_root, "cache.json"))),
                 PreInitializationAction = preInitialization ?? (_ => Task.CompletedTask),
-                Auth0Apps = TestServices.Tenant(_stub, tenantId).Auth0Apps,
+                Auth0Apps = TestServices.Tenant(Stub, tenantId).Auth0Apps,
                 // The product's list (SharedTypesProvider) names WPF assemblies, whose references McMaster's
                 // loader walks: here the plugin shares NuGet.Versioning, as the host adds it to that list.
                 SharedAssemblies = new[] { typeof(NuGetVersion).Assembly.GetName() },
@@ -68,7 +65,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         private async Task<string> Publish(string version, bool signed = true)
         {
             var id = TestServices.NewId("Plugin");
-            var kv = KvStorageClients.Client(_stub).Kv;
+            var kv = KvStorageClients.Client(Stub).Kv;
             var path = $"Packages/{id}/{version}";
             await kv.PutKeyWithAttachmentAsync(path, "package", TestServices.Attachment(await TestServices.PluginPackage(id, version, signed)));
             await kv.PutKeyAsync("SolutionCenter/" + id, TestServices.Feed(new[] { "SolutionCenter" }, TestServices.Plugin(version, path, Major)));
@@ -78,7 +75,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         [Fact]
         public async Task Feeds_list_the_tenants_apps_newest_compatible_versions_with_early_access_and_fall_back_to_the_cache()
         {
-            var user = KvStorageClients.Client(_stub, "ada@acme.example");
+            var user = KvStorageClients.Client(Stub, "ada@acme.example");
             var (mine, editors, global) = (TestServices.NewId("Mine"), TestServices.NewId("Editors"), TestServices.NewId("Global"));
             await user.Kv.PutKeyAsync("SolutionCenter/" + mine, TestServices.Feed(new[] { "SolutionCenter" },
                 TestServices.Plugin("1.0.0", "a", Major), TestServices.Plugin("1.1.0-beta", "b", Major), TestServices.Plugin("2.0.0", "c", Major + 1)));
@@ -98,7 +95,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.True(results.LoadTime > 0);
             Assert.False(results.UpdatesFound);
 
-            var offline = Manager(new KvStorageClient(new Config { BaseUrl = _stub.BaseUrl + "/kv/" }), "acme", skipLoading: true);
+            var offline = Manager(new KvStorageClient(new Config { BaseUrl = Stub.BaseUrl + "/kv/" }), "acme", skipLoading: true);
             await offline.InitializationNotifier;
             Assert.Equal("1.1.0-beta", offline.AvailablePlugins.Single(p => p.Id == mine).Version);
         }
@@ -108,7 +105,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         {
             var id = await Publish("1.2.0");
             var assemblies = new List<Assembly>();
-            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true, assemblies: assemblies);
+            var manager = Manager(KvStorageClients.Client(Stub), "pelsavik", skipLoading: true, assemblies: assemblies);
             await manager.InitializationNotifier;
             var installed = new List<PluginInstalledEventArgs>();
             var notifications = new List<PluginNotificationMessage>();
@@ -135,7 +132,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         public async Task A_package_whose_signature_does_not_verify_is_refused()
         {
             var id = await Publish("1.0.0", signed: false);
-            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true);
+            var manager = Manager(KvStorageClients.Client(Stub), "pelsavik", skipLoading: true);
             await manager.InitializationNotifier;
             var notifications = new List<PluginNotificationMessage>();
             using var errors = manager.Notifications.Subscribe(notifications.Add);
@@ -157,7 +154,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             var id = await Publish("1.0.0");
             async Task<PluginManager> Installed()
             {
-                var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true);
+                var manager = Manager(KvStorageClients.Client(Stub), "pelsavik", skipLoading: true);
                 await manager.InitializationNotifier;
                 await manager.Install(manager.AvailablePlugins.Single(p => p.Id == id));
                 return manager;
@@ -185,7 +182,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             var assemblies = new List<Assembly>();
 
             // As the bootstrapper's PreInitializationAction does for "-installplugin=<dll>".
-            var manager = Manager(KvStorageClients.Client(_stub), "pelsavik", skipLoading: true, assemblies: assemblies,
+            var manager = Manager(KvStorageClients.Client(Stub), "pelsavik", skipLoading: true, assemblies: assemblies,
                 preInitialization: m => m.LoadPlugin(dll, true));
             await manager.InitializationNotifier;
 

@@ -20,26 +20,22 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
     /// don't run here: every KvStorageOperations method names 006's ErrorNotificationViewModel, whose
     /// loading needs PresentationCore, and the background events carry a WPF BitmapImage.
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class SettingsTests
+    public class SettingsTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public SettingsTests(StubServer stub)
+        public SettingsTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task Feature_flags_come_from_key_value_storage_and_from_the_secure_cache_when_it_fails()
         {
             var flag = "SolutionCenter/" + TestServices.NewId("flag");
-            await KvStorageClients.Client(_stub).Kv.PutKeyAsync("FeatureFlags/" + flag, true);
-            var user = new TestUser(TestServices.Tenant(_stub, "pelsavik"));
+            await KvStorageClients.Client(Stub).Kv.PutKeyAsync("FeatureFlags/" + flag, true);
+            var user = new TestUser(TestServices.Tenant(Stub, "pelsavik"));
 
-            Assert.True(await new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(_stub), user).IsFeatureEnabledAsync(flag));
+            Assert.True(await new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(Stub), user).IsFeatureEnabledAsync(flag));
 
-            var offline = new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(_stub, "wrong-secret"), user);
+            var offline = new CachingKvStorageFeatureFlagRepository(TestServices.ArcFm(Stub, "wrong-secret"), user);
             Assert.True(await offline.IsFeatureEnabledAsync(flag));
             await Assert.ThrowsAnyAsync<Exception>(() => offline.IsFeatureEnabledAsync("SolutionCenter/" + TestServices.NewId("unknown")));
         }

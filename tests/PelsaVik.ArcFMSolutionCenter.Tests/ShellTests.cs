@@ -28,26 +28,22 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
     /// and the incident list view model hold WPF types (Visibility, ListCollectionView), so they
     /// don't load here.
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class ShellTests
+    public class ShellTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public ShellTests(StubServer stub)
+        public ShellTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task The_service_clients_are_rebuilt_for_the_selected_tenant()
         {
-            var user = new TestUser(TestServices.Tenant(_stub, "acme"));
-            await user.AddTokens(_stub, KvStorageClients.Audience, "https://access.api.example/api/v1/", "https://tenancy.api.example/api/v1/");
+            var user = new TestUser(TestServices.Tenant(Stub, "acme"));
+            await user.AddTokens(Stub, KvStorageClients.Audience, "https://access.api.example/api/v1/", "https://tenancy.api.example/api/v1/");
             var events = new EventAggregator();
             var (status, _) = Fake<IProductionStatus>.Create();
-            var clients = new ServiceClients(events, null, user, null, status, TestServices.ArcFm(_stub));
+            var clients = new ServiceClients(events, null, user, null, status, TestServices.ArcFm(Stub));
             var before = clients.KvStorage;
-            var selected = TestServices.Tenant(_stub, "pelsavik");
+            var selected = TestServices.Tenant(Stub, "pelsavik");
             selected.Services = selected.Services.Where(s => s.Name != "Tenancy").ToList();
 
             await events.PublishOnCurrentThreadAsync(new InternalSelectedTenantChanged(new SelectedTenantChanged(selected)));
@@ -56,7 +52,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.Equal(selected.ServiceResource("KvStorage").Url, clients.KvStorage.Client.BaseAddress);
             var key = TestServices.NewId("switch/");
             await clients.KvStorage.Kv.PutKeyAsync(key, "north");
-            Assert.Equal("north", (string)(await KvStorageClients.Client(_stub).Kv.GetKeyAsync(key)).Value);
+            Assert.Equal("north", (string)(await KvStorageClients.Client(Stub).Kv.GetKeyAsync(key)).Value);
             // The selected tenant has no tenancy service: the user's own is used.
             Assert.Equal(user.User.TenantInfo.ServiceResource("Tenancy").Url, clients.Tenancy.Client.BaseAddress);
         }
@@ -99,7 +95,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         [Fact]
         public async Task The_incident_board_reads_the_filtered_and_the_active_incidents()
         {
-            using var client = new HttpClient { BaseAddress = TestServices.Tenant(_stub, "pelsavik").ServiceResource("Monitoring").Url };
+            using var client = new HttpClient { BaseAddress = TestServices.Tenant(Stub, "pelsavik").ServiceResource("Monitoring").Url };
             async Task<IncidentResource[]> Read(string filter) =>
                 (await client.GetAsync(new Uri($"api/v1/incident?q={filter}", UriKind.Relative)).ReadContentAsync<CollectionResponseResource<IncidentResource>>()).Values.ToArray();
 

@@ -16,7 +16,6 @@ using NuGet.Versioning;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.KvStorage.SDK;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Services.Tenancy.SDK;
@@ -39,7 +38,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         /// <summary>The services as the service client sees them, over an HttpClientHandler.</summary>
         public static ArcFmServices ArcFm(StubServer stub, string secret = "service-secret")
         {
-            var authenticator = new ClientCredentialsAuthenticator("service-client", secret, KvStorageClients.Audience, stub.BaseUrl + "/auth/");
+            var authenticator = stub.ServiceClient(KvStorageClients.Audience, secret);
             return new ArcFmServices(new ArcFmServicesConfig(authenticator, new PublicTenants(stub.BaseUrl), new HttpClientHandler()));
         }
 
@@ -115,7 +114,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         {
             foreach (var audience in audiences)
             {
-                var header = await new ClientCredentialsAuthenticator("service-client", "service-secret", audience, stub.BaseUrl + "/auth/").AuthenticateAsync();
+                var header = await stub.ServiceClient(audience).AuthenticateAsync();
                 User.TokenCache[audience] = new TokenInfo { AccessToken = AuthenticationHeaderValue.Parse(header).Parameter };
             }
         }

@@ -18,20 +18,17 @@ using Xunit;
 
 namespace PelsaVik.Client.Auth.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class AuthManagerTests
+    public class AuthManagerTests : StubServerTests
     {
         private const string Access = "https://access.api.example/api/v1/";
         private const string Tenancy = "https://tenancy.api.example/api/v1/";
-        private readonly StubServer _stub;
 
-        public AuthManagerTests(StubServer stub)
+        public AuthManagerTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private MemorySettingsStorage Storage() =>
-            new MemorySettingsStorage { OrganizationName = "acme", TenancyServiceUri = _stub.BaseUrl + "/tenancy/" };
+            new MemorySettingsStorage { OrganizationName = "acme", TenancyServiceUri = Stub.BaseUrl + "/tenancy/" };
 
         private static AuthManager Manager(MemorySettingsStorage storage, IMinimumRequirementsEvaluator evaluator = null, PasswordSignInHost host = null) =>
             new AuthManager("SolutionCenter", new[] { "Access", "Tenancy" }, storage, evaluator, host ?? new PasswordSignInHost());
@@ -120,7 +117,7 @@ namespace PelsaVik.Client.Auth.Tests
             using var http = new HttpClient();
             foreach (var token in manager.User.TokenCache.Values)
             {
-                (await http.PostAsync(_stub.Url("auth/oauth/revoke"), new FormUrlEncodedContent(new Dictionary<string, string> { ["token"] = token.RefreshToken }))).EnsureSuccessStatusCode();
+                (await http.PostAsync(Stub.Url("auth/oauth/revoke"), new FormUrlEncodedContent(new Dictionary<string, string> { ["token"] = token.RefreshToken }))).EnsureSuccessStatusCode();
             }
 
             await Assert.ThrowsAsync<TokenRevokedException>(() => manager.LoginFromRefreshTokenAsync(manager.User.TokenCache));

@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using Akavache;
 using PelsaVik.Client.Auth;
 using PelsaVik.Services.Common.Extensions;
-using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Tests;
@@ -16,14 +15,10 @@ using Xunit;
 
 namespace PelsaVik.Client.Auth.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class TenantInfoProviderTests
+    public class TenantInfoProviderTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public TenantInfoProviderTests(StubServer stub)
+        public TenantInfoProviderTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
             BlobCache.ApplicationName ??= "PelsaVik.Client.Auth.Tests";
         }
 
@@ -31,8 +26,8 @@ namespace PelsaVik.Client.Auth.Tests
         public async Task Operating_tenant_user_lists_every_tenant_and_falls_back_to_the_cached_list_offline()
         {
             await BlobCache.UserAccount.Invalidate(ClientMultiTenantTenantInfoProvider.CacheName);
-            var directory = new DirectoryHandler(_stub.BaseUrl);
-            var authenticator = new ClientCredentialsAuthenticator("service-client", "service-secret", "https://tenancy.api.example/api/v1/", _stub.BaseUrl + "/auth/");
+            var directory = new DirectoryHandler(Stub.BaseUrl);
+            var authenticator = Stub.ServiceClient("https://tenancy.api.example/api/v1/");
             var provider = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory);
 
             Assert.Equal("acme", provider.GetTenantInfo("acme").TenantId);
@@ -43,7 +38,7 @@ namespace PelsaVik.Client.Auth.Tests
             directory.Offline = true;
             var offline = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory);
             Assert.Equal(new[] { "acme", "pelsavik" }, offline.ListTenantResources().Select(t => t.TenantId).OrderBy(id => id));
-            Assert.Equal(new Uri(_stub.BaseUrl + "/kv/"), ((TenantInfoResource)offline.GetTenantInfo("PELSAVIK")).RequiredServiceResource("KvStorage").Url);
+            Assert.Equal(new Uri(Stub.BaseUrl + "/kv/"), ((TenantInfoResource)offline.GetTenantInfo("PELSAVIK")).RequiredServiceResource("KvStorage").Url);
 
             await BlobCache.UserAccount.Invalidate(ClientMultiTenantTenantInfoProvider.CacheName);
             Assert.Throws<HttpRequestException>(() => offline.ListTenantResources());
@@ -52,7 +47,7 @@ namespace PelsaVik.Client.Auth.Tests
         [Fact]
         public void Member_of_other_tenants_gets_their_public_records_anonymously()
         {
-            var directory = new DirectoryHandler(_stub.BaseUrl);
+            var directory = new DirectoryHandler(Stub.BaseUrl);
             var provider = new ClientManyTenantTenantInfoProvider(DeploymentEnvironment.Development, new[] { "acme", "ACME", "pelsavik" }, directory);
 
             var tenants = provider.ListTenantResources().ToList();

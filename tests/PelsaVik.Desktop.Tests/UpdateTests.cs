@@ -29,15 +29,12 @@ namespace PelsaVik.Desktop.Tests
     /// doesn't run here): the update manager on a release feed of the stub server,
     /// ConfiguredUpdateFactory, UpdateVerification and the logging downloader.
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public sealed class UpdateTests : IDisposable
+    public sealed class UpdateTests : StubServerTests, IDisposable
     {
-        private readonly StubServer _stub;
         private readonly List<string> _installs = new List<string>();
 
-        public UpdateTests(StubServer stub)
+        public UpdateTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         public void Dispose()
@@ -53,9 +50,9 @@ namespace PelsaVik.Desktop.Tests
             foreach (var (file, size) in packages)
             {
                 var content = new ByteArrayContent(Enumerable.Range(0, size).Select(i => (byte)(i + file.Length)).ToArray());
-                (await client.PutAsync(_stub.Url($"releases/{feed}/{file}"), content)).EnsureSuccessStatusCode();
+                (await client.PutAsync(Stub.Url($"releases/{feed}/{file}"), content)).EnsureSuccessStatusCode();
             }
-            return _stub.BaseUrl + "/releases/" + feed;
+            return Stub.BaseUrl + "/releases/" + feed;
         }
 
         /// <summary>An installed app (Update.exe beside app-&lt;version&gt;) that updates from the feed.</summary>
@@ -96,12 +93,12 @@ namespace PelsaVik.Desktop.Tests
         [Fact]
         public void Updates_come_from_the_tenants_apps_service_else_from_the_fixed_address()
         {
-            var tenant = new TenantInfoResource { Services = new List<ServiceResource> { new ServiceResource { Name = "Apps", Url = new Uri(_stub.BaseUrl + "/releases/") } } };
+            var tenant = new TenantInfoResource { Services = new List<ServiceResource> { new ServiceResource { Name = "Apps", Url = new Uri(Stub.BaseUrl + "/releases/") } } };
 
-            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/develop/", Update(_stub.BaseUrl + "/tenancy/", tenant).Url);
-            Assert.Equal(_stub.BaseUrl + "/releases/geo-solutioncenter/master/", Update("https://tenancy.geoplatform.example", tenant).Url);
+            Assert.Equal(Stub.BaseUrl + "/releases/geo-solutioncenter/develop/", Update(Stub.BaseUrl + "/tenancy/", tenant).Url);
+            Assert.Equal(Stub.BaseUrl + "/releases/geo-solutioncenter/master/", Update("https://tenancy.geoplatform.example", tenant).Url);
             Assert.Equal("https://apps-westus-01-dev.geoplatform.example/apps/geo-solutioncenter/develop/",
-                Update(_stub.BaseUrl + "/tenancy/", new TenantInfoResource { Services = new List<ServiceResource>() }).Url);
+                Update(Stub.BaseUrl + "/tenancy/", new TenantInfoResource { Services = new List<ServiceResource>() }).Url);
         }
 
         [Fact]
@@ -142,7 +139,7 @@ namespace PelsaVik.Desktop.Tests
             var events = new List<LogEvent>();
             var previous = ErrorHandlingExtensions.DefaultLogger;
             ErrorHandlingExtensions.DefaultLogger = new LoggerConfiguration().WriteTo.Sink(new ListSink(events)).CreateLogger();
-            var update = Update(_stub.BaseUrl + "/tenancy/", new TenantInfoResource()).Update;
+            var update = Update(Stub.BaseUrl + "/tenancy/", new TenantInfoResource()).Update;
             // Update.exe one folder above the entry assembly, but no app-<version> folder beside it.
             var updateExe = Path.Combine(Path.GetDirectoryName(Assembly.GetEntryAssembly().Location), "..", "Update.exe");
             File.WriteAllText(updateExe, "");

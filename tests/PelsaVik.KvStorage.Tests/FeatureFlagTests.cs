@@ -10,20 +10,16 @@ using Xunit;
 
 namespace PelsaVik.KvStorage.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class FeatureFlagTests
+    public class FeatureFlagTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public FeatureFlagTests(StubServer stub)
+        public FeatureFlagTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task The_repository_prefers_my_flags_then_tenant_then_global()
         {
-            var client = KvStorageClients.Client(_stub);
+            var client = KvStorageClients.Client(Stub);
             var folder = "f" + Guid.NewGuid().ToString("N").Substring(0, 8);
             await client.Global.PutKeyAsync($"FeatureFlags/{folder}/mine", false);
             await client.Kv.PutKeyAsync($"FeatureFlags/{folder}/mine", false);
@@ -44,7 +40,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task A_single_flag_reads_the_tenant_value_and_falls_back_on_an_unexpected_error()
         {
-            var client = KvStorageClients.Client(_stub);
+            var client = KvStorageClients.Client(Stub);
             var name = "single" + Guid.NewGuid().ToString("N");
             await client.Kv.PutKeyAsync($"FeatureFlags/{name}", true);
 
@@ -54,7 +50,7 @@ namespace PelsaVik.KvStorage.Tests
 
             Exception seen = null;
             var refused = new KvStorageFeatureFlag(name, e => { seen = e; return Task.FromResult(true); },
-                new KvStorageClient(new Config { BaseUrl = _stub.BaseUrl + "/kv/" }));
+                new KvStorageClient(new Config { BaseUrl = Stub.BaseUrl + "/kv/" }));
             await refused.Initialization;
             Assert.True(refused.FeatureEnabled);
             Assert.Equal(HttpStatusCode.Unauthorized, Assert.IsType<DetailedHttpRequestException>(seen).StatusCode);

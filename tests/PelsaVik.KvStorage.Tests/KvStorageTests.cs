@@ -11,7 +11,6 @@ using PelsaVik.KvStorage.Contracts.Resources;
 using PelsaVik.KvStorage.SDK;
 using PelsaVik.KvStorage.SDK.Operations;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Common.SDK.Exceptions;
 using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.SDK;
@@ -22,14 +21,10 @@ using Xunit;
 
 namespace PelsaVik.KvStorage.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class KvStorageTests
+    public class KvStorageTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public KvStorageTests(StubServer stub)
+        public KvStorageTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private static string Folder() => "t" + Guid.NewGuid().ToString("N").Substring(0, 8);
@@ -37,7 +32,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task Kv_keys_are_put_read_listed_and_deleted_with_etags_checked()
         {
-            var kv = Client(_stub).Kv;
+            var kv = Client(Stub).Kv;
             var folder = Folder();
 
             var put = await kv.PutKeyAsync(folder + "/colour", "red", cfg => cfg.Encrypt());
@@ -60,8 +55,8 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task My_keys_belong_to_the_caller_and_global_keys_to_everyone()
         {
-            var service = Client(_stub);
-            var user = Client(_stub, "ada@acme.example");
+            var service = Client(Stub);
+            var user = Client(Stub, "ada@acme.example");
             var folder = Folder();
 
             await service.My.PutKeyAsync(folder + "/theme", "dark");
@@ -74,14 +69,14 @@ namespace PelsaVik.KvStorage.Tests
             Assert.True(await user.Global.DeleteKeyAsync(folder + "/banner"));
             Assert.Null(await service.Global.GetKeyOrNullAsync(folder + "/banner"));
             Assert.Equal(HttpStatusCode.Unauthorized,
-                (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => new KvStorageClient(new Config { BaseUrl = _stub.BaseUrl + "/kv/" }).Global.GetKeyAsync("x"))).StatusCode);
+                (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => new KvStorageClient(new Config { BaseUrl = Stub.BaseUrl + "/kv/" }).Global.GetKeyAsync("x"))).StatusCode);
         }
 
         [Fact]
         public async Task A_client_built_from_the_tenant_record_works_on_that_tenants_keys()
         {
-            var authenticator = new ClientCredentialsAuthenticator("service-client", "service-secret", Audience, _stub.BaseUrl + "/auth/");
-            var arcFm = new ArcFmServices(new ArcFmServicesConfig(authenticator, new PublicTenants(_stub.BaseUrl)));
+            var authenticator = Stub.ServiceClient(Audience);
+            var arcFm = new ArcFmServices(new ArcFmServicesConfig(authenticator, new PublicTenants(Stub.BaseUrl)));
             var key = Folder() + "/region";
 
             await arcFm.KvStorage("acme").Kv.PutKeyAsync(key, "north");
@@ -93,7 +88,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task Attachments_go_through_blob_storage_and_come_back_unless_unchanged()
         {
-            var kv = Client(_stub).Kv;
+            var kv = Client(Stub).Kv;
             var key = Folder() + "/report";
             var file = Path.GetTempFileName();
             File.WriteAllText(file, "first draft");
@@ -118,7 +113,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task A_key_put_with_an_attachment_keeps_both()
         {
-            var my = Client(_stub).My;
+            var my = Client(Stub).My;
             var key = Folder() + "/photo";
 
             var put = await my.PutKeyWithAttachmentAsync(key, "caption", new AttachmentResource
@@ -138,7 +133,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task Schemas_are_put_read_listed_and_the_nearest_one_is_found()
         {
-            var schema = Client(_stub).Global.Schema;
+            var schema = Client(Stub).Global.Schema;
             var folder = Folder();
 
             await schema.PutSchemaAsync(folder, "{\"type\":\"object\"}");
@@ -155,7 +150,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task Acls_are_put_read_listed_and_deleted_per_role()
         {
-            var acl = Client(_stub).Acl;
+            var acl = Client(Stub).Acl;
             var role = "Role" + Folder();
             var policies = new Dictionary<string, IDictionary<string, KeyPolicy>>
             {
@@ -173,7 +168,7 @@ namespace PelsaVik.KvStorage.Tests
         [Fact]
         public async Task Folders_form_a_tree_and_a_folder_is_deleted_with_its_keys()
         {
-            var client = Client(_stub, "ada@acme.example");
+            var client = Client(Stub, "ada@acme.example");
             var folder = Folder();
             await client.My.PutKeyAsync(folder + "/a/b/a/leaf", 1);
             await client.My.PutKeyAsync(folder + "/a/other", 2);

@@ -22,21 +22,17 @@ using Xunit;
 
 namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class AccessAndMapTests
+    public class AccessAndMapTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public AccessAndMapTests(StubServer stub)
+        public AccessAndMapTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task Users_and_api_keys_are_fetched_once_and_then_read_from_the_cache()
         {
-            var addIn = await AddIn.SignedIn(_stub);
-            var config = new Config { BaseUrl = _stub.BaseUrl + "/access/" };
+            var addIn = await AddIn.SignedIn(Stub);
+            var config = new Config { BaseUrl = Stub.BaseUrl + "/access/" };
             var client = new AccessServicesClient(null, config);
             client.UseJWT(addIn.User.GetToken("Access").AccessToken);
             var cache = new SQLitePersistentBlobCache(Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".json"));
@@ -56,7 +52,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         [Fact]
         public async Task Navigation_finds_the_redlines_features_in_the_services_layers_and_unions_their_extents()
         {
-            var service = _stub.Url("arcgis/rest/services/Redlines/FeatureServer");
+            var service = Stub.Url("arcgis/rest/services/Redlines/FeatureServer");
             var redlineId = Guid.NewGuid();
             using (var http = new HttpClient())
             {
@@ -70,7 +66,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             // animation, which pumps WinForms messages (not here).
             var map = ((IMxDocument)new ApplicationClass().Document).ActiveView.FocusMap;
             IPropertySet properties = new PropertySetClass();
-            properties.SetProperty("URL", _stub.BaseUrl + "/arcgis/rest/services");
+            properties.SetProperty("URL", Stub.BaseUrl + "/arcgis/rest/services");
             var names = new AGSServerConnectionFactoryClass().Open(properties, 0).ServerObjectNames;
             for (var name = names.Next(); name != null; name = names.Next())
             {

@@ -15,14 +15,10 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
     /// The pane lists on sign-in, on a filter change and on a refresh; each ends, once the list is made, by
     /// refreshing its WPF collection view on the WPF dispatcher, which cannot load here (FileNotFoundException).
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class RedlinePaneTests
+    public class RedlinePaneTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public RedlinePaneTests(StubServer stub)
+        public RedlinePaneTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private static async Task<RedlinesViewModel> Listed(ShowRedlinesViewModel pane, AssignmentResource assignment)
@@ -34,8 +30,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         [Fact]
         public async Task Signing_in_lists_open_enterprise_work_the_filters_narrow_it_a_refresh_adds_newer_work_once_and_it_pages_on()
         {
-            var earlier = await (await AddIn.SignedIn(_stub)).Create();
-            var addIn = new AddIn(_stub);
+            var earlier = await (await AddIn.SignedIn(Stub)).Create();
+            var addIn = new AddIn(Stub);
             var pane = await addIn.SignedInPane();
             List<Guid> Ids() => pane.Items.Select(card => card.Assignment.Id).ToList();
             Assert.Contains(earlier.Id, Ids());
@@ -90,7 +86,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         [Fact]
         public async Task The_card_shows_the_field_work_and_assigns_to_me_unassigns_takes_ownership_and_completes_through_the_service()
         {
-            var addIn = new AddIn(_stub);
+            var addIn = new AddIn(Stub);
             var pane = await addIn.SignedInPane();
             var client = addIn.Client;
             var fieldWork = await client.Assignments.StartAsync(await client.Assignments.AssignAsync(await addIn.Create(AssignmentType.FieldAssignment), addIn.User.UserId));
@@ -124,7 +120,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         [Fact]
         public async Task A_completion_the_service_refuses_keeps_the_card_and_hides_its_progress()
         {
-            var addIn = new AddIn(_stub);
+            var addIn = new AddIn(Stub);
             var pane = await addIn.SignedInPane();
             var card = await Listed(pane, await addIn.Create());
 

@@ -8,23 +8,20 @@ using Xunit;
 
 namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class SignInTests
+    public class SignInTests : StubServerTests
     {
         private static readonly HttpClient Http = new HttpClient();
-        private readonly StubServer _stub;
 
-        public SignInTests(StubServer stub)
+        public SignInTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task Signing_in_through_the_agent_gives_the_redlining_client_its_token_and_signing_out_takes_it_away()
         {
             // The agent counts as installed only once it knows an organization (here from the host's appSettings).
-            Assert.False(new AddIn(_stub, organization: null).Auth.UserAgentInstalled);
-            var addIn = new AddIn(_stub);
+            Assert.False(new AddIn(Stub, organization: null).Auth.UserAgentInstalled);
+            var addIn = new AddIn(Stub);
             UserEventArgs loggedIn = null, loggedOut = null;
             addIn.Auth.LoggedIn += (sender, e) => loggedIn = e;
             addIn.Auth.LoggedOut += (sender, e) => loggedOut = e;
@@ -39,7 +36,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             // The sign-in button shows the profile's picture.
             Assert.Equal("image/png", (await Http.GetAsync(loggedIn.User.Auth0User.Picture)).Content.Headers.ContentType.MediaType);
             var client = addIn.Client;
-            Assert.Equal(_stub.BaseUrl + "/redlining/", client.Client.BaseAddress.ToString());
+            Assert.Equal(Stub.BaseUrl + "/redlining/", client.Client.BaseAddress.ToString());
             await client.Assignments.GetAllAsync();
 
             addIn.Auth.Logout();

@@ -15,7 +15,6 @@ using PelsaVik.Redlining.SDK.Authentication;
 using PelsaVik.Redlining.WinService;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Tenancy.Contracts.Parameters;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Tests;
@@ -28,16 +27,13 @@ namespace PelsaVik.Redlining.Service.Tests
     /// The service started as its host starts it, on settings pointing at the in-process stub server;
     /// completing assignments in the redlining stub publishes the events the service handles.
     /// </summary>
-    [Collection(StubServerCollection.Name)]
-    public class RedliningServiceTests
+    public class RedliningServiceTests : StubServerTests
     {
         private const string Subscription = "pelsavik.redlining.messages.events.assignmentcompletedevent/subscriptions/redlining.winsvc";
         private static readonly HttpClient Http = new HttpClient();
-        private readonly StubServer _stub;
 
-        public RedliningServiceTests(StubServer stub)
+        public RedliningServiceTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
             Environment.SetEnvironmentVariable("COMPUTERNAME", "host");
             Environment.SetEnvironmentVariable("USERDNSDOMAIN", "pelsavik.example");
         }
@@ -53,12 +49,12 @@ namespace PelsaVik.Redlining.Service.Tests
             var settings = config.AppSettings.Settings;
             settings.Clear();
             settings.Add("OrganizationName", "pelsavik");
-            settings.Add("TenancyServiceUrl", _stub.BaseUrl + "/tenancy/");
+            settings.Add("TenancyServiceUrl", Stub.BaseUrl + "/tenancy/");
             settings.Add("Redlining.ClientId", "service-client");
             settings.Add("Redlining.ClientSecret", "service-secret");
             settings.Add("ArcGISServer.User.Username", "gisadmin");
             settings.Add("ArcGISServer.User.Password", "GisPassw0rd!");
-            settings.Add("Microsoft.ServiceBus.ConnectionString", $"Endpoint={_stub.BaseUrl}/bus/;SharedAccessKeyName=RootManageSharedAccessKey;SharedAccessKey=stub-key");
+            settings.Add("Microsoft.ServiceBus.ConnectionString", $"Endpoint={Stub.BaseUrl}/bus/;SharedAccessKeyName=RootManageSharedAccessKey;SharedAccessKey=stub-key");
             settings.Add("Microsoft.ServiceBus.ConnectivityMode", "Http");
             if (key != null)
             {
@@ -86,12 +82,12 @@ namespace PelsaVik.Redlining.Service.Tests
 
         private RedliningServiceClient Redlining()
         {
-            var client = new RedliningServiceClient(new Config { BaseUrl = _stub.BaseUrl + "/redlining/" });
-            client.UseClientCredentials("service-client", "service-secret", "https://redlining.api.example/api/v1/", _stub.BaseUrl + "/auth/");
+            var client = new RedliningServiceClient(new Config { BaseUrl = Stub.BaseUrl + "/redlining/" });
+            client.UseAuthenticator(Stub.ServiceClient("https://redlining.api.example/api/v1/"));
             return client;
         }
 
-        private Uri FeatureService => _stub.Url("arcgis/rest/services/Redlines/FeatureServer");
+        private Uri FeatureService => Stub.Url("arcgis/rest/services/Redlines/FeatureServer");
 
         private static async Task<AssignmentResource> CompleteAsync(RedliningServiceClient client, AssignmentResource assignment)
         {
@@ -130,9 +126,8 @@ namespace PelsaVik.Redlining.Service.Tests
 
         private async Task<JObject> StatusReportsAsync()
         {
-            var request = new HttpRequestMessage(HttpMethod.Get, _stub.Url("monitoring/api/v1/serviceStatus"));
-            request.Headers.Authorization = AuthenticationHeaderValue.Parse(await new ClientCredentialsAuthenticator(
-                "service-client", "service-secret", "https://monitoring.api.example/api/v1/", _stub.BaseUrl + "/auth/").AuthenticateAsync());
+            var request = new HttpRequestMessage(HttpMethod.Get, Stub.Url("monitoring/api/v1/serviceStatus"));
+            request.Headers.Authorization = AuthenticationHeaderValue.Parse(await Stub.ServiceClient("https://monitoring.api.example/api/v1/").AuthenticateAsync());
             return JObject.Parse(await (await Http.SendAsync(request)).Content.ReadAsStringAsync());
         }
 
@@ -143,7 +138,7 @@ namespace PelsaVik.Redlining.Service.Tests
             var service = new RedliningService();
 
             Assert.True(service.Start(new Host()));
-            var subscription = await Http.PutAsync($"{_stub.BaseUrl}/bus/{Subscription}", null);
+            var subscription = await Http.PutAsync($"{Stub.BaseUrl}/bus/{Subscription}", null);
             Assert.True(service.Stop(new Host()));
 
             Assert.Equal(HttpStatusCode.OK, subscription.StatusCode);
@@ -155,13 +150,13 @@ namespace PelsaVik.Redlining.Service.Tests
             Configure("OrganizationName", " ");
             Assert.Equal("OrganizationName", Assert.ThrowsAny<ArgumentException>(() => new RedliningService().Start(new Host())).ParamName);
 
-            var tenancy = new TenancyServiceClient(new Config { BaseUrl = _stub.BaseUrl + "/tenancy/" });
-            tenancy.UseClientCredentials("service-client", "service-secret", "https://tenancy.api.example/api/v1/", _stub.BaseUrl + "/auth/");
+            var tenancy = new TenancyServiceClient(new Config { BaseUrl = Stub.BaseUrl + "/tenancy/" });
+            tenancy.UseAuthenticator(Stub.ServiceClient("https://tenancy.api.example/api/v1/"));
             var tenantId = "no-redlining-" + Guid.NewGuid().ToString("N");
             await tenancy.Tenants.CreateAsync(new CreateTenantInfoParameters
             {
-                TenantId = tenantId, TenantAlias = "No redlining", Auth0Domain = _stub.BaseUrl + "/auth/",
-                Services = new[] { new ServiceResource { Name = "Monitoring", Url = _stub.Url("monitoring/"), Auth0ApiIdentifier = "https://monitoring.api.example/api/v1/" } }
+                TenantId = tenantId, TenantAlias = "No redlining", Auth0Domain = Stub.BaseUrl + "/auth/",
+                Services = new[] { new ServiceResource { Name = "Monitoring", Url = Stub.Url("monitoring/"), Auth0ApiIdentifier = "https://monitoring.api.example/api/v1/" } }
             });
             Configure("OrganizationName", tenantId);
             Assert.Contains("Missing service discovery entry for 'Redlining'", Assert.ThrowsAny<ArgumentException>(() => new RedliningService().Start(new Host())).Message);
@@ -172,7 +167,7 @@ namespace PelsaVik.Redlining.Service.Tests
         {
             var report = (await EventuallyAsync(StatusReportsAsync, reports => reports["values"].Any()))["values"].Last;
 
-            Assert.Equal(("pelsavik", "PelsaVik.Redlining.WinService", "host.pelsavik.example", _stub.BaseUrl + "/bus/"),
+            Assert.Equal(("pelsavik", "PelsaVik.Redlining.WinService", "host.pelsavik.example", Stub.BaseUrl + "/bus/"),
                 ((string)report["tenantId"], (string)report["serviceName"], (string)report["serverName"], (string)report["properties"]["serviceBusConnectionName"]));
         });
 
@@ -238,14 +233,14 @@ namespace PelsaVik.Redlining.Service.Tests
             var client = Redlining();
             var redline = await client.Redlines.CreateAsync(new CreateRedlineParameters
             {
-                RedlineTypeId = Guid.NewGuid(), FeatureServiceUri = _stub.Url("arcgis/rest/services/Missing/FeatureServer")
+                RedlineTypeId = Guid.NewGuid(), FeatureServiceUri = Stub.Url("arcgis/rest/services/Missing/FeatureServer")
             });
             var field = await CompleteFieldAssignmentAsync(client, redline.Id);
             var unreadable = "not JSON " + Guid.NewGuid();
-            await Http.PostAsync($"{_stub.BaseUrl}/bus/{Subscription.Split('/')[0]}/messages", new StringContent(new JObject { ["body"] = unreadable }.ToString(), Encoding.UTF8, "application/json"));
+            await Http.PostAsync($"{Stub.BaseUrl}/bus/{Subscription.Split('/')[0]}/messages", new StringContent(new JObject { ["body"] = unreadable }.ToString(), Encoding.UTF8, "application/json"));
 
             Task<JToken> DeadLetterAsync(string bodyPart) => EventuallyAsync(
-                async () => JObject.Parse(await Http.GetStringAsync($"{_stub.BaseUrl}/bus/{Subscription}/deadletters"))["values"]
+                async () => JObject.Parse(await Http.GetStringAsync($"{Stub.BaseUrl}/bus/{Subscription}/deadletters"))["values"]
                     .FirstOrDefault(m => ((string)m["body"]).Contains(bodyPart)),
                 found => found != null);
             var failed = await DeadLetterAsync(field.Id.ToString());

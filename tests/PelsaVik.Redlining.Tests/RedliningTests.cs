@@ -16,25 +16,22 @@ using Xunit;
 
 namespace PelsaVik.Redlining.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class RedliningTests
+    public class RedliningTests : StubServerTests
     {
         private const string Caller = "service-client@clients";
-        private readonly StubServer _stub;
 
-        public RedliningTests(StubServer stub)
+        public RedliningTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private RedliningServiceClient Client()
         {
-            var client = new RedliningServiceClient(new Config { BaseUrl = _stub.BaseUrl + "/redlining/" });
-            client.UseClientCredentials("service-client", "service-secret", "https://redlining.api.example/api/v1/", _stub.BaseUrl + "/auth/");
+            var client = new RedliningServiceClient(new Config { BaseUrl = Stub.BaseUrl + "/redlining/" });
+            client.UseAuthenticator(Stub.ServiceClient("https://redlining.api.example/api/v1/"));
             return client;
         }
 
-        private Uri FeatureService => _stub.Url("arcgis/rest/services/Redlines/FeatureServer");
+        private Uri FeatureService => Stub.Url("arcgis/rest/services/Redlines/FeatureServer");
 
         [Fact]
         public async Task Redline_types_are_listed_read_created_updated_and_deleted()

@@ -16,21 +16,18 @@ using Xunit;
 
 namespace PelsaVik.Services.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class AccessTests
+    public class AccessTests : StubServerTests
     {
         private const string Audience = "https://access.api.example/api/v1/";
-        private readonly StubServer _stub;
 
-        public AccessTests(StubServer stub)
+        public AccessTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private AccessServicesClient Client()
         {
-            var client = new AccessServicesClient(new Config { BaseUrl = _stub.BaseUrl + "/access/" });
-            client.UseClientCredentials("service-client", "service-secret", Audience, _stub.BaseUrl + "/auth/");
+            var client = new AccessServicesClient(new Config { BaseUrl = Stub.BaseUrl + "/access/" });
+            client.UseAuthenticator(Stub.ServiceClient(Audience));
             return client;
         }
 
@@ -101,8 +98,8 @@ namespace PelsaVik.Services.Tests
             Assert.Contains("Access:CreateUser", service);
             Assert.Contains("Access:GetSelf", service);
 
-            var ada = new AccessServicesClient(new Config { BaseUrl = _stub.BaseUrl + "/access/" });
-            ada.UseUsernamePassword("ada@acme.example", "Passw0rd!", "solution-center-app", _stub.BaseUrl + "/auth/");
+            var ada = new AccessServicesClient(new Config { BaseUrl = Stub.BaseUrl + "/access/" });
+            ada.UseUsernamePassword("ada@acme.example", "Passw0rd!", "solution-center-app", Stub.BaseUrl + "/auth/");
             Assert.Equal(new[] { "Access:GetAllRoles", "Access:GetAllUsers", "Access:GetSelf", "Access:GetUser" },
                 (await ada.Roles.GetMyScopesAsync()).Scopes.OrderBy(s => s, StringComparer.Ordinal));
         }

@@ -17,39 +17,35 @@ using Xunit;
 
 namespace PelsaVik.Services.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class ClientPipelineTests
+    public class ClientPipelineTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public ClientPipelineTests(StubServer stub)
+        public ClientPipelineTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         [Fact]
         public async Task A_client_credentials_token_is_fetched_once_and_fetched_again_when_it_expires()
         {
             var recorder = new RecordingHandler();
-            var lasting = new ClientCredentialsAuthenticator("service-client", "service-secret", "https://tenancy.api.example/api/v1/", _stub.BaseUrl + "/auth/", recorder);
+            var lasting = new ClientCredentialsAuthenticator("service-client", "service-secret", "https://tenancy.api.example/api/v1/", Stub.BaseUrl + "/auth/", recorder);
             Assert.Equal(await lasting.AuthenticateAsync(), lasting.Authenticate());
             Assert.Equal(1, recorder.CountTo("/oauth/token"));
 
-            var expiring = new ClientCredentialsAuthenticator("short-lived-client", "short-lived-secret", "a", _stub.BaseUrl + "/auth/", recorder);
+            var expiring = new ClientCredentialsAuthenticator("short-lived-client", "short-lived-secret", "a", Stub.BaseUrl + "/auth/", recorder);
             await expiring.AuthenticateAsync();
             await expiring.AuthenticateAsync();
             Assert.Equal(3, recorder.CountTo("/oauth/token"));
 
-            var wrong = new ClientCredentialsAuthenticator("service-client", "guess", "a", _stub.BaseUrl + "/auth/");
+            var wrong = new ClientCredentialsAuthenticator("service-client", "guess", "a", Stub.BaseUrl + "/auth/");
             Assert.Equal(HttpStatusCode.Unauthorized, (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => wrong.AuthenticateAsync())).StatusCode);
         }
 
         [Fact]
         public async Task A_jwt_is_sent_as_the_bearer_header()
         {
-            var header = await new UsernamePasswordAuthenticator("ada@acme.example", "Passw0rd!", "solution-center-app", _stub.BaseUrl + "/auth/").AuthenticateAsync();
+            var header = await new UsernamePasswordAuthenticator("ada@acme.example", "Passw0rd!", "solution-center-app", Stub.BaseUrl + "/auth/").AuthenticateAsync();
             var recorder = new RecordingHandler();
-            var client = new TenancyServiceClient(recorder, new Config { BaseUrl = _stub.BaseUrl + "/tenancy/" });
+            var client = new TenancyServiceClient(recorder, new Config { BaseUrl = Stub.BaseUrl + "/tenancy/" });
             client.UseJWT(header.Substring("Bearer ".Length));
 
             await client.Tenants.GetAsync("acme");
@@ -61,7 +57,7 @@ namespace PelsaVik.Services.Tests
         public async Task Transient_failures_are_retried_up_to_MaxRetryCount()
         {
             var recorder = new RecordingHandler { FailuresLeft = 2 };
-            var client = new TenancyServiceClient(recorder, new Config { BaseUrl = _stub.BaseUrl + "/tenancy/", MaxRetryCount = 2, RequestRetryDelay = 1 });
+            var client = new TenancyServiceClient(recorder, new Config { BaseUrl = Stub.BaseUrl + "/tenancy/", MaxRetryCount = 2, RequestRetryDelay = 1 });
             Assert.Equal("acme", (await client.Tenants.GetPublicAsync("acme")).TenantId);
 
             recorder.FailuresLeft = 3;
@@ -74,11 +70,11 @@ namespace PelsaVik.Services.Tests
         {
             var tenant = new TenantInfoResource { TenantId = "acme" };
             var arcFm = new ArcFmServices(new ArcFmServicesConfig(new JWTAuthenticator("x"), null));
-            var client = new TenancyServiceClient(arcFm, new ServiceResource { Url = new Uri(_stub.BaseUrl + "/tenancy") }, tenant);
+            var client = new TenancyServiceClient(arcFm, new ServiceResource { Url = new Uri(Stub.BaseUrl + "/tenancy") }, tenant);
 
             var options = RequestOptions.ConfiguredBy<Options>(o => o.TenantId = "someone-else", client);
 
-            Assert.Equal(_stub.BaseUrl + "/tenancy/api/v1/things?tenantId=acme", options.RequestUri(client, "api/v1/things").ToString());
+            Assert.Equal(Stub.BaseUrl + "/tenancy/api/v1/things?tenantId=acme", options.RequestUri(client, "api/v1/things").ToString());
         }
 
         [Fact]
@@ -88,10 +84,10 @@ namespace PelsaVik.Services.Tests
             var name = Guid.NewGuid().ToString("N") + ".tpk";
             using (var upload = new HttpClient())
             {
-                (await upload.PutAsync(_stub.Url("files/" + name), new ByteArrayContent(content))).EnsureSuccessStatusCode();
+                (await upload.PutAsync(Stub.Url("files/" + name), new ByteArrayContent(content))).EnsureSuccessStatusCode();
             }
             var target = new FileInfo(Path.Combine(Path.GetTempPath(), name));
-            ParallelDownloadRequest Request() => new ParallelDownloadRequest { Uri = _stub.Url("files/" + name), FileInfo = target, MaxRecommendedPartSize = 1_000_000 };
+            ParallelDownloadRequest Request() => new ParallelDownloadRequest { Uri = Stub.Url("files/" + name), FileInfo = target, MaxRecommendedPartSize = 1_000_000 };
 
             // The first run loses the connection on the part that starts at byte 0, after the others are done.
             var failing = new RecordingHandler();

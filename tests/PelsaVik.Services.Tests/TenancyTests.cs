@@ -16,18 +16,14 @@ using Xunit;
 
 namespace PelsaVik.Services.Tests
 {
-    [Collection(StubServerCollection.Name)]
-    public class TenancyTests
+    public class TenancyTests : StubServerTests
     {
-        private readonly StubServer _stub;
-
-        public TenancyTests(StubServer stub)
+        public TenancyTests(StubServer stub) : base(stub)
         {
-            _stub = stub;
         }
 
         private TenancyServiceClient Client(HttpClientHandler handler = null) =>
-            new TenancyServiceClient(handler, new Config { BaseUrl = _stub.BaseUrl + "/tenancy/" });
+            new TenancyServiceClient(handler, new Config { BaseUrl = Stub.BaseUrl + "/tenancy/" });
 
         [Fact]
         public async Task Public_record_is_read_anonymously_and_services_are_found_by_name()
@@ -39,7 +35,7 @@ namespace PelsaVik.Services.Tests
             var tenant = await client.Tenants.GetPublicAsync("acme");
 
             Assert.Null(recorder.Requests.Single().Headers.Authorization);
-            Assert.Equal(new Uri(_stub.BaseUrl + "/kv/"), tenant.RequiredServiceResource("kvstorage").Url);
+            Assert.Equal(new Uri(Stub.BaseUrl + "/kv/"), tenant.RequiredServiceResource("kvstorage").Url);
             Assert.Equal("https://access.api.example/api/v1/", tenant.GetAudience("Access"));
             var missing = Assert.Throws<ServiceDiscoveryException>(() => tenant.RequiredServiceResource("Billing"));
             Assert.Contains("Acme Utilities", missing.Message);
@@ -49,9 +45,9 @@ namespace PelsaVik.Services.Tests
         public async Task Tenants_are_listed_created_updated_and_deleted_through_their_links()
         {
             var admin = Client();
-            admin.UseClientCredentials("service-client", "service-secret", "https://tenancy.api.example/api/v1/", _stub.BaseUrl + "/auth/");
+            admin.UseAuthenticator(Stub.ServiceClient("https://tenancy.api.example/api/v1/"));
 
-            var created = await admin.Tenants.CreateAsync(new CreateTenantInfoParameters { TenantId = "lifecycle", TenantAlias = "Lifecycle", Auth0Domain = _stub.BaseUrl + "/auth/" });
+            var created = await admin.Tenants.CreateAsync(new CreateTenantInfoParameters { TenantId = "lifecycle", TenantAlias = "Lifecycle", Auth0Domain = Stub.BaseUrl + "/auth/" });
             Assert.Contains((await admin.Tenants.GetAllAsync()).Values, t => t.TenantId == "lifecycle");
 
             var update = created.ForUpdate();

@@ -34,6 +34,20 @@ namespace PelsaVik.Tests
         }
     }
 
+    /// <summary>
+    /// A test class on the shared stub server.
+    /// </summary>
+    [Collection(StubServerCollection.Name)]
+    public abstract class StubServerTests
+    {
+        protected StubServerTests(StubServer stub)
+        {
+            Stub = stub;
+        }
+
+        protected StubServer Stub { get; }
+    }
+
     [CollectionDefinition(Name)]
     public class StubServerCollection : ICollectionFixture<StubServer>
     {

@@ -20,7 +20,7 @@ namespace PelsaVik.Tests
         {
             var client = new KvStorageClient(new Config { BaseUrl = stub.BaseUrl + "/kv/" });
             if (email == null)
-                client.UseClientCredentials("service-client", "service-secret", Audience, stub.BaseUrl + "/auth/");
+                client.UseAuthenticator(stub.ServiceClient(Audience));
             else
                 client.UseAuthenticator(new UsernamePasswordAuthenticator(email, "Passw0rd!", "solution-center-app", stub.BaseUrl + "/auth/"));
             return client;
