@@ -366,12 +366,12 @@ namespace PelsaVik.ArcFMSolutionCenter
                     if (result.User.TenantInfo.TenantId == "pelsavik")
                     {
                         var environment = status.IsProduction ? DeploymentEnvironment.Production : DeploymentEnvironment.Development;
-                        tenantListProvider = new ClientMultiTenantTenantInfoProvider(environment, authenticator, clientHandler);
+                        tenantListProvider = new ClientMultiTenantTenantInfoProvider(environment, authenticator, clientHandler, await _settingsStorage.GetTenancyServiceUri());
                     }
                     else
                     {
                         var environment = status.IsProduction ? DeploymentEnvironment.Production : DeploymentEnvironment.Development;
-                        tenantListProvider = new ClientManyTenantTenantInfoProvider(environment, result.User.Tenants, clientHandler);
+                        tenantListProvider = new ClientManyTenantTenantInfoProvider(environment, result.User.Tenants, clientHandler, await _settingsStorage.GetTenancyServiceUri());
                     }
                 }
                 catch (Exception)

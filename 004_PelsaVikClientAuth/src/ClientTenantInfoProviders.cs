@@ -17,7 +17,8 @@ using PelsaVik.Services.Tenancy.SDK.Authentication;
 namespace PelsaVik.Client.Auth
 {
     /// <summary>
-    /// Tenant lookups for a client signed in to the well-known tenancy service of one environment.
+    /// Tenant lookups for a client signed in to the tenancy service at the given address, else the
+    /// well-known one of its environment.
     /// Each list read from the service is kept in the user-account blob cache under the provider's
     /// cache name, and that copy is returned when the service cannot be reached. Single tenants come
     /// from the last list, else from the service, and are then remembered.
@@ -27,10 +28,10 @@ namespace PelsaVik.Client.Auth
         private readonly string _cacheName;
         private readonly ConcurrentDictionary<string, TenantInfoResource> _tenants = new ConcurrentDictionary<string, TenantInfoResource>(StringComparer.OrdinalIgnoreCase);
 
-        protected ClientTenantInfoProviderBase(string cacheName, DeploymentEnvironment environment, HttpClientHandler handler)
+        protected ClientTenantInfoProviderBase(string cacheName, DeploymentEnvironment environment, HttpClientHandler handler, string tenancyServiceUrl)
         {
             _cacheName = cacheName;
-            Client = new TenancyServiceClient(handler, new Config { BaseUrl = WellknownTenancyServiceUrl.For(environment) });
+            Client = new TenancyServiceClient(handler, new Config { BaseUrl = tenancyServiceUrl ?? WellknownTenancyServiceUrl.For(environment) });
         }
 
         protected TenancyServiceClient Client { get; }
@@ -92,8 +93,8 @@ namespace PelsaVik.Client.Auth
     {
         public const string CacheName = nameof(ClientMultiTenantTenantInfoProvider);
 
-        public ClientMultiTenantTenantInfoProvider(DeploymentEnvironment environment, IAuthenticator authenticator, HttpClientHandler handler)
-            : base(CacheName, environment, handler)
+        public ClientMultiTenantTenantInfoProvider(DeploymentEnvironment environment, IAuthenticator authenticator, HttpClientHandler handler, string tenancyServiceUrl = null)
+            : base(CacheName, environment, handler, tenancyServiceUrl)
         {
             Client.UseAuthenticator(authenticator);
         }
@@ -117,8 +118,8 @@ namespace PelsaVik.Client.Auth
         public const string CacheName = nameof(ClientManyTenantTenantInfoProvider);
         private readonly IReadOnlyCollection<string> _tenantIds;
 
-        public ClientManyTenantTenantInfoProvider(DeploymentEnvironment environment, IEnumerable<string> tenantIds, HttpClientHandler handler)
-            : base(CacheName, environment, handler)
+        public ClientManyTenantTenantInfoProvider(DeploymentEnvironment environment, IEnumerable<string> tenantIds, HttpClientHandler handler, string tenancyServiceUrl = null)
+            : base(CacheName, environment, handler, tenancyServiceUrl)
         {
             _tenantIds = tenantIds.Distinct(StringComparer.OrdinalIgnoreCase).ToList();
             Client.UseAnonymous();

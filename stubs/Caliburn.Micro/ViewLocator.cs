@@ -214,10 +214,14 @@ namespace Caliburn.Micro
             return new DataTemplate { VisualTree = host };
         }
 
+        /// <summary>
+        /// Binds unless the markup binds the property itself; the source follows each change, so a
+        /// text box updates it as the user types, not on losing focus.
+        /// </summary>
         private static void BindIfUnbound(FrameworkElement element, DependencyProperty property, string path, IValueConverter converter)
         {
             if (BindingOperations.GetBindingBase(element, property) == null)
-                element.SetBinding(property, new Binding(path) { Converter = converter });
+                element.SetBinding(property, new Binding(path) { Converter = converter, UpdateSourceTrigger = UpdateSourceTrigger.PropertyChanged });
         }
     }
 

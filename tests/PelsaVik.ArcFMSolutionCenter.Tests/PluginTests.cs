@@ -68,7 +68,7 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             var kv = KvStorageClients.Client(Stub).Kv;
             var path = $"Packages/{id}/{version}";
             await kv.PutKeyWithAttachmentAsync(path, "package", TestServices.Attachment(await TestServices.PluginPackage(id, version, signed)));
-            await kv.PutKeyAsync("SolutionCenter/" + id, TestServices.Feed(new[] { "SolutionCenter" }, TestServices.Plugin(version, path, Major)));
+            await kv.PutKeyAsync("SolutionCenter/" + id, TestServices.Feed(new[] { "Solution Center (OIDC)" }, TestServices.Plugin(version, path, Major)));
             return id;
         }
 
@@ -77,10 +77,10 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         {
             var user = KvStorageClients.Client(Stub, "ada@acme.example");
             var (mine, editors, global) = (TestServices.NewId("Mine"), TestServices.NewId("Editors"), TestServices.NewId("Global"));
-            await user.Kv.PutKeyAsync("SolutionCenter/" + mine, TestServices.Feed(new[] { "SolutionCenter" },
+            await user.Kv.PutKeyAsync("SolutionCenter/" + mine, TestServices.Feed(new[] { "Solution Center (OIDC)" },
                 TestServices.Plugin("1.0.0", "a", Major), TestServices.Plugin("1.1.0-beta", "b", Major), TestServices.Plugin("2.0.0", "c", Major + 1)));
             await user.Kv.PutKeyAsync("SolutionCenter/" + editors, TestServices.Feed(new[] { "Editor (OIDC)" }, TestServices.Plugin("1.0.0", "d", Major)));
-            await user.Global.PutKeyAsync("SolutionCenter/" + global, TestServices.Feed(new[] { "SolutionCenter" }, TestServices.Plugin("3.0.0", "e", Major)));
+            await user.Global.PutKeyAsync("SolutionCenter/" + global, TestServices.Feed(new[] { "Solution Center (OIDC)" }, TestServices.Plugin("3.0.0", "e", Major)));
             await user.My.PutKeyAsync("SolutionCenter/Plugins/EarlyAccess/" + mine, new JObject { ["packageId"] = mine, ["enabled"] = true });
 
             var manager = Manager(user, "acme", skipLoading: true);

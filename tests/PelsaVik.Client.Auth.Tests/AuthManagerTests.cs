@@ -21,21 +21,28 @@ namespace PelsaVik.Client.Auth.Tests
     public class AuthManagerTests : StubServerTests
     {
         private const string Access = "https://access.api.example/api/v1/";
-        private const string Tenancy = "https://tenancy.api.example/api/v1/";
+        private const string Redlining = "https://redlining.api.example/api/v1/";
 
         public AuthManagerTests(StubServer stub) : base(stub)
         {
         }
 
-        private MemorySettingsStorage Storage() =>
-            new MemorySettingsStorage { OrganizationName = "acme", TenancyServiceUri = Stub.BaseUrl + "/tenancy/" };
+        internal static MemorySettingsStorage Storage(StubServer stub) =>
+            new MemorySettingsStorage { OrganizationName = "acme", TenancyServiceUri = stub.BaseUrl + "/tenancy/" };
 
-        private static AuthManager Manager(MemorySettingsStorage storage, IMinimumRequirementsEvaluator evaluator = null, PasswordSignInHost host = null) =>
-            new AuthManager("SolutionCenter", new[] { "Access", "Tenancy" }, storage, evaluator, host ?? new PasswordSignInHost());
+        private MemorySettingsStorage Storage() => Storage(Stub);
 
-        private static async Task<AuthManager> SignedIn(MemorySettingsStorage storage, string organization = "acme", IMinimumRequirementsEvaluator evaluator = null, PasswordSignInHost host = null)
+        /// <summary>
+        /// The sign-in as the Solution Center's Bootstrapper configures it (its app, services and required scope);
+        /// only the sign-in page is the test's.
+        /// </summary>
+        private static AuthManager Manager(MemorySettingsStorage storage, PasswordSignInHost host = null, params string[] services) =>
+            new AuthManager("Solution Center (OIDC)", services.Length > 0 ? services : new[] { "Access" }, storage,
+                new UserScopeEvaluator(new[] { "Application:SolutionCenter" }), host ?? new PasswordSignInHost());
+
+        internal static async Task<AuthManager> SignedIn(MemorySettingsStorage storage, string organization = "acme", PasswordSignInHost host = null, params string[] services)
         {
-            var manager = Manager(storage, evaluator, host);
+            var manager = Manager(storage, host, services);
             await manager.Initialize(organization);
             await manager.LoginAsync((await manager.GetConnectionsAsync()).First());
             return manager;
@@ -62,7 +69,7 @@ namespace PelsaVik.Client.Auth.Tests
         public async Task Sign_in_gets_a_token_per_service_audience_with_profile_scopes_and_identity_and_saves_the_user()
         {
             var storage = Storage();
-            var manager = Manager(storage, new UserScopeEvaluator("Access:GetAllUsers"));
+            var manager = Manager(storage, null, "Access", "Redlining");
             User loggedIn = null;
             manager.LoggedIn += (sender, e) => loggedIn = e.UserInfoProvider.User;
             await manager.Initialize("acme");
@@ -73,7 +80,7 @@ namespace PelsaVik.Client.Auth.Tests
             Assert.Same(user, loggedIn);
             Assert.Same(user, storage.User);
             Assert.Equal("acme-waad", storage.LastConnection);
-            Assert.Equal(new[] { Access, Tenancy }, user.TokenCache.Keys.OrderBy(k => k));
+            Assert.Equal(new[] { Access, Redlining }, user.TokenCache.Keys.OrderBy(k => k));
             Assert.All(user.TokenCache, t => Assert.Equal(t.Key, Audience(t.Value.AccessToken)));
             Assert.Equal("Ada Field", user.DisplayName);
             Assert.Contains("Access:GetAllUsers", user.Scopes);
@@ -81,14 +88,16 @@ namespace PelsaVik.Client.Auth.Tests
         }
 
         [Fact]
-        public async Task Sign_in_is_refused_for_another_tenant_a_missing_scope_and_a_cancelled_browser()
+        public async Task Sign_in_is_refused_for_another_tenant_a_viewer_and_a_cancelled_browser()
         {
             var storage = Storage();
 
             // Ada's tokens carry her own tenant, acme.
             var otherTenant = await Assert.ThrowsAsync<AuthException>(() => SignedIn(storage, "pelsavik"));
             Assert.Contains("Insufficient privileges", otherTenant.Message);
-            await Assert.ThrowsAsync<AuthException>(() => SignedIn(storage, evaluator: new UserScopeEvaluator("Application:SolutionCenter")));
+            // Bo's Viewer role does not grant Application:SolutionCenter.
+            var viewer = await Assert.ThrowsAsync<AuthException>(() => SignedIn(storage, host: new PasswordSignInHost { UserName = "bo@acme.example" }));
+            Assert.Contains("Insufficient privileges", viewer.Message);
             await Assert.ThrowsAsync<LoginCancelledException>(() => SignedIn(storage, host: new PasswordSignInHost { Cancel = true }));
             Assert.Null(storage.User);
         }
@@ -146,15 +155,15 @@ namespace PelsaVik.Client.Auth.Tests
         [Fact]
         public async Task A_refresh_keeps_the_tokens_it_did_not_renew_and_the_identity_it_reads_again()
         {
-            var manager = await SignedIn(Storage());
-            var tenancyToken = manager.User.TokenCache[Tenancy];
+            var manager = await SignedIn(Storage(), services: new[] { "Access", "Redlining" });
+            var redliningToken = manager.User.TokenCache[Redlining];
             manager.User.TokenCache[Access].AccessTokenExpiration = DateTime.UtcNow;
             // As after a sign-in whose identity lookup failed.
             manager.User.IdProviderInfo = null;
 
             await manager.RequestTokenRefreshAsync();
 
-            Assert.Same(tenancyToken, manager.User.TokenCache[Tenancy]);
+            Assert.Same(redliningToken, manager.User.TokenCache[Redlining]);
             Assert.Equal("acme-waad", manager.User.IdProviderInfo?.Connection);
         }
 
@@ -219,8 +228,9 @@ namespace PelsaVik.Client.Auth.Tests
             Assert.True(new GroupPrivilegeEvaluator("Coordinator", "Admin").MeetsRequirements(user, out _));
             Assert.False(new GroupPrivilegeEvaluator("Coordinator").MeetsRequirements(user, out var failure));
             Assert.Equal("Insufficient privileges to use this application", failure);
-            Assert.True(new UserScopeEvaluator("Application:SolutionCenter", "Access:GetSelf").MeetsRequirements(user, out _));
-            Assert.False(new UserScopeEvaluator("Application:SolutionCenter").MeetsRequirements(user, out _));
+            // Ada's Admin role grants Access:DeleteUser in other tenants, not in acme.
+            Assert.True(new UserScopeEvaluator("Access:DeleteUser", "Access:GetSelf").MeetsRequirements(user, out _));
+            Assert.False(new UserScopeEvaluator("Access:DeleteUser").MeetsRequirements(user, out _));
         }
     }
 }

@@ -10,7 +10,7 @@ using PelsaVik.Services.Tenancy.Contracts.Resources;
 namespace PelsaVik.Client.Auth.Tests
 {
     /// <summary>
-    /// Answers the browser step of sign-in (the sign-in host) with the stub's password grant for one seeded user.
+    /// Answers the browser step of sign-in (the sign-in host) with the stub's password grant for a seeded user.
     /// </summary>
     public class PasswordSignInHost : IAuth0ClientFactory, IAuth0Client
     {
@@ -19,6 +19,9 @@ namespace PelsaVik.Client.Auth.Tests
         private string _clientId;
 
         public bool Cancel { get; set; }
+
+        /// <summary>The seeded user who signs in (all share one password).</summary>
+        public string UserName { get; set; } = "ada@acme.example";
 
         public IAuth0Client CreateClient(string domain, string clientId)
         {
@@ -35,7 +38,7 @@ namespace PelsaVik.Client.Auth.Tests
             }
             var response = await Http.RequestPasswordTokenAsync(new PasswordTokenRequest
             {
-                Address = _domain + "/oauth/token", ClientId = _clientId, UserName = "ada@acme.example", Password = "Passw0rd!",
+                Address = _domain + "/oauth/token", ClientId = _clientId, UserName = UserName, Password = "Passw0rd!",
                 Scope = scope, Parameters = { { "audience", audience } }
             });
             if (response.IsError)

@@ -26,9 +26,14 @@ namespace PelsaVik.Client.Auth.Tests
         public async Task Operating_tenant_user_lists_every_tenant_and_falls_back_to_the_cached_list_offline()
         {
             await BlobCache.UserAccount.Invalidate(ClientMultiTenantTenantInfoProvider.CacheName);
-            var directory = new DirectoryHandler(Stub.BaseUrl);
-            var authenticator = Stub.ServiceClient("https://tenancy.api.example/api/v1/");
-            var provider = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory);
+            var directory = new DirectoryHandler();
+            // Cy of the operating tenant signs in, and the tenancy client takes the user's token, as the Solution Center's
+            // Bootstrapper joins them.
+            var storage = AuthManagerTests.Storage(Stub);
+            var manager = await AuthManagerTests.SignedIn(storage, "pelsavik", new PasswordSignInHost { UserName = "cy@pelsavik.example" });
+            var authenticator = new UserAuthenticator(manager, manager.TenantInfo.RequiredServiceResource("Tenancy"));
+            var tenancy = await storage.GetTenancyServiceUri();
+            var provider = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory, tenancy);
 
             Assert.Equal("acme", provider.GetTenantInfo("acme").TenantId);
             Assert.Equal("/tenancy/api/v1/tenants/acme", directory.Paths.Single());
@@ -36,7 +41,7 @@ namespace PelsaVik.Client.Auth.Tests
             Assert.All(directory.Requests, r => Assert.Equal("Bearer", r.Headers.Authorization?.Scheme));
 
             directory.Offline = true;
-            var offline = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory);
+            var offline = new ClientMultiTenantTenantInfoProvider(DeploymentEnvironment.Production, authenticator, directory, tenancy);
             Assert.Equal(new[] { "acme", "pelsavik" }, offline.ListTenantResources().Select(t => t.TenantId).OrderBy(id => id));
             Assert.Equal(new Uri(Stub.BaseUrl + "/kv/"), ((TenantInfoResource)offline.GetTenantInfo("PELSAVIK")).RequiredServiceResource("KvStorage").Url);
 
@@ -47,8 +52,8 @@ namespace PelsaVik.Client.Auth.Tests
         [Fact]
         public void Member_of_other_tenants_gets_their_public_records_anonymously()
         {
-            var directory = new DirectoryHandler(Stub.BaseUrl);
-            var provider = new ClientManyTenantTenantInfoProvider(DeploymentEnvironment.Development, new[] { "acme", "ACME", "pelsavik" }, directory);
+            var directory = new DirectoryHandler();
+            var provider = new ClientManyTenantTenantInfoProvider(DeploymentEnvironment.Development, new[] { "acme", "ACME", "pelsavik" }, directory, Stub.BaseUrl + "/tenancy/");
 
             var tenants = provider.ListTenantResources().ToList();
 
@@ -61,18 +66,10 @@ namespace PelsaVik.Client.Auth.Tests
         }
 
         /// <summary>
-        /// The transport: sends what is meant for the well-known tenancy services to the stub's
-        /// tenancy service, or fails every send while offline.
+        /// The transport: records each request, or fails every send while offline.
         /// </summary>
         private sealed class DirectoryHandler : HttpClientHandler
         {
-            private readonly string _tenancy;
-
-            public DirectoryHandler(string baseUrl)
-            {
-                _tenancy = baseUrl + "/tenancy/";
-            }
-
             public bool Offline { get; set; }
 
             public ConcurrentQueue<HttpRequestMessage> Requests { get; } = new ConcurrentQueue<HttpRequestMessage>();
@@ -84,14 +81,6 @@ namespace PelsaVik.Client.Auth.Tests
                 if (Offline)
                 {
                     throw new HttpRequestException("offline");
-                }
-                var original = request.RequestUri.ToString();
-                foreach (var known in new[] { WellknownTenancyServiceUrl.Production, WellknownTenancyServiceUrl.Development })
-                {
-                    if (original.StartsWith(known + "/"))
-                    {
-                        request.RequestUri = new Uri(_tenancy + original.Substring(known.Length + 1));
-                    }
                 }
                 Requests.Enqueue(request);
                 return base.SendAsync(request, cancellationToken);

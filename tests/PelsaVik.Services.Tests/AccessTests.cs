@@ -100,7 +100,7 @@ namespace PelsaVik.Services.Tests
 
             var ada = new AccessServicesClient(new Config { BaseUrl = Stub.BaseUrl + "/access/" });
             ada.UseUsernamePassword("ada@acme.example", "Passw0rd!", "solution-center-app", Stub.BaseUrl + "/auth/");
-            Assert.Equal(new[] { "Access:GetAllRoles", "Access:GetAllUsers", "Access:GetSelf", "Access:GetUser" },
+            Assert.Equal(new[] { "Access:GetAllRoles", "Access:GetAllUsers", "Access:GetSelf", "Access:GetUser", "Application:SolutionCenter" },
                 (await ada.Roles.GetMyScopesAsync()).Scopes.OrderBy(s => s, StringComparer.Ordinal));
         }
 
