@@ -1,13 +1,17 @@
-namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.Plugin
+using System.Windows.Controls;
+
+namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.Plugin;
+
+/// <summary>
+///     A plugin row: its name, versions, install and uninstall, and its shortcut.
+/// </summary>
+public partial class PackageInfoView : UserControl
 {
     /// <summary>
-    /// A plugin row: its name, versions, install and uninstall, and its shortcut.
+    ///     Base constructor
     /// </summary>
-    public partial class PackageInfoView
+    public PackageInfoView()
     {
-        public PackageInfoView()
-        {
-            InitializeComponent();
-        }
+        InitializeComponent();
     }
 }

@@ -1,13 +1,15 @@
-namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.Settings
+using System.Windows.Controls;
+
+namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.Settings;
+
+/// <summary>
+///     The appearance settings: icon size, background image and its upload.
+/// </summary>
+public partial class AppearanceView : UserControl
 {
-    /// <summary>
-    /// The appearance settings: icon size, background image and its upload.
-    /// </summary>
-    public partial class AppearanceView
+    /// <inheritdoc />
+    public AppearanceView()
     {
-        public AppearanceView()
-        {
-            InitializeComponent();
-        }
+        InitializeComponent();
     }
 }
