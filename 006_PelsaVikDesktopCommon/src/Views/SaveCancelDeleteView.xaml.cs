@@ -8,7 +8,7 @@ namespace PelsaVik.Desktop.Common.Views;
 public partial class SaveCancelDeleteView : UserControl
 {
     /// <summary>
-    /// Save, Cancel, Delete and Auxiliary bind by Caliburn.Micro naming convention.
+    /// Save, Cancel, Delete, Auxiliary and ConfirmDialog bind by Caliburn.Micro naming convention.
     /// </summary>
     public SaveCancelDeleteView()
     {

@@ -13,7 +13,8 @@ public partial class IncidentListView : UserControl
     /// </summary>
     public IncidentListView()
     {
-        // RefreshList and Incidents bind by name; renaming either breaks its binding.
+        // RefreshList, Incidents, the filter option lists and ConfirmingActionPanel bind by name;
+        // renaming one breaks its binding. The expanders open and close the filters.
         InitializeComponent();
     }
 }

@@ -11,7 +11,8 @@ public partial class AboutProductView : UserControl
     /// <inheritdoc />
     public AboutProductView()
     {
-        // The three text blocks and the button bind to view-model members of the same name.
+        // The three text blocks, the button and the logs link bind to view-model members of the same
+        // name.
         InitializeComponent();
     }
 }

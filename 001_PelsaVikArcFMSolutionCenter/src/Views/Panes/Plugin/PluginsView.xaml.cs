@@ -13,8 +13,8 @@ public partial class PluginsView : UserControl
     /// </summary>
     public PluginsView()
     {
-            // RefreshList, AddNew, AddNewIsVisible, FilterPlugins and ItemsList each bind to a
-            // matching view-model member.
+            // RefreshList, AddNew, AddNewIsVisible, FilterPlugins, ConfirmDialog and ItemsList each
+            // bind to a matching view-model member.
             InitializeComponent();
     }
 }

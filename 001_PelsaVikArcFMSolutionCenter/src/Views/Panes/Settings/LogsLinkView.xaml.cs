@@ -11,8 +11,7 @@ public partial class LogsLinkView : UserControl
     /// <inheritdoc />
     public LogsLinkView()
     {
-        // Loads the XAML; it names no elements, so Caliburn.Micro has nothing to bind here by
-        // name.
+        // Loads the XAML; its OpenLogs button binds by name to the view model's method.
         InitializeComponent();
     }
 }

@@ -11,7 +11,7 @@ public partial class ShortcutsView : UserControl
     /// <inheritdoc />
     public ShortcutsView()
     {
-                   // Builds the markup only; no element is named, so nothing binds by convention.
+                   // The Plugins list binds by name; each row shows its PluginSettingView.
                    InitializeComponent();
     }
 }

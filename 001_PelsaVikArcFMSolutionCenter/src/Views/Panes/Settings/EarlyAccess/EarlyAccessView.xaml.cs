@@ -14,7 +14,7 @@ public partial class EarlyAccessView : UserControl
     /// </summary>
     public EarlyAccessView()
     {
-        // Loads the XAML; nothing here is named, so no member of the view model binds by name.
+        // EarlyAccessKeys, AddNew and EditDialog bind by name to the view model's members.
         InitializeComponent();
     }
 }

@@ -11,7 +11,7 @@ public partial class FavoritesView : UserControl
     /// <inheritdoc />
     public FavoritesView()
     {
-        // Loads the XAML; with no named elements, no binding happens by name here.
+        // Favorites and EditDialog bind by name; each shows its items' or model's own view.
         InitializeComponent();
     }
 }
