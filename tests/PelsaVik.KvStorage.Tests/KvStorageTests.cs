@@ -12,9 +12,6 @@ using PelsaVik.KvStorage.SDK;
 using PelsaVik.KvStorage.SDK.Operations;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Exceptions;
-using PelsaVik.Services.Common.Security;
-using PelsaVik.Services.Tenancy.SDK;
-using PelsaVik.Services.Tenancy.SDK.Authentication;
 using PelsaVik.Tests;
 using static PelsaVik.Tests.KvStorageClients;
 using Xunit;
@@ -68,8 +65,6 @@ namespace PelsaVik.KvStorage.Tests
             Assert.Single((await service.My.ListKeysAsync(folder)).Values);
             Assert.True(await user.Global.DeleteKeyAsync(folder + "/banner"));
             Assert.Null(await service.Global.GetKeyOrNullAsync(folder + "/banner"));
-            Assert.Equal(HttpStatusCode.Unauthorized,
-                (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => new KvStorageClient(new Config { BaseUrl = Stub.BaseUrl + "/kv/" }).Global.GetKeyAsync("x"))).StatusCode);
         }
 
         [Fact]

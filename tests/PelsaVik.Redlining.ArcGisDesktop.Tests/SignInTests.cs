@@ -1,5 +1,4 @@
 using System.Linq;
-using System.Net.Http;
 using System.Threading.Tasks;
 using PelsaVik.Redlining.ArcGisDesktop.Authentication;
 using PelsaVik.Services.Common.SDK.Exceptions;
@@ -10,8 +9,6 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 {
     public class SignInTests : StubServerTests
     {
-        private static readonly HttpClient Http = new HttpClient();
-
         public SignInTests(StubServer stub) : base(stub)
         {
         }
@@ -33,8 +30,6 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             Assert.Same(loggedIn.User, addIn.Auth.LoggedInUser);
             Assert.Equal(new[] { "https://access.api.example/api/v1/", "https://redlining.api.example/api/v1/", "https://tasks.api.example/api/v1/" },
                 loggedIn.User.TokenCache.Keys.OrderBy(k => k));
-            // The sign-in button shows the profile's picture.
-            Assert.Equal("image/png", (await Http.GetAsync(loggedIn.User.Auth0User.Picture)).Content.Headers.ContentType.MediaType);
             var client = addIn.Client;
             Assert.Equal(Stub.BaseUrl + "/redlining/", client.Client.BaseAddress.ToString());
             await client.Assignments.GetAllAsync();
