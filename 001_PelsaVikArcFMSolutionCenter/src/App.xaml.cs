@@ -117,7 +117,10 @@ namespace PelsaVik.ArcFMSolutionCenter
                     }, () =>
                     {
                         if (!Mutex.TryOpenExisting(mutexName, out var running))
+                        {
                             return false;
+                        }
+
                         running.Dispose();
                         return true;
                     });

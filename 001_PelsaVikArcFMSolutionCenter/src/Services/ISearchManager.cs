@@ -1,8 +1,9 @@
-namespace PelsaVik.ArcFMSolutionCenter.Services;
-
-/// <summary>
-/// The export under which the header's search box is shared.
-/// </summary>
-public interface ISearchManager
+namespace PelsaVik.ArcFMSolutionCenter.Services
 {
+    /// <summary>
+    /// The export under which the header's search box is shared.
+    /// </summary>
+    public interface ISearchManager
+    {
+    }
 }

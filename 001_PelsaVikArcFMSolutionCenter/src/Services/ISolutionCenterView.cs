@@ -4,38 +4,39 @@ using PelsaVik.ArcFMSolutionCenter.Contracts;
 using PelsaVik.ArcFMSolutionCenter.Contracts.Messaging;
 using PelsaVik.ArcFMSolutionCenter.ViewModels;
 
-namespace PelsaVik.ArcFMSolutionCenter.Services;
-
-/// <summary>
-/// The main pane host as the header items, settings and start-up code see it.
-/// </summary>
-public interface ISolutionCenterView : INotifyPropertyChanged
+namespace PelsaVik.ArcFMSolutionCenter.Services
 {
-    ISolutionCenterPaneViewModel ActiveItem { get; }
+    /// <summary>
+    /// The main pane host as the header items, settings and start-up code see it.
+    /// </summary>
+    public interface ISolutionCenterView : INotifyPropertyChanged
+    {
+        ISolutionCenterPaneViewModel ActiveItem { get; }
 
-    IEnumerable<ISolutionCenterPaneViewModel> Items { get; }
+        IEnumerable<ISolutionCenterPaneViewModel> Items { get; }
 
-    BindableCollection<PluginCardViewModel> Plugins { get; }
+        BindableCollection<PluginCardViewModel> Plugins { get; }
 
-    BindableCollection<ISettingsViewModel> Settings { get; }
+        BindableCollection<ISettingsViewModel> Settings { get; }
 
-    ObservableStack<DeepLinkArgs> BackStack { get; }
+        ObservableStack<DeepLinkArgs> BackStack { get; }
 
-    ObservableStack<DeepLinkArgs> ForwardStack { get; }
+        ObservableStack<DeepLinkArgs> ForwardStack { get; }
 
-    DeepLinkArgs ActiveDeepLink { get; }
+        DeepLinkArgs ActiveDeepLink { get; }
 
-    Task Initialized { get; }
+        Task Initialized { get; }
 
-    Task Back(bool navigate = true);
+        Task Back(bool navigate = true);
 
-    Task Forward(bool navigate = true);
+        Task Forward(bool navigate = true);
 
-    Task ShowPaneSelection(bool addNavigation = true);
+        Task ShowPaneSelection(bool addNavigation = true);
 
-    Task PluginSelected(PluginCardViewModel plugin);
+        Task PluginSelected(PluginCardViewModel plugin);
 
-    Task RefreshActiveItem();
+        Task RefreshActiveItem();
 
-    Task TenantChanged(SelectedTenantChanged message);
+        Task TenantChanged(SelectedTenantChanged message);
+    }
 }

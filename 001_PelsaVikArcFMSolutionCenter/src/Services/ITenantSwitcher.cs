@@ -1,9 +1,10 @@
-namespace PelsaVik.ArcFMSolutionCenter.Services;
-
-/// <summary>
-/// Switches the active tenant; false when no known tenant has the id.
-/// </summary>
-public interface ITenantSwitcher
+namespace PelsaVik.ArcFMSolutionCenter.Services
 {
-    Task<bool> SelectTenant(string tenantId);
+    /// <summary>
+    /// Switches the active tenant; false when no known tenant has the id.
+    /// </summary>
+    public interface ITenantSwitcher
+    {
+        Task<bool> SelectTenant(string tenantId);
+    }
 }

@@ -23,7 +23,7 @@ namespace PelsaVik.WindowsPresentation.Controls
         /// </summary>
         private void StartDatePicker_CalendarOpened(object sender, RoutedEventArgs e)
         {
-            System.Windows.Controls.DatePicker picker = (System.Windows.Controls.DatePicker)sender;
+            var picker = (System.Windows.Controls.DatePicker)sender;
             var popup = (Popup)picker.Template.FindName("PART_Popup", picker);
             var component = (System.Windows.Controls.Calendar)popup.Child;
             component.DisplayModeChanged += StartCalender_DisplayModeChanged;

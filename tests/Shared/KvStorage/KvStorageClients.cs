@@ -20,9 +20,14 @@ namespace PelsaVik.Tests
         {
             var client = new KvStorageClient(new Config { BaseUrl = stub.BaseUrl + "/kv/" });
             if (email == null)
+            {
                 client.UseAuthenticator(stub.ServiceClient(Audience));
+            }
             else
+            {
                 client.UseAuthenticator(new UsernamePasswordAuthenticator(email, "Passw0rd!", "solution-center-app", stub.BaseUrl + "/auth/"));
+            }
+
             return client;
         }
     }

@@ -3,7 +3,6 @@ using System.Text.Json;
 using System.Windows;
 using System.Windows.Controls;
 
-
 namespace PelsaVik.ArcFMSolutionCenter.Views.Panes.About;
 
 /// <summary>
