@@ -1,6 +1,5 @@
 // Stand-in for Azure.Storage.DataMovement's local file resources (not served).
 using System;
-using System.IO;
 
 namespace Azure.Storage.DataMovement
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using MELSALIO.ArcGIS.Driver;
 using MELSALIO.ArcGIS.Driver.Converters;
 using MELSALIO.ArcGIS.Driver.Extensions;

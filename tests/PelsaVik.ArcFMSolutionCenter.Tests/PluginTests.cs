@@ -12,7 +12,6 @@ using PelsaVik.ArcFMSolutionCenter.PluginManagement;
 using PelsaVik.ArcFMSolutionCenter.PluginManagement.Events;
 using PelsaVik.ArcFMSolutionCenter.PluginManagement.Models;
 using PelsaVik.KvStorage.SDK;
-using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Tests;
 using Xunit;

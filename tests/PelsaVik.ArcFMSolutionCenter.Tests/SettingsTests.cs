@@ -1,14 +1,5 @@
 using System;
-using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Http;
-using System.Reactive.Linq;
-using System.Threading;
 using System.Threading.Tasks;
-using Akavache;
-using Akavache.Sqlite3;
-using Newtonsoft.Json.Linq;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
 using PelsaVik.Tests;
 using Xunit;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
@@ -16,10 +15,7 @@ using NuGet.Versioning;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.KvStorage.SDK;
 using PelsaVik.Services.Common.SDK;
-using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
-using PelsaVik.Services.Tenancy.SDK;
-using PelsaVik.Services.Tenancy.SDK.Authentication;
 using PelsaVik.Tests;
 
 namespace PelsaVik.ArcFMSolutionCenter.Tests

@@ -15,7 +15,6 @@ using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers;
 using PelsaVik.Redlining.ArcGisDesktop.ViewModels;
 using PelsaVik.Services.Access.SDK;
-using PelsaVik.Services.Access.SDK.Authentication;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Tests;
 using Xunit;

@@ -9,7 +9,6 @@ using Caliburn.Micro;
 using ESRI.ArcGIS.Framework;
 using PelsaVik.Client.Auth.Contracts;
 using PelsaVik.Client.Auth.Tests;
-using PelsaVik.Redlining.ArcGisDesktop;
 using PelsaVik.Redlining.ArcGisDesktop.AppExtensions;
 using PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers;
 using PelsaVik.Redlining.ArcGisDesktop.Authentication;

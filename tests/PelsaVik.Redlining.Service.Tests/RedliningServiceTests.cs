@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Configuration;
 using System.Net;
 using System.Linq;
@@ -11,7 +10,6 @@ using Newtonsoft.Json.Linq;
 using PelsaVik.Redlining.Contracts.Parameters;
 using PelsaVik.Redlining.Contracts.Resources;
 using PelsaVik.Redlining.SDK;
-using PelsaVik.Redlining.SDK.Authentication;
 using PelsaVik.Redlining.WinService;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;

@@ -7,8 +7,6 @@ using Newtonsoft.Json.Linq;
 using PelsaVik.Redlining.Contracts.Parameters;
 using PelsaVik.Redlining.Contracts.Resources;
 using PelsaVik.Redlining.SDK;
-using PelsaVik.Redlining.SDK.Authentication;
-using PelsaVik.Redlining.SDK.Operations;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Exceptions;
 using PelsaVik.Tests;

@@ -9,7 +9,6 @@ using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK;
 using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Common.SDK.Exceptions;
-using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Services.Tenancy.SDK;
 using PelsaVik.Tests;

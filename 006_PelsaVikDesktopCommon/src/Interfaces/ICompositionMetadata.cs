@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.ComponentModel;
 
 namespace PelsaVik.Desktop.Common.Interfaces

@@ -1,5 +1,3 @@
-using System;
-
 namespace PelsaVik.Desktop.Common.Interfaces
 {
     /// <summary>

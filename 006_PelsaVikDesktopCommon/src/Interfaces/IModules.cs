@@ -1,5 +1,4 @@
 using System.ComponentModel;
-using System.Threading.Tasks;
 using PelsaVik.Client.Common;
 
 namespace PelsaVik.Desktop.Common.Interfaces

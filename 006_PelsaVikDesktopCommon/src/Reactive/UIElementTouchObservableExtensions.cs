@@ -1,4 +1,3 @@
-using System;
 using System.Reactive.Linq;
 using System.Windows;
 using System.Windows.Input;
