@@ -51,7 +51,7 @@ namespace PelsaVik.Desktop.Tests
         }
 
         [Fact]
-        public void ValidationFollowsThePropertiesAndTracksChangesAgainstTheBaseline()
+        public void Validation_follows_the_properties_and_tracks_changes_against_the_baseline()
         {
             var item = new Item();
             var changed = new List<string>();
@@ -72,7 +72,7 @@ namespace PelsaVik.Desktop.Tests
         }
 
         [Fact]
-        public void AggregatorRollsUpConnectedViewModelsOnly()
+        public void ViewModelAggregator_rolls_up_connected_view_models_only()
         {
             var aggregator = new ViewModelAggregator();
             var first = new Item();

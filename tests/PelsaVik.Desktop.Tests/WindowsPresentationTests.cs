@@ -9,7 +9,7 @@ namespace PelsaVik.Desktop.Tests
     public class WindowsPresentationTests
     {
         [Fact]
-        public void NaturalSortingComparerOrdersDigitRunsAsNumbers()
+        public void NaturalSortingComparer_orders_digit_runs_as_numbers()
         {
             var sorted = new[] { "item10", "item2", null, "item1b", "item1a" }.OrderBy(s => s, new NaturalSortingComparer());
 
@@ -17,7 +17,7 @@ namespace PelsaVik.Desktop.Tests
         }
 
         [Fact]
-        public void ToDoubleFallsBackOnEnUsAndThenOnTheFallbackValue()
+        public void ToDouble_falls_back_on_en_US_and_then_on_the_fallback_value()
         {
             var german = CultureInfo.GetCultureInfo("de-DE");
 
