@@ -82,12 +82,6 @@ Namespace ESRI.ArcGIS.Framework
         Implements IDockableWindow
         Private _visible As Boolean
 
-        Public Sub New(definition As IDockableWindowDef)
-            Me.Definition = definition
-        End Sub
-
-        Public ReadOnly Property Definition As IDockableWindowDef
-
         Public Sub Show(show As Boolean) Implements IDockableWindow.Show
             _visible = show
         End Sub
@@ -136,7 +130,7 @@ Namespace ESRI.ArcGIS.Framework
 
             Dim definition = DirectCast(Activator.CreateInstance(definitionType), IDockableWindowDef)
             definition.OnCreate(Me)
-            window = New DockableWindow(definition)
+            window = New DockableWindow()
             _dockableWindows(clsid) = window
             Return window
         End Function
