@@ -6,7 +6,6 @@ using System.Reactive.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Akavache;
-using PelsaVik.Client.Auth;
 using PelsaVik.Services.Common.Extensions;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Services.Tenancy.SDK;
