@@ -22,6 +22,8 @@ namespace ServiceStubs
             JObject Resource(JObject tenant)
             {
                 var result = (JObject)tenant.DeepClone();
+                // The clients read a tenant's regions as a list (the tenant switcher's search, the deep links); no seeded tenant has any.
+                result["regions"] ??= new JArray();
                 var href = $"{state.BaseUrl}/tenancy/api/v1/tenants/{tenant["tenantId"]}";
                 result["href"] = href;
                 result["links"] = new JArray(
@@ -64,7 +66,8 @@ namespace ServiceStubs
                         ["isProductionTenant"] = tenant["isProductionTenant"],
                         ["auth0Domain"] = tenant["auth0Domain"],
                         ["auth0Apps"] = new JArray(tenant["auth0Apps"]?.Select(a => new JObject { ["name"] = a["name"], ["clientId"] = a["clientId"] }) ?? Enumerable.Empty<JObject>()),
-                        ["services"] = tenant["services"]
+                        ["services"] = tenant["services"],
+                        ["regions"] = tenant["regions"] ?? new JArray()
                     })
                     : Results.NotFound());
             }

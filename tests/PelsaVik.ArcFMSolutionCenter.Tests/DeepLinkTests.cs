@@ -1,10 +1,18 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using System.Threading;
+using System.Threading.Tasks;
+using Caliburn.Micro;
 using PelsaVik.ArcFMSolutionCenter.Contracts;
+using PelsaVik.ArcFMSolutionCenter.Messaging;
+using PelsaVik.ArcFMSolutionCenter.Services;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.Header;
+using PelsaVik.Client.Common.Notifications;
 using PelsaVik.Desktop.Common.DeepLinking;
+using PelsaVik.Desktop.JsonEditor.Services;
+using PelsaVik.FeatureFlags.Contracts;
 using PelsaVik.Services.Tenancy.Contracts.Resources;
 using PelsaVik.Tests;
 using Xunit;
@@ -44,6 +52,41 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.Equal(("Plugins", "Plugins", "acme", true, "roads"),
                 (read.PluginName, read.DeepLinkTitle, read.RequestedTenantId, read.UseDevTenancyService, read.ExtraParameters["layer"].ToString()));
             Assert.Equal("second", provider.DeepLinkArgs.InstanceName);
+        }
+
+        private sealed class Favorites : IHandle<FavoriteAdded>
+        {
+            public List<string> Links { get; } = new List<string>();
+
+            public Task HandleAsync(FavoriteAdded message, CancellationToken cancellationToken)
+            {
+                Links.Add(message.DeepLinkUri);
+                return Task.CompletedTask;
+            }
+        }
+
+        /// <summary>The header's copy-link drop-down: opening it takes the screen's link, which Add favourite publishes.</summary>
+        [Fact]
+        public async Task Add_favourite_publishes_the_link_of_the_screen_the_drop_down_opened_on()
+        {
+            var (tenants, _) = Fake<ITenantListProvider>.Create(("ActiveTenant", TestServices.Tenant(Stub, "acme")));
+            var (status, _) = Fake<IProductionStatus>.Create(("IsProduction", false));
+            var search = new Lazy<SearchViewModel>(() => (SearchViewModel)RuntimeHelpers.GetUninitializedObject(typeof(SearchViewModel)));
+            var (view, _) = Fake<ISolutionCenterView>.Create(("ActiveDeepLink", new DeepLinkArgs { PluginName = "Plugins" }));
+            var links = new ActiveScreenLinkProvider(new Lazy<ISolutionCenterView>(() => view), new Lazy<DeepLinkUrlCreator>(() => new DeepLinkUrlCreator(search, tenants, status)));
+            var events = new EventAggregator();
+            var favorites = new Favorites();
+            events.SubscribeOnPublishedThread(favorites);
+            var header = new CopyDeepLinkViewModel(view, links, Fake<INotificationService>.Create().Proxy, Fake<IFeatureFlagRepository>.Create().Proxy,
+                status, events, Fake<IWebViewVisibilityManager>.Create().Proxy);
+
+            header.IsDropDownOpen = true;
+            await header.AddFavorite();
+
+            Assert.Contains(new KeyValuePair<string, string>("pluginName", "Plugins"), header.CurrentDeepLinkParts);
+            Assert.Contains(new KeyValuePair<string, string>("tenantId", "acme"), header.CurrentDeepLinkParts);
+            Assert.Equal(header.CurrentDeepLink, Assert.Single(favorites.Links));
+            Assert.False(header.IsDropDownOpen);
         }
     }
 }
