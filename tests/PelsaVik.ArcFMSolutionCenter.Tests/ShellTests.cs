@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel.Composition;
+using System.ComponentModel.Composition.Hosting;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -12,8 +14,11 @@ using PelsaVik.ArcFMSolutionCenter.Modules;
 using PelsaVik.ArcFMSolutionCenter.Services;
 using PelsaVik.ArcFMSolutionCenter.Services.Implementation;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.Header;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.Stages;
 using PelsaVik.ArcFMSolutionCenter.ViewModels.LoginWindow.Incident.ResourceObjects;
 using PelsaVik.Desktop.Common.DeepLinking;
+using PelsaVik.Desktop.Common.Interfaces;
+using PelsaVik.Desktop.Update;
 using PelsaVik.Services.Common.ResourceObjects;
 using PelsaVik.Services.Common.SDK.Extensions;
 using PelsaVik.Services.Tenancy.Contracts;
@@ -23,8 +28,8 @@ using Xunit;
 namespace PelsaVik.ArcFMSolutionCenter.Tests
 {
     /// <summary>
-    /// The shell's non-WPF parts: service clients per tenant, deep-link processing and the incident
-    /// query. The tenant switcher (its list, product filter and CSV report)
+    /// The shell's non-WPF parts: service clients per tenant, deep-link processing, the incident
+    /// query and the Updates stage. The tenant switcher (its list, product filter and CSV report)
     /// and the incident list view model hold WPF types (Visibility, ListCollectionView), so they
     /// don't load here.
     /// </summary>
@@ -105,6 +110,21 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
             Assert.Equal((IncidentStatus.Closed, IncidentSeverity.Critical, "Storage outage"), (closed.Single().Status, closed.Single().Severity, closed.Single().Title));
             Assert.Equal(IncidentSeverity.High, active.Single().Severity);
             Assert.Equal(3, (await Read("select * from c ")).Length);
+        }
+
+        /// <summary>
+        /// The header's Updates icon imports the stage by its name; the shell's stage manager, which
+        /// hosts the stages, imports every stage with its name. Both must get one stage.
+        /// </summary>
+        [Fact]
+        public void The_updates_icon_opens_the_stage_the_shell_hosts()
+        {
+            var container = new CompositionContainer(new TypeCatalog(typeof(UpdateStageViewModel)));
+            container.ComposeExportedValue(Fake<IAppUpdate>.Create().Proxy);
+
+            var hosted = container.GetExports<IStage, INamed>().Single(s => s.Metadata.Name == UpdateStageViewModel.UpdateStageName).Value;
+
+            Assert.Same(hosted, container.GetExport<IStage>(UpdateStageViewModel.UpdateStageName).Value);
         }
     }
 }

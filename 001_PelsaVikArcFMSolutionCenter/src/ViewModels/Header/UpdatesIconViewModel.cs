@@ -62,7 +62,7 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Header
 
         public void ShowUpdates()
         {
-            // The updates page is created only on the first click.
+            // The shared Updates stage, the one the shell's stage manager hosts.
             _stage.Value.Show();
         }
 

@@ -6,7 +6,8 @@ using PelsaVik.Desktop.Update;
 
 namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Stages
 {
-    [PartCreationPolicy(CreationPolicy.NonShared)]
+    // Shared, so the header's Updates icon shows the very stage the shell's stage manager hosts.
+    [PartCreationPolicy(CreationPolicy.Shared)]
     [Export(typeof(Desktop.Common.Interfaces.IStage))]
     [Name(UpdateStageName)]
     [Export(UpdateStageName, typeof(Desktop.Common.Interfaces.IStage))]
