@@ -9,7 +9,7 @@ public partial class AlertsView : UserControl
 {
     public AlertsView()
     {
-        // Loads the XAML; no element is named, so nothing binds by convention.
+        // Loads the XAML; Alerts shows the view model's alert badge by convention.
         InitializeComponent();
     }
 

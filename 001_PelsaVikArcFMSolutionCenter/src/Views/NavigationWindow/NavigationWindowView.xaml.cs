@@ -1,5 +1,8 @@
+using System.ComponentModel;
 using System.Windows;
 
+using PelsaVik.ArcFMSolutionCenter.Contracts;
+using PelsaVik.ArcFMSolutionCenter.ViewModels.NavigationWindow;
 using PelsaVik.WindowsPresentation.Controls;
 
 namespace PelsaVik.ArcFMSolutionCenter.Views.NavigationWindow;
@@ -17,5 +20,30 @@ public partial class NavigationWindowView : ModernWindow
         InitializeComponent();
     }
 
+    private NavigationWindowViewModel ViewModel => DataContext as NavigationWindowViewModel;
 
+    private void OnClosing(object sender, CancelEventArgs e) => ViewModel?.OnClose(e);
+
+    /// <summary>
+    /// Goes back or forward to the clicked entry of either stack.
+    /// </summary>
+    private async void Navigate_Click(object sender, RoutedEventArgs e)
+    {
+        var entry = (DeepLinkArgs)((FrameworkElement)sender).DataContext;
+        if (ViewModel == null)
+            return;
+        if (BackStack.Items.Contains(entry))
+            await ViewModel.NavigateBack(entry);
+        else
+            await ViewModel.NavigateForward(entry);
+    }
+
+    private void Remove_Click(object sender, RoutedEventArgs e)
+    {
+        var entry = (DeepLinkArgs)((FrameworkElement)sender).DataContext;
+        if (BackStack.Items.Contains(entry))
+            ViewModel?.RemoveBackItem(entry);
+        else
+            ViewModel?.RemoveForwardItem(entry);
+    }
 }
