@@ -14,7 +14,7 @@ namespace PelsaVik.Examples
         private static async Task RunSignInAsync(string server, string organization)
         {
             var settings = new SignInSettings(server + "/tenancy/");
-            var authManager = new AuthManager("SolutionCenter", new[] { "Access" }, settings, null, settings);
+            var authManager = new AuthManager("Solution Center (OIDC)", new[] { "Access" }, settings, null, settings);
             await authManager.Initialize(organization);
             Console.WriteLine($"Sign-in for {authManager.TenantInfo.TenantAlias} (app {authManager.App.ClientId}):");
             foreach (var provider in await authManager.GetConnectionsAsync())
