@@ -437,6 +437,7 @@ namespace PelsaVik.ArcFMSolutionCenter
                             Log.Error("Validation Failed");
                             MessageBox.Show(Resources.SignatureValidationFailed);
                             Application.Current.Shutdown();
+                            return;
                         }
                     }
                     catch (Exception ex)
