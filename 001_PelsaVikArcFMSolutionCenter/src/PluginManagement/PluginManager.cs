@@ -178,7 +178,7 @@ public class PluginManager : IPluginManager
 
             await RefreshAvailablePlugins().ConfigureAwait(false);
             _locallyCachedPlugins = FindCachedPlugins(_pluginCacheDirectory, AvailablePlugins);
-            _pluginIdentities = _latestVersions
+            _pluginIdentities = (_latestVersions ?? new List<PluginMetadata>())
                 .Select(p => new PluginIdentity(p))
                 .ToList();
             if (!_shouldSkipLoadingPlugins)
