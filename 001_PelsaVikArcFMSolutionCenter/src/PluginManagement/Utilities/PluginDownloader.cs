@@ -89,6 +89,8 @@ namespace PelsaVik.ArcFMSolutionCenter.PluginManagement.Utilities
                     Log.Error(e);
                     // A leftover partial file would make DownloadAndCache skip this version next
                     // time, so removal is attempted. A failed delete is only logged.
+                    fileStream?.Dispose();
+                    fileStream = null;
                     if (File.Exists(targetPackagePath))
                     {
                         try
@@ -104,8 +106,8 @@ namespace PelsaVik.ArcFMSolutionCenter.PluginManagement.Utilities
                 }
                 finally
                 {
-                    // The delegates passed above return this same stream, so it is disposed here
-                    // once.
+                    // The delegates passed above return this same stream, so it is disposed once,
+                    // here or in the catch above.
                     fileStream?.Dispose();
                 }
             }
