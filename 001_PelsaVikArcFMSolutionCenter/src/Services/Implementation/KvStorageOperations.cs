@@ -124,7 +124,15 @@ namespace PelsaVik.ArcFMSolutionCenter.Services.Implementation
                     // A missing key gets an empty document, which is stored so later sessions read
                     // it back.
                     _shortcutKeys = new ShortcutKeyBindingValueDocument();
-                    await _arcFm.KvStorage(_tenantInfo.TenantId).My.PutKeyAsync(ShortcutKeyBindingsKey, JToken.FromObject(_shortcutKeys));
+                    try
+                    {
+                        await _arcFm.KvStorage(_tenantInfo.TenantId).My.PutKeyAsync(ShortcutKeyBindingsKey, JToken.FromObject(_shortcutKeys));
+                    }
+                    catch (Exception putEx)
+                    {
+                        _notificationService?.AddMessage(new ErrorNotificationViewModel("Could not store shortcut key settings", putEx,
+                            nameof(GetShortcutKeyBindingsAsync)));
+                    }
                 }
                 else
                 {
