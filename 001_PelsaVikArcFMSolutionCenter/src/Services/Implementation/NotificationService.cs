@@ -147,6 +147,7 @@ public class NotificationService : NotificationServiceBase
             var assemblyName = method.DeclaringType?.Assembly.GetName().Name;
 
             if (!string.IsNullOrWhiteSpace(assemblyName) &&
+                method.DeclaringType != typeof(NotificationService) && // this service's own frames
                 !assemblyName.StartsWith("PelsaVik.Desktop.Common") && // shared DLLs
                 !assemblyName.StartsWith("System.") &&
                 !assemblyName.StartsWith("mscorlib"))
