@@ -106,6 +106,10 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Header
         /// </summary>
         public async Task RefreshView()
         {
+            if (!IsVisible)
+            {
+                return;
+            }
             IsVisible = false;
             await ConfirmDialog.ExecuteAction(async () =>
             {
