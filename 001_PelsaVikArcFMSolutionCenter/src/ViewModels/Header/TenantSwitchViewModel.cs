@@ -360,7 +360,7 @@ public class TenantSwitchViewModel : Screen, IRightHeaderItem, ITenantListProvid
         // A null setSelectTenant is treated like true.
         if (!setSelectTenant.HasValue || setSelectTenant.Value)
         {
-            Set(ref _selectedTenant, selectedTenant);
+            SelectedTenant = selectedTenant;
         }
 
         IsDropDownOpen = false;
