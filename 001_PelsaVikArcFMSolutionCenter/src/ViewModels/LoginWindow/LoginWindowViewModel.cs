@@ -118,7 +118,7 @@ public sealed class LoginWindowViewModel : Screen, IProductionStatus
         {
             // Max uses the numeric order of the severity enum, so the highest value counts as the
             // worst level.
-            IncidentLevel = IncidentListViewModel.ActiveIncidents.Where(p => p.IsActiveIncident).Max(p => p.Incident.Severity);
+            IncidentLevel = IncidentListViewModel.ActiveIncidents.Where(p => p.IsActiveIncident).Max(p => (Incident.ResourceObjects.IncidentSeverity?)p.Incident.Severity);
         }
         else
         {
