@@ -53,7 +53,7 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.EarlyAccess
             NotifyTask.Create(InitializeAsync);
         }
 
-        private List<EarlyAccessResource> _earlyAccessKeyResources;
+        private List<EarlyAccessResource> _earlyAccessKeyResources = new List<EarlyAccessResource>();
 
         [ChangeTrackedProperty]
         public BindableCollection<EarlyAccessKeyViewModel> EarlyAccessKeys
@@ -93,9 +93,11 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.EarlyAccess
                 .My.ListKeysAsync(EarlyAccessKvKeyPrefix, cfg => cfg.Recursive(true));
 
             // Only the stored values are used; the key names are ignored.
-            _earlyAccessKeyResources = pluginDisabledKeys.Values.Select(v => v.Value.ToObject<EarlyAccessResource>()).ToList();
-            
-            UpdateFromResources();
+            Execute.OnUIThread(() =>
+            {
+                _earlyAccessKeyResources = pluginDisabledKeys.Values.Select(v => v.Value.ToObject<EarlyAccessResource>()).ToList();
+                UpdateFromResources();
+            });
         }
 
         public void UpdateFromResources()
@@ -153,9 +155,11 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.EarlyAccess
             var pluginDisabledKeys = await _arcFm.KvStorage(_userInfoProvider.User.TenantId)
                 .My.ListKeysAsync(EarlyAccessKvKeyPrefix, cfg => cfg.Recursive(true)).ConfigureAwait(false);
 
-            _earlyAccessKeyResources = pluginDisabledKeys.Values.Select(v => v.Value.ToObject<EarlyAccessResource>()).ToList();
-
-            UpdateFromResources();
+            Execute.OnUIThread(() =>
+            {
+                _earlyAccessKeyResources = pluginDisabledKeys.Values.Select(v => v.Value.ToObject<EarlyAccessResource>()).ToList();
+                UpdateFromResources();
+            });
         }
 
         public override Task Cancel()
