@@ -172,8 +172,14 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.Favorites
         public void ClearKeyBinding()
         {
             GestureText = Properties.Resources.NoKeyBinding_Text;
-            _inputManager.RemoveGlobalShortcut((KeyGesture)_keyGestureConverter.ConvertFromString(_keyGestureText));
+            RemoveRegisteredShortcut();
             _keyGestureText = null;
+        }
+
+        private void RemoveRegisteredShortcut()
+        {
+            if (!string.IsNullOrWhiteSpace(_keyGestureText) && _keyGestureText != Properties.Resources.NoKeyBinding_Text)
+                _inputManager.RemoveGlobalShortcut((KeyGesture)_keyGestureConverter.ConvertFromString(_keyGestureText));
         }
 
         private void OnPreviewMouseDown(object sender, MouseButtonEventArgs e)
@@ -218,6 +224,7 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.Favorites
                 // KeyGesture throws NotSupportedException for combinations it does not accept.
                 // Capture then stays active for another key.
                 var actualKeyGesture = new KeyGesture(actualKey, e.KeyboardDevice.Modifiers);
+                RemoveRegisteredShortcut();
                 _keyGestureText = actualKeyGesture.ToDisplayString();
                 _inputManager.SetGlobalShortcut(actualKeyGesture, new AsyncCommand(ExecuteDeepLink));
 
