@@ -47,7 +47,7 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.Favorites
 
         private bool _isVisible;
 
-        private List<FavoriteResource> _favoriteResources;
+        private List<FavoriteResource> _favoriteResources = new List<FavoriteResource>();
 
         private int _activating;
 
@@ -221,9 +221,12 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings.Favorites
                 cfg.Recursive(true);
             }).ConfigureAwait(false);
 
-            _favoriteResources = kvValues.Values.Select(v =>
-                v.Value.ToObject<FavoriteResource>()).ToList();
-            UpdateFromResources();
+            Execute.OnUIThread(() =>
+            {
+                _favoriteResources = kvValues.Values.Select(v =>
+                    v.Value.ToObject<FavoriteResource>()).ToList();
+                UpdateFromResources();
+            });
         }
 
         /// <summary>
