@@ -26,10 +26,9 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Settings
 
         public void OpenLogs()
         {
-            // The logger is used only to locate the assembly its implementation type lives in.
+            // The declaring type is used to locate the assembly this class lives in.
             var declaringType = MethodBase.GetCurrentMethod().DeclaringType;
-            var logger = LogManager.GetLogger(declaringType);
-            var assemblyPath = logger.GetType().Assembly.Location;
+            var assemblyPath = declaringType.Assembly.Location;
             // The log folder sits next to that assembly. For example,
             // C:\App\PelsaVik.ArcFMSolutionCenter.dll becomes C:\App\logs. If the path does
             // not contain that file name, it is passed to explorer unchanged.
