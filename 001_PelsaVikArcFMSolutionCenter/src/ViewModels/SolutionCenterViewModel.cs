@@ -1146,11 +1146,25 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
 
             DeepLinkArgs deepLink = null;
             // The stacks are exposed for binding, so they are changed on the UI thread.
+            bool hasBack = false;
             Execute.OnUIThread(() =>
                                {
+                                   if (!_backScreens.Any())
+                                   {
+                                       return;
+                                   }
+
+                                   hasBack = true;
                                    deepLink = _backScreens.Pop();
                                    _forwardScreens.Push(_activeScreen);
                                });
+
+            if (!hasBack)
+            {
+                _navigating = false;
+                _navigationSemaphore.Release();
+                return;
+            }
 
             // Back has already put the current screen on the forward stack. With this false, the
             // ActiveItemChanged that follows would push onto the forward stack rather than the
@@ -1197,11 +1211,25 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
 
             _navigating = true;
             DeepLinkArgs deepLink = null; 
+            bool hasForward = false;
             Execute.OnUIThread(() =>
                                {
+                                   if (!_forwardScreens.Any())
+                                   {
+                                       return;
+                                   }
+
+                                   hasForward = true;
                                    deepLink = _forwardScreens.Pop();
                                    _backScreens.Push(_activeScreen);
                                });
+
+            if (!hasForward)
+            {
+                _navigating = false;
+                _navigationSemaphore.Release();
+                return;
+            }
 
             // Forward has already put the current screen on the back stack. AddToNavigation sees
             // it on top there, so the ActiveItemChanged that follows does not push it again.
@@ -1252,6 +1280,8 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
             if (plugin != null)
             {
                 var keyBindingString = _keyGestureConverter.ConvertToString(message.KeyGesture);
+                if (_shortcutKeys.KeyBindings.TryGetValue(message.PackageId + "|" + pluginFileName, out var oldKeyBindingString) && !string.IsNullOrWhiteSpace(oldKeyBindingString))
+                    _inputManager.RemoveGlobalShortcut((KeyGesture) _keyGestureConverter.ConvertFromString(oldKeyBindingString));
                 _inputManager.SetGlobalShortcut((KeyGesture) message.KeyGesture,
                                                 new DelegateCommand(() => HandleShortcut(plugin)));
                 _shortcutKeys.KeyBindings[message.PackageId + "|" + pluginFileName] = keyBindingString;
@@ -1266,7 +1296,8 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels
 
             if (plugin != null)
             {
-                _inputManager.RemoveGlobalShortcut((KeyGesture) _keyGestureConverter.ConvertFromString(message.KeyGestureText));
+                if (!string.IsNullOrWhiteSpace(message.KeyGestureText) && message.KeyGestureText != Properties.Resources.NoKeyBinding_Text)
+                    _inputManager.RemoveGlobalShortcut((KeyGesture) _keyGestureConverter.ConvertFromString(message.KeyGestureText));
 
                 // Null keeps the key but marks the shortcut unset, and RestoreShortcutForPlugin
                 // skips it.
