@@ -277,10 +277,14 @@ namespace PelsaVik.Client.Auth.Esri
                         ServiceUri = service.Url.OriginalString,
                         OAuthRefreshToken = _refreshToken
                     };
-                    RegisterCredential(oAuthCredential);
-                    // A token already cached for this portal is reused; only a credential without
-                    // one triggers a refresh.
-                    if (oAuthCredential.Token == null) {
+                    if (_credentials.TryGetValue(NormaliseServiceUri(oAuthCredential.ServiceUri), out var cachedCredential)) {
+                        oAuthCredential = cachedCredential;
+                    } else {
+                        RegisterCredential(oAuthCredential);
+                    }
+                    // A token already cached for this portal is reused; a credential without one,
+                    // or whose token has expired, triggers a refresh.
+                    if (oAuthCredential.Token == null || oAuthCredential.ExpirationDate <= DateTime.UtcNow) {
                         var oAuthClientInfo = new OAuthClientInfo {
                             ClientId = service.Auth0AppClientId,
                             RedirectUri = $"{_userInfoProvider.User.TenantInfo.Auth0Domain}mobile"
@@ -348,7 +352,7 @@ namespace PelsaVik.Client.Auth.Esri
         {
             // Existing entries are updated in place so callers holding the same credential object,
             // such as the refresh loop, see the new token.
-            if (!_credentials.TryGetValue(credential.ServiceUri, out var existing)) {
+            if (!_credentials.TryGetValue(NormaliseServiceUri(credential.ServiceUri), out var existing)) {
                 var uri = new Uri(credential.ServiceUri);
                 var serviceUri = uri.Scheme + "://" + uri.Authority + uri.AbsolutePath;
                 credential.ServiceUri = serviceUri;
@@ -359,6 +363,12 @@ namespace PelsaVik.Client.Auth.Esri
                 existing.ExpirationDate = credential.ExpirationDate;
                 existing.UserName = credential.UserName;
             }
+        }
+
+        private static string NormaliseServiceUri(string url)
+        {
+            var uri = new Uri(url);
+            return uri.Scheme + "://" + uri.Authority + uri.AbsolutePath;
         }
 
         private async Task RefreshTokenAsync(OAuthTokenCredential oAuthTokenCredential, OAuthClientInfo oAuthClientInfo = null)
