@@ -168,7 +168,7 @@ public partial class Callout : Decorator
     protected override void OnRender(DrawingContext dc)
     {
         var innerBounds = new Rect(new Point(BorderThickness / 2, BorderThickness / 2),
-            new Size(RenderSize.Width - BorderThickness, RenderSize.Height - BorderThickness));
+            new Size(Math.Max(0, RenderSize.Width - BorderThickness), Math.Max(0, RenderSize.Height - BorderThickness)));
 
         // The pointer shape is used only when the anchor lies outside the box. Otherwise a rounded
         // rectangle is drawn with an uncached pen.
