@@ -632,7 +632,7 @@ namespace PelsaVik.Desktop.Common.Controls
                 }
                 else
                 {
-                    if (yIsChanged || isySnapOff)
+                    if ((yIsChanged && !_yAxisIsSnapped) || isySnapOff)
                     {
                         snapToChangedAxis = SnapToGridAxis.YAxis;
                     }
