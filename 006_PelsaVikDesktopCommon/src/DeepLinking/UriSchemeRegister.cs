@@ -236,8 +236,11 @@ namespace PelsaVik.Desktop.Common.DeepLinking
                     }
                 }
 
-                var verPadding = afterVersion.Substring(verNumStart, afterVersion.Length - verNumStart);
-                version = version + "." + verPadding;
+                if (verNumStart >= 0)
+                {
+                    var verPadding = afterVersion.Substring(verNumStart, afterVersion.Length - verNumStart);
+                    version = version + "." + verPadding;
+                }
             }
 
             // Throws on text Version cannot parse; the caller does not catch it.
