@@ -48,7 +48,7 @@ public class DispatcherClientBase : IDispatcherClient
 
     public void BeginInvoke(System.Action action, int delay)
     {
-        _dispatcher.BeginInvoke(action, delay);
+        Task.Delay(delay).ContinueWith(_ => _dispatcher.BeginInvoke(action));
     }
 
     public async Task<T> InvokeAsync<T>(System.Func<T> func)
