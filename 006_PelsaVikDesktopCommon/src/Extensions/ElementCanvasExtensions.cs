@@ -289,9 +289,8 @@ namespace PelsaVik.Desktop.Common.Extensions
                 if (canvas == null)
                     canvas = element.Parent as Canvas;
                 // Elements at least about 91% of the canvas size are not raised, so they cannot
-                // cover everything else. The width test uses ActualWidth and the height test uses
-                // Height.
-                if (canvas == null || element.Width * 1.1 < canvas.ActualWidth && element.Height * 1.1 < canvas.Height)
+                // cover everything else. Both tests compare against the canvas's rendered size.
+                if (canvas == null || element.Width * 1.1 < canvas.ActualWidth && element.Height * 1.1 < canvas.ActualHeight)
                 {
                     if (canvas != null)
                         NormalizeZOrder(canvas);
