@@ -296,10 +296,12 @@ namespace PelsaVik.WindowsPresentation.Controls
                 }
             }
 
-            // sort all from bottom to top in z-order
-            elementsToUpdate.Sort((a, b) => a.Position.Order.CompareTo(b.Position.Order));
-            // Both lists run bottom to top, so moves are applied in z-order and each index refers
-            // to the order left by the previous move.
+            // sort from bottom to top in z-order, or top to bottom for Forward and Back
+            elementsToUpdate.Sort((a, b) => operation == ChangeOrder.Forward || operation == ChangeOrder.Back
+                ? b.Position.Order.CompareTo(a.Position.Order)
+                : a.Position.Order.CompareTo(b.Position.Order));
+            // currentOrder runs bottom to top, and each index refers to the order left by the
+            // previous move.
             currentOrder.Sort((a, b) => a.Position.Order.CompareTo(b.Position.Order));
 
             // create the new ordering with forward/backward or front/back
@@ -312,15 +314,19 @@ namespace PelsaVik.WindowsPresentation.Controls
                     case ChangeOrder.Forward:
                         // The index was taken before removal, so index + 1 is one slot higher.
                         // Example: [A,B,C] moving A forward gives index 0, then [B,C], then
-                        // [B,A,C]. Min keeps the insert within the shortened list.
-                        currentOrder.Insert(Math.Min(index + 1, currentOrder.Count), element);
+                        // [B,A,C]. Min keeps the insert within the shortened list. An element
+                        // stays under a selected one that could not move, so it does not pass it.
+                        currentOrder.Insert(elementsToUpdate.Contains(currentOrder.ElementAtOrDefault(index))
+                            ? index : Math.Min(index + 1, currentOrder.Count), element);
                         break;
                     case ChangeOrder.Front:
                         currentOrder.Insert(currentOrder.Count, element);
                         break;
                     case ChangeOrder.Backward:
-                        // Max keeps an element already at the bottom at index 0.
-                        currentOrder.Insert(Math.Max(index - 1, 0), element);
+                        // Max keeps an element already at the bottom at index 0. An element stays
+                        // above a selected one that could not move, so it does not pass it.
+                        currentOrder.Insert(elementsToUpdate.Contains(currentOrder.ElementAtOrDefault(index - 1))
+                            ? index : Math.Max(index - 1, 0), element);
                         break;
                     case ChangeOrder.Back:
                         currentOrder.Insert(0, element);
