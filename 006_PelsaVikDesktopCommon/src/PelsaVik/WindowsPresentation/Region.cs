@@ -152,10 +152,9 @@ namespace PelsaVik.WindowsPresentation
 			var t = conductorType.BaseType;
 			if (t == null) return false;
 			var argument = t.GetGenericArguments()[0];
-			// IsSubclassOf is false when the child's type equals the item type exactly, or when
-			// the item type is an interface. Such a child is not added to Items.
-			if (!child.GetType()
-				.IsSubclassOf(argument)) return false;
+			// Only a child whose type can be assigned to the item type is added to Items.
+			if (!argument
+				.IsAssignableFrom(child.GetType())) return false;
 
 
 			// Items is read through the closed generic base, because the runtime conductor type
