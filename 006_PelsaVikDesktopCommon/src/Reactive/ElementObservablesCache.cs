@@ -57,7 +57,7 @@ namespace PelsaVik.Desktop.Common.Reactive
 			{
 				// After Close, callers get a stream that completes at once instead of a cached
 				// one.
-				return Observable.Create<T>((x) => { return x.OnCompleted; });
+				return Observable.Empty<T>();
 			}
 			// Lazy makes the factory run at most once per key even if GetOrAdd races on two
 			// threads.
