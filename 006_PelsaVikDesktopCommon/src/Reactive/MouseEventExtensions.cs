@@ -80,10 +80,9 @@ namespace PelsaVik.Desktop.Common.Reactive
 			public void Mark(DateTimeOffset timestamp, MouseEventArgs args)
 			{
 				Count++;
-				// Only the second mark shifts current into prior; later marks before a reset
-				// overwrite current only, so for count above 2 the interval is measured from the
-				// second mark.
-				if (Count == 2)
+				// Every mark from the second on shifts current into prior, so the interval and
+				// distance are measured between the last two marks.
+				if (Count >= 2)
 				{
 					PriorTimestamp = CurrentTimestamp;
 					PriorPos = CurrentPos;
