@@ -75,6 +75,7 @@ namespace PelsaVik.Desktop.Common.Services.Implementation
             if (layer == null)
                 throw new InvalidOperationException("The target view does not have an adorner layer.");
 
+            var added = false;
             try
             {
                 var backToBack = false;
@@ -84,7 +85,8 @@ namespace PelsaVik.Desktop.Common.Services.Implementation
                     backToBack = true;
                     // Waits until the dialog already showing on this target calls Set in its
                     // finally block, so two dialogs never share one target.
-                    await WaitOne();
+                    while (IsShowingDialog(targetViewModel))
+                        await WaitOne();
                 }
                 else if (WasRecentlyShowingDialog(targetViewModel))
                 {
@@ -97,6 +99,7 @@ namespace PelsaVik.Desktop.Common.Services.Implementation
                 // is open.
                 _signaled = false;
                 _adorners.Add(targetViewModel, layer);
+                added = true;
                 var dialogContext = new DialogContext<T>(pair.Item2, dialog, pair.Item1, backToBack);
                 return await view.Dispatcher.Invoke(() => dialogContext.Show());
             }
@@ -108,11 +111,15 @@ namespace PelsaVik.Desktop.Common.Services.Implementation
             }
             finally
             {
-                _adorners.Remove(targetViewModel);
-                // Runs on success, on cancel and on error, so every closed dialog opens a
-                // back-to-back window for its target and releases the next waiter.
-                UpdateRecentlyShownWindow(targetViewModel);
-                Set();
+                if (added)
+                {
+                    _adorners.Remove(targetViewModel);
+                    // Runs on success, on cancel and on error once the entry was added, so every
+                    // closed dialog opens a back-to-back window for its target and releases the
+                    // next waiter.
+                    UpdateRecentlyShownWindow(targetViewModel);
+                    Set();
+                }
             }
         }
         
