@@ -63,10 +63,11 @@ public abstract class ToastServiceBase : IToastService
 
         var context = new ToastContext(_control, toast);
 
-        // Read outside the lock, so two callers racing here can both take the show path.
-        if (IsShowingToast)
+        // Read under the lock, so only one caller can take the show path.
+        var showNow = false;
+        lock (_padlock)
         {
-            lock (_padlock)
+            if (IsShowingToast)
             {
                 // A repeat of the visible toast is folded into its counter instead of queued.
                 // Count starts at 0 meaning a single toast, so the first repeat jumps it to 2: one
@@ -78,16 +79,16 @@ public abstract class ToastServiceBase : IToastService
                         _activeToastContext.Toast.Count++;
                         // Forces a relayout so the control can show the counter that has just
                         // appeared.
-                        _control.Dispatcher.Invoke(() =>
+                        _control.Dispatcher.InvokeAsync(() =>
                         {
                             _control.UpdateLayout();
                             _control.InvalidateMeasure();
                         });
                     }
                     _activeToastContext.Toast.Count++;
-                    // The returned handle belongs to a context that is never shown, so it never
+                    // The handle of the visible toast is returned, so it completes when that toast
                     // completes.
-                    return context.Handle;
+                    return _activeToastContext.Handle;
                 }
 
                 // The same folding applies to a queued duplicate; no relayout is needed because it
@@ -100,22 +101,23 @@ public abstract class ToastServiceBase : IToastService
                         queuedToast.Toast.Count++;
                     }
                     queuedToast.Toast.Count++;
-                    return context.Handle;
+                    return queuedToast.Handle;
                 }
 
                 _toasts.Enqueue(context);
             }
-        }
-        else
-        {
-            lock (_padlock)
+            else
             {
                 _activeToastContext = context;
                 IsShowingToast = true;
+                showNow = true;
             }
+        }
 
-            // Shown outside the lock so UI-thread dispatch cannot block other callers holding it.
-            _activeToastContext.Show();
+        // Shown outside the lock so UI-thread dispatch cannot block other callers holding it.
+        if (showNow)
+        {
+            context.Show();
         }
 
         return context.Handle;
@@ -126,11 +128,19 @@ public abstract class ToastServiceBase : IToastService
     /// </summary>
     public void Clear()
     {
+        ToastContext[] dropped;
         lock (_padlock)
         {
-            // Only pending toasts are dropped; the one on screen stays until it closes, and
-            // handles of dropped toasts never complete.
+            // Only pending toasts are dropped; the one on screen stays until it closes.
+            dropped = _toasts.ToArray();
             _toasts.Clear();
+        }
+
+        // Handles of dropped toasts are completed outside the lock, because continuations may run
+        // inline and call Show again.
+        foreach (var context in dropped)
+        {
+            context.Release();
         }
     }
 
@@ -196,6 +206,11 @@ public abstract class ToastServiceBase : IToastService
         }
 
         public Task Handle => _tcs.Task;
+
+        public void Release()
+        {
+            _tcs.TrySetResult(false);
+        }
 
         public IToast Toast { get; }
 
