@@ -22,6 +22,7 @@ public abstract class ToolBarManagerBase : IToolBarManager, IToolBarPartsFactory
   private readonly List<Lazy<IMainToolBarTab, IOrderable>> _tabs;
   private readonly List<Lazy<IToolBar, IPath>> _toolBars;
   private bool _isBuilt;
+  private readonly HashSet<Lazy<IMainToolBarTab, IOrderable>> _builtTabs = new();
   IObservableCollection<ToolbarTabItem>? _collection;
   protected ToolBarManagerBase(IEnumerable<Lazy<IMainToolBarTab, IOrderable>> tabs, IEnumerable<Lazy<IToolBar, IPath>> toolBars, IEnumerable<Lazy<IToolBarItem, IPath>> items)
   {
@@ -43,8 +44,8 @@ public abstract class ToolBarManagerBase : IToolBarManager, IToolBarPartsFactory
 
   public ITabBuilder AddTab(string name, object header, Action<IPartBuilder<IMainToolBarTab>>? orderer = null)
   {
-    // The tab is created lazily from the header only when first read, which keeps it out of the
-    // already-built set.
+    // The tab is created lazily from the header only when first read; it joins the built set only
+    // when Build or Append turns it into a view.
     var builder = new PartBuilder<IMainToolBarTab>(name, () => CreateTab(name, header));
     orderer?.Invoke(builder);
     var tab = builder.ToPart();
@@ -73,43 +74,38 @@ public abstract class ToolBarManagerBase : IToolBarManager, IToolBarPartsFactory
     foreach (var tab in orderedTabs)
     {
       order++;
-      // A tab whose Lazy value already exists was built earlier, so only tabs added after Build
+      // A tab already in the built set was built earlier, so only tabs added after Build
       // are turned into views here; order still counts every tab so the insert index matches its
       // ordered position.
-      if (tab.IsValueCreated)
+      if (_builtTabs.Contains(tab))
       {
         continue;
       }
       var tabItems = groupedItems.FindByName(tab.Metadata.Name);
-      if (tabItems == null)
-      {
-        continue;
-      }
       var tabToolBars = groupedToolBars.FindByName(tab.Metadata.Name);
-      if ( tabToolBars == null)
+      if (tabItems != null && tabToolBars != null)
       {
-        continue;
-      }
-
-      // Toolbars are grouped under the tab name, then ordered; items are matched to a toolbar by
-      // its name within the tab's item group.
-      foreach (var toolBars in CompositionOrderer.Order(tabToolBars.Children.Select(c => c.Item)))
-      {
-        var toolBarItems = tabItems.Children.FindByName(toolBars.Metadata.Name);
-        if (toolBarItems != null)
+        // Toolbars are grouped under the tab name, then ordered; items are matched to a toolbar by
+        // its name within the tab's item group.
+        foreach (var toolBars in CompositionOrderer.Order(tabToolBars.Children.Select(c => c.Item)))
         {
-          foreach (var item in CompositionOrderer.Order(toolBarItems.Children.Select(c => c.Item)).Select(i => i.Value))
+          var toolBarItems = tabItems.Children.FindByName(toolBars.Metadata.Name);
+          if (toolBarItems != null)
           {
-            toolBars.Value.AddItem(BuildUp(item));
+            foreach (var item in CompositionOrderer.Order(toolBarItems.Children.Select(c => c.Item)).Select(i => i.Value))
+            {
+              toolBars.Value.AddItem(BuildUp(item));
+            }
           }
+          var toolBar = toolBars.Value.Build();
+          tab.Value.ToolBarTray.AddToolBar(toolBar);
         }
-        var toolBar = toolBars.Value.Build();
-        tab.Value.ToolBarTray.AddToolBar(toolBar);
       }
       
-      // The index assumes every earlier ordered tab is already in the collection; tabs skipped
-      // above for lacking items or toolbars still advance order.
+      // The index assumes every earlier ordered tab is already in the collection; tabs without
+      // items or toolbars are inserted as well.
       _collection.Insert(order, tab.Value.Build());
+      _builtTabs.Add(tab);
     }
   }
   
@@ -125,9 +121,10 @@ public abstract class ToolBarManagerBase : IToolBarManager, IToolBarPartsFactory
       return;
     }
     var orderedTabs = BuildUp();
-    // Building each tab forces its Lazy value, which later lets AppendTabs tell existing tabs from
+    // Built tabs are recorded, which later lets AppendTabs tell existing tabs from
     // new ones.
     items.AddRange(orderedTabs.Select(t => t.Value.Build()));
+    _builtTabs.UnionWith(orderedTabs);
     // The flag and the collection are set only after the views were added, so Append before this
     // point does nothing.
     _isBuilt = true;
@@ -173,8 +170,7 @@ public abstract class ToolBarManagerBase : IToolBarManager, IToolBarPartsFactory
   }
   public virtual bool TryFindTab(string name, out IMainToolBarTab tab)
   {
-    // Reading Value creates the tab, so a lookup of a not-yet-built tab makes AppendTabs skip it
-    // later.
+    // Reading Value creates the tab.
     var tabLazy = _tabs.FindByName(name);
     if (tabLazy != null )
     {
