@@ -119,7 +119,7 @@ namespace PelsaVik.Desktop.Common.ViewModels.EditSelections
 
                 // The comparison is against the option picked at construction, never updated
                 // afterwards, so choosing an option with that DisplayName is ignored.
-                if (value.DisplayName == _selectedAvailableOption.DisplayName)
+                if (value.DisplayName == _selectedAvailableOption?.DisplayName)
                 {
                     return;
                 }
@@ -128,6 +128,8 @@ namespace PelsaVik.Desktop.Common.ViewModels.EditSelections
                 // option add it; the view's current item is then reset to the first option.
                 AvailableOptionsCollection.Remove(value);
                 CurrentSelections.Add(value);
+                HasEdits = true;
+                OnSelectionChanged();
                 AvailableOptions.MoveCurrentToFirst();
                 NotifyOfPropertyChange(() => SelectedAvailableOption);
             }
