@@ -19,6 +19,10 @@ namespace PelsaVik.Desktop.Common.ViewModels
         {
             _notificationService = notificationService;
             _notificationService.RequestedVisibilityChanged += OnRequestedVisibilityChanged;
+            foreach (var existingItem in _notificationService.Notifications)
+            {
+                AddMessage(existingItem as INotificationMessage);
+            }
             _notificationService.Notifications.CollectionChanged += OnNotificationsChanged;
             // If the service is already showing notifications, this calls ShowNotifications again.
             // If it is not, the equality check makes this a no-op.
