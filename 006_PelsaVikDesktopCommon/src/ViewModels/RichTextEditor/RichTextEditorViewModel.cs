@@ -258,7 +258,7 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
         public string DocumentJson
         {
             // The JSON is rebuilt from the live content on every read.
-            get { return this.RtfDocument.ToJson(); }
+            get { return this.RtfDocument?.ToJson(); }
         }
 
         /// <summary>
