@@ -79,7 +79,7 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
             Foreground.NotNull(t => { richText.Foreground = t.AsBrush(); });
             Background.NotNull(t => { richText.Background = t.AsBrush(); });
 
-            richText.Document = this.Document;
+            richText.Document = this.Document.Clone();
             // Older JSON has only paragraphs and no encoded RTF, so those paragraphs are rebuilt
             // when the decoded document is empty.
             if (_encodedDocument == null && Paragraphs != null && Paragraphs.Any() && !this.Document.Blocks.Any())
