@@ -150,6 +150,7 @@ namespace PelsaVik.Desktop.JsonEditor
                              {
                                  DisplayName = "Custom Schema (Override)",
                                  Id = SchemaType.Custom,
+                                 Schema = customSchema
                              };
             }
         }
