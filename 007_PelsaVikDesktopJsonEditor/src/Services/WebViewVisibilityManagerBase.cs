@@ -40,9 +40,15 @@ namespace PelsaVik.Desktop.JsonEditor.Services
 
                 while (_watch.TryDequeue(out var task))
                 {
-                    // Awaiting a faulted task throws here and ends the loop, so Show is no longer
-                    // raised for that instance.
-                    await task;
+                    // A faulted or cancelled task counts as finished, so the loop goes on and Show
+                    // is still raised.
+                    try
+                    {
+                        await task;
+                    }
+                    catch (Exception)
+                    {
+                    }
                 }
 
                 // Reset after the drain, so a task queued between the drain and the reset may wait
