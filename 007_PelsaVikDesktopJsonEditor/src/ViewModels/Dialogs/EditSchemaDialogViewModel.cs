@@ -34,6 +34,7 @@ namespace PelsaVik.Desktop.JsonEditor.ViewModels.Dialogs
             _confirmText = "Ok";
             _cancelText = "Cancel";
             _schema = schema;
+            Editor.Text = schema;
 
             // Runs before Validation is created, so selection setup here must not rely on
             // Validation.
@@ -151,11 +152,11 @@ namespace PelsaVik.Desktop.JsonEditor.ViewModels.Dialogs
             {
                 if (Set(ref _selectedSchema, value))
                 {
-                    // An inherited option goes through Schema, which then selects the matching
-                    // option by text.
+                    // An inherited option is matched by text among inherited options only, so the
+                    // selection stays on it.
                     if (_selectedSchema.Id == SchemaType.Inherited)
                     {
-                        Schema = _selectedSchema.Schema;
+                        SetSelectionFromJsonSchema(_selectedSchema.Schema, false);
                         return;
                     }
 
