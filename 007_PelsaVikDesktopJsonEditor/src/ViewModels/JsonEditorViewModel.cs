@@ -277,9 +277,8 @@ namespace PelsaVik.Desktop.JsonEditor.ViewModels
                 NotifyOfPropertyChange(nameof(VisibilitySliderValue));
             }
 
-            // With no runtime, or with no form editor and no schema, only the JSON editor can be
-            // shown.
-            if ((!_allowFormEditor && !HasSchema) || ShowInstallationButton)
+            // With no runtime, or with no form editor, only the JSON editor can be shown.
+            if (!_allowFormEditor || ShowInstallationButton)
             {
                 _visibilitySliderValue = (int)EditorType.Json;
                 NotifyOfPropertyChange(nameof(VisibilitySliderValue));
@@ -317,6 +316,8 @@ namespace PelsaVik.Desktop.JsonEditor.ViewModels
                     _editorWebView = jev.EditorWebView;
                 }
             });
+            // The form page could not load before the web view existed, so try again now.
+            NotifyTask.Create(UpdateUiFromSchema());
             base.OnViewAttached(view, context);
         }
 
