@@ -70,11 +70,13 @@ namespace PelsaVik.Desktop.Update
             else if (deltasAvailable)
             {
                 // Example: qualifying deltas of 3 MB and 4 MB (7 MB in total) against a last full
-                // entry of 50 MB. Because 7 MB is smaller, the whole unfiltered release list is
-                // taken.
+                // entry of 50 MB. Because 7 MB is smaller, every release at or below the target
+                // is taken.
                 if (sumOfDeltaSizes < fulls.Last().Filesize)
                 {
-                    resultList = releases.ToList();
+                    resultList = releases
+                        .Where(r => MatchesConfiguredVersionOrEarlier(r, configuredVersion))
+                        .ToList();
                 }
                 else
                 {
