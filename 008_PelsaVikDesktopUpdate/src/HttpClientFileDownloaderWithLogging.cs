@@ -21,13 +21,14 @@ namespace PelsaVik.Desktop.Update
 
         protected override HttpClient CreateHttpClient(string authorization, string accept)
         {
-            var handler = CreateHttpClientHandler();
+            var clientHandler = CreateHttpClientHandler();
+            HttpMessageHandler handler = clientHandler;
 
             if (_handler != null)
             {
                 // The factory is invoked for each client, so every client gets its own
                 // DelegatingHandler instance.
-                handler = handler.DecorateWith(_handler());
+                handler = clientHandler.DecorateWith(_handler());
             }
 
             // Disposing the client also disposes the whole handler chain, including the wrapping
