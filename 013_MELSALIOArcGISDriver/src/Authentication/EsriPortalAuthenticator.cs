@@ -246,12 +246,18 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
                         OAuthRefreshToken = _refreshToken
                     };
 
-                    // RegisterCredential may trim ServiceUri before the refresh URL is built from
-                    // it.
-                    RegisterCredential(oAuthCredential);
+                    var portalUri = portalService.Url;
+                    var portalKey = $"{portalUri.Scheme}://{portalUri.Authority}{portalUri.AbsolutePath}";
+                    // A credential already cached for the portal is reused. Otherwise RegisterCredential
+                    // may trim ServiceUri before the refresh URL is built from it.
+                    if (_credentials.TryGetValue(portalKey, out var cachedCredential))
+                        oAuthCredential = cachedCredential;
+                    else
+                        RegisterCredential(oAuthCredential);
 
-                    // A new credential has no token, so the first call always refreshes.
-                    if (oAuthCredential.Token == null)
+                    // A new credential has no token, so the first call always refreshes. An expired
+                    // token is refreshed as well.
+                    if (oAuthCredential.Token == null || oAuthCredential.ExpirationDate <= DateTime.UtcNow)
                     {
                         var clientInfo = new OAuthClientInfo
                         {
@@ -336,13 +342,13 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
 
         public void RegisterCredential(OAuthTokenCredential credential)
         {
-            // Keys are trimmed only when added. An existing entry under the untrimmed key is
-            // updated in place, so references held elsewhere see the change.
-            if (!_credentials.TryGetValue(credential.ServiceUri, out var inCache))
+            // Keys are trimmed, and lookups use the trimmed key. An existing entry is updated in
+            // place, so references held elsewhere see the change.
+            //We trim off any extra path parts (like '/sharing')
+            var uri = new Uri(credential.ServiceUri);
+            var materialUri = $"{uri.Scheme}://{uri.Authority}{uri.AbsolutePath}";
+            if (!_credentials.TryGetValue(materialUri, out var inCache))
             {
-                //We trim off any extra path parts (like '/sharing')
-                var uri = new Uri(credential.ServiceUri);
-                var materialUri = $"{uri.Scheme}://{uri.Authority}{uri.AbsolutePath}";
                 credential.ServiceUri = materialUri;
 
                 _credentials.TryAdd(credential.ServiceUri, credential);
@@ -418,14 +424,18 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
         /// </summary>
         private async void StartRefreshTimer(OAuthTokenCredential oAuthTokenCredential)
         {
-            // Replaces the shared source, so only the latest loop can still be cancelled.
-            _refreshCancelToken = new CancellationTokenSource();
+            // Replaces the shared source and cancels the previous loop, so only the latest loop runs.
+            var refreshCancelToken = new CancellationTokenSource();
+            var previousCancelToken = Interlocked.Exchange(ref _refreshCancelToken, refreshCancelToken);
+            previousCancelToken?.Cancel();
+            previousCancelToken?.Dispose();
+            var cancellationToken = refreshCancelToken.Token;
             while (oAuthTokenCredential.ExpirationDate.HasValue &&
                    DateTime.UtcNow < oAuthTokenCredential.ExpirationDate.Value.Subtract(TimeSpan.FromMinutes(1.5)))
             {
                 try
                 {
-                    await Task.Delay(TimeSpan.FromMinutes(1), _refreshCancelToken.Token);
+                    await Task.Delay(TimeSpan.FromMinutes(1), cancellationToken);
                 }
                 catch (TaskCanceledException)
                 {
@@ -433,8 +443,21 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
                 }
             }
 
+            if (cancellationToken.IsCancellationRequested)
+            {
+                return;
+            }
+
             // Refresh shortly before the token runs out
-            await RefreshTokenAsync(oAuthTokenCredential);
+            try
+            {
+                await RefreshTokenAsync(oAuthTokenCredential);
+            }
+            catch (Exception)
+            {
+                // A failed scheduled refresh ends this loop; the next authentication refreshes the
+                // token once it has expired.
+            }
         }
 
         /// <summary>
