@@ -148,9 +148,10 @@ namespace MELSALIO.ArcGIS.Driver.FeatureService
 
         private static GeometryType DetectGeometryType(JObject geometry)
         {
-            // Type is chosen from the first property other than "spatialReference", so property
-            // order matters; an object holding only a spatial reference makes First throw.
-            var firstPropName = geometry.Properties().First(p => p.Name != "spatialReference").Name;
+            // Type is chosen from the first property other than "spatialReference", "hasZ" and
+            // "hasM", so property order matters; an object holding only those makes First throw.
+            var firstPropName = geometry.Properties()
+                .First(p => p.Name != "spatialReference" && p.Name != "hasZ" && p.Name != "hasM").Name;
             switch (firstPropName)
             {
                 case "rings":
