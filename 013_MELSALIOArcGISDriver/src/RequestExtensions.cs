@@ -9,10 +9,10 @@ namespace MELSALIO.ArcGIS.Driver
         /// <summary>Authenticate a request.</summary>
         public static T UsePortalCredentials<T>(this T request, ArcGisClient arcgis, NetworkCredential credential) where T : Request
         {
-            // The credentials are attached to the client, not to this request, so they affect
-            // every request that client sends.
+            // The credentials are attached to this request only, so other requests the client
+            // sends are not affected.
             var authenticator = new PortalCredentialAuthenticator(arcgis, credential);
-            arcgis.UseAuthenticator(authenticator);
+            request.UseAuthenticator(authenticator);
             return request;
         }
 
