@@ -25,9 +25,9 @@ namespace MELSALIO.ArcGIS.Driver.ResourceObjects.Geometries
         public bool Equals(Point2D other) => X == other.X && Y == other.Y;
 
         /// <summary>
-        /// Compares squared distances from the origin: (3,4) against (1,0) gives 25 - 1 = 24.
+        /// Compares squared distances from the origin: (3,4) against (1,0) compares 25 with 1.
         /// </summary>
-        public int CompareTo(Point2D other) => (int) (X * X + Y * Y - (other.X * other.X + other.Y * other.Y));
+        public int CompareTo(Point2D other) => (X * X + Y * Y).CompareTo(other.X * other.X + other.Y * other.Y);
 
         public override string ToString() => $"({X},{Y})";
     }
