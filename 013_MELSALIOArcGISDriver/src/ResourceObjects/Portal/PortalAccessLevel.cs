@@ -7,7 +7,7 @@ namespace MELSALIO.ArcGIS.Driver.ResourceObjects.Portal
         /// Organization is written in the short form "org".
         /// </summary>
         public static PortalAccessLevel Organization { get; } = new PortalAccessLevel("org");
-        public static PortalAccessLevel Public { get; } = new PortalAccessLevel("Public");
+        public static PortalAccessLevel Public { get; } = new PortalAccessLevel("public");
 
         public PortalAccessLevel(string name)
             : base(name)
