@@ -71,9 +71,13 @@ namespace MELSALIO.ArcGIS.Driver.Utilities
 				}
 				else if (targetType == typeof(DateTime) || targetType == typeof(DateTime?))
 				{
+					if (value is DateTime)
+					{
+						result = value;
+					}
 					// Integer values are taken as Unix milliseconds, so 86400000 becomes 2 January
 					// 1970 UTC.
-					if (value is int || value is long)
+					else if (value is int || value is long)
 					{
 						result = UnixDateTimeHelpers.DateTimeFromUnixTimestampMillis(Convert.ToInt64(value));
 					}
@@ -85,7 +89,11 @@ namespace MELSALIO.ArcGIS.Driver.Utilities
 				}
 				else if (targetType == typeof(DateTimeOffset) || targetType == typeof(DateTimeOffset?))
 				{
-					if (value is int || value is long)
+					if (value is DateTimeOffset)
+					{
+						result = value;
+					}
+					else if (value is int || value is long)
 					{
 						result = UnixDateTimeHelpers.DateTimeOffsetFromUnixTimestampMillis(Convert.ToInt64(value));
 					}
