@@ -73,8 +73,8 @@ namespace PelsaVik.Desktop.Auth.Converters
                 if (targetType == typeof(System.Windows.Visibility))
                 {
                     // Only the first element is probed, so any non-empty collection shows.
-                    // Inversion here always gives Collapsed, never Visible for an empty one.
-                    return ((value as IEnumerable).GetEnumerator().MoveNext() && !invert) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
+                    // Inversion shows an empty collection and hides a non-empty one.
+                    return ((value as IEnumerable).GetEnumerator().MoveNext() != invert) ? System.Windows.Visibility.Visible : System.Windows.Visibility.Collapsed;
                 }
             }
             else
