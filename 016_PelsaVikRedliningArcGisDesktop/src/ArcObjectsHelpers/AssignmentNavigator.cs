@@ -30,9 +30,9 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
         public AssignmentNavigator(IApplication app, RedlineManager redlineManager) {
             _app = app;
             _redlineManager = redlineManager;
-            // The set of known feature service URIs is fetched once, on first await, and reused
-            // for the life of this navigator; redline types added later are not picked up.
-            _redlineFeatureServiceUris = new AsyncLazy<HashSet<Uri>>(() => GetAllRedlineFeatureServicesAsync());
+            // The set of known feature service URIs is fetched on first await (again after a failed
+            // fetch) and reused for the life of this navigator; redline types added later are not picked up.
+            _redlineFeatureServiceUris = new AsyncLazy<HashSet<Uri>>(() => GetAllRedlineFeatureServicesAsync(), AsyncLazyFlags.RetryOnFailure);
         }
 
         private RedliningServiceClient RedliningClient => _redlineManager?.RedliningClient;
@@ -296,7 +296,13 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ArcObjectsHelpers {
             } else {
                 var aggregateException = e as AggregateException;
                 if (aggregateException != null) {
-                    errMessage = GetExceptionMessage(aggregateException.GetBaseException());
+                    Exception baseException = aggregateException.GetBaseException();
+                    if (ReferenceEquals(baseException, aggregateException)) {
+                        baseException = aggregateException.InnerException;
+                    }
+                    if (baseException != null) {
+                        errMessage = GetExceptionMessage(baseException);
+                    }
                 } else {
                     var targetInvocationException = e as System.Reflection.TargetInvocationException;
                     if (targetInvocationException?.InnerException != null) {
