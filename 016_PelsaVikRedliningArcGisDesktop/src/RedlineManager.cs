@@ -61,7 +61,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop
                 throw new InvalidOperationException("The manager must be initialized before setting the authentication information.");
 
             // If the manager was never initialized, the client is still null at this point.
-            _redliningClient.UseJWT(jwt);
+            _redliningClient?.UseJWT(jwt);
             ResetIfJwtIsInvalid(jwt);
         }
 
