@@ -36,6 +36,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
         private bool _isRefreshing;
         private readonly ManualResetEvent _mre = new ManualResetEvent(false);
         private CancellationToken _token;
+        private CancellationTokenSource _tokenSource = new CancellationTokenSource();
         private bool _filterMyWork;
         private readonly AssignmentNavigator _navigator;
         private User _loggedInUser;
@@ -74,7 +75,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             if (Items == null || Items.Count == 0)
             {
                 Items = new BindableCollection<RedlinesViewModel>();
-                if (_redliningServiceClient != null)
+                if (_redliningServiceClient != null && _authManager.LoggedInUser == null)
                 {
                     RefreshRedlines();
                 }
@@ -270,9 +271,10 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 
         private void authManager_LoggedOut(object sender, EventArgs e)
         {
-            // A token created as already cancelled stops the auto-refresh loop at its next check
-            // and makes the pending Task.Delay end with a cancellation exception.
-            _token = new CancellationToken(true);
+            // Cancelling the source ends the auto-refresh loop's pending wait at once, and the
+            // loop then returns.
+            _tokenSource.Cancel();
+            _token = _tokenSource.Token;
             _loggedInUser = null;
             Items.Clear();
             _listOfAssignmentResources.Clear();
@@ -304,7 +306,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
                 _accessServicesClient.UseJWT(_loggedInUser.GetToken("Access").AccessToken);
                 // Replaces any cancelled token from an earlier sign-out, so the new auto-refresh
                 // loop keeps running until the next sign-out.
-                _token = CancellationToken.None;
+                _tokenSource = new CancellationTokenSource();
+                _token = _tokenSource.Token;
                 await Task.Run(() => AutoRefreshRedlines());
                 // Blocks the calling thread until the first pass of AutoRefreshRedlines sets the
                 // event, so sign-in returns only after the first list has been loaded.
@@ -315,9 +318,10 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
         private async Task AutoRefreshRedlines()
         {
             var runOnce = false;
+            var token = _token;
             while (true)
             {
-                if (_token.IsCancellationRequested)
+                if (token.IsCancellationRequested)
                 {
                     return;
                 }
@@ -344,9 +348,16 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 
                 RefreshCurrentViewOfRedlines();
 
-                // Waits five minutes between passes. A cancelled _token ends the wait early by
-                // throwing instead of returning.
-                await Task.Delay(TimeSpan.FromMinutes(5), _token);
+                // Waits five minutes between passes. A sign-out cancels token, which ends the wait
+                // early and the loop with it.
+                try
+                {
+                    await Task.Delay(TimeSpan.FromMinutes(5), token);
+                }
+                catch (OperationCanceledException)
+                {
+                    return;
+                }
             }
         }
 
