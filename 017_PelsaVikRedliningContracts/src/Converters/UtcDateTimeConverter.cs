@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using Newtonsoft.Json;
@@ -62,8 +63,10 @@ namespace PelsaVik.Redlining.Contracts.Converters
                         }
                         else if (reader.Value is DateTime dateValue)
                         {
-                            // The kind is relabelled as UTC; the clock value is not converted.
-                            result = DateTime.SpecifyKind(dateValue, DateTimeKind.Utc);
+                            // A local value is converted to UTC; any other kind is relabelled as UTC.
+                            result = dateValue.Kind == DateTimeKind.Local
+                                ? dateValue.ToUniversalTime()
+                                : DateTime.SpecifyKind(dateValue, DateTimeKind.Utc);
                         }
                         else if (t == typeof(DateTimeOffset))
                         {
@@ -94,9 +97,9 @@ namespace PelsaVik.Redlining.Contracts.Converters
                         }
                         else if (t == typeof(DateTime))
                         {
-                            // Relabels the parsed value as UTC, with no conversion from the parsed
-                            // kind.
-                            result = DateTime.SpecifyKind(DateTime.Parse(sourceString), DateTimeKind.Utc);
+                            // A string without an offset is taken as UTC; one with an offset is
+                            // converted to UTC.
+                            result = DateTime.Parse(sourceString, null, DateTimeStyles.AssumeUniversal | DateTimeStyles.AdjustToUniversal);
                         }
                         else
                         {
