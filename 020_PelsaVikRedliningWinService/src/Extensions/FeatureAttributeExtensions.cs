@@ -27,7 +27,7 @@ namespace PelsaVik.Redlining.WinService.Extensions
                         }
                         else if (typeof(T) == typeof(string))
                         {
-                            retval = (T)value;
+                            retval = (T)(object)value.ToString();
                         }
                         else if (typeof(T) == typeof(TimeSpan))
                         {
