@@ -49,11 +49,14 @@ namespace PelsaVik.Services.Access.Contracts.Parameters
         public string AppType { get; set; }
 
         /// <summary>
-        /// This bool is not nullable, so false equals its default and is never written; only true
-        /// is sent.
+        /// The value is held in a nullable field, so it is written only once it has been set, and
+        /// a false that was set is sent as false.
         /// </summary>
         [JsonProperty("oidc_conformant", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool OidcConformant { get; set; }
+        private bool? _oidcConformant;
+
+        [JsonIgnore]
+        public bool OidcConformant { get { return _oidcConformant ?? false; } set { _oidcConformant = value; } }
 
         /// <summary>
         /// A null value skips the whole nested object, while a non-null one is serialized with its
@@ -66,23 +69,35 @@ namespace PelsaVik.Services.Access.Contracts.Parameters
         public EncryptionKey EncryptionKey { get; set; }
 
         /// <summary>
-        /// Same rule as the other plain bools: leaving this false omits the field rather than
-        /// sending false.
+        /// Same rule as the other bools: leaving this unset omits the field, while a false that was
+        /// set is sent as false.
         /// </summary>
         [JsonProperty("sso", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool Sso { get; set; }
+        private bool? _sso;
+
+        [JsonIgnore]
+        public bool Sso { get { return _sso ?? false; } set { _sso = value; } }
 
         [JsonProperty("cross_origin_auth", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool CrossOriginAuth { get; set; }
+        private bool? _crossOriginAuth;
+
+        [JsonIgnore]
+        public bool CrossOriginAuth { get { return _crossOriginAuth ?? false; } set { _crossOriginAuth = value; } }
 
         [JsonProperty("cross_origin_loc", DefaultValueHandling = DefaultValueHandling.Ignore)]
         public string CrossOriginLoc { get; set; }
 
         [JsonProperty("sso_disabled", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool SsoDisabled { get; set; }
+        private bool? _ssoDisabled;
+
+        [JsonIgnore]
+        public bool SsoDisabled { get { return _ssoDisabled ?? false; } set { _ssoDisabled = value; } }
 
         [JsonProperty("custom_login_page_on", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool CustomLoginPageOn { get; set; }
+        private bool? _customLoginPageOn;
+
+        [JsonIgnore]
+        public bool CustomLoginPageOn { get { return _customLoginPageOn ?? false; } set { _customLoginPageOn = value; } }
 
         [JsonProperty("custom_login_page", DefaultValueHandling = DefaultValueHandling.Ignore)]
         public string CustomLoginPage { get; set; }
@@ -94,7 +109,10 @@ namespace PelsaVik.Services.Access.Contracts.Parameters
         public string FormTemplate { get; set; }
 
         [JsonProperty("is_heroku_app", DefaultValueHandling = DefaultValueHandling.Ignore)]
-        public bool IsHerokuApp { get; set; }
+        private bool? _isHerokuApp;
+
+        [JsonIgnore]
+        public bool IsHerokuApp { get { return _isHerokuApp ?? false; } set { _isHerokuApp = value; } }
 
         [JsonProperty("mobile_config", DefaultValueHandling = DefaultValueHandling.Ignore)]
         public MobileConfig MobileConfig { get; set; }
