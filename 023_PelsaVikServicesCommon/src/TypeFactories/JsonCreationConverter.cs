@@ -154,9 +154,9 @@ namespace PelsaVik.Services.Common.TypeFactories
                 }
                 catch (Exception e)
                 {
-                    // Populate errors are only written to the console; the partly filled object is
-                    // still returned.
+                    // Populate errors are written to the console and passed on to the caller.
                     Console.WriteLine(e.Message);
+                    throw;
                 }
             }
 
