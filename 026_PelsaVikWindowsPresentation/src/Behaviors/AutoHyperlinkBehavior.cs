@@ -9,8 +9,8 @@ using System.Windows.Documents;
 namespace PelsaVik.WindowsPresentation.Behaviors
 {
     /// <summary>
-    /// State is held in static fields, so only the last TextBlock that got AutoLink=true is
-    /// tracked.
+    /// State is held in static fields, so only the last TextBlock that got AutoLink=true or
+    /// changed its Text is tracked.
     /// </summary>
     public class AutoHyperlinkBehavior
     {
@@ -60,7 +60,7 @@ namespace PelsaVik.WindowsPresentation.Behaviors
             if (_textBlock == null) return;
 
             _linkValue = value;
-            OnTextBlockTextChanged(null, null);
+            OnTextBlockTextChanged(GetAutoLink(d) ? d : null, null);
         }
 
         /// <summary>
@@ -84,6 +84,11 @@ namespace PelsaVik.WindowsPresentation.Behaviors
 
         private static void OnTextBlockTextChanged(object sender, EventArgs e)
         {
+            if (sender is TextBlock changedTextBlock)
+            {
+                _textBlock = changedTextBlock;
+                _linkValue = GetLink(changedTextBlock);
+            }
             if (_textBlock == null)
                 return;
 
