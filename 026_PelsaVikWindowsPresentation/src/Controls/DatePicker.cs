@@ -91,8 +91,10 @@ public class DatePicker : Control
     _yearSpinner = (Spinner)GetTemplateChild("PART_YearsSpinner");
     ApplyCulturalLayout();
 
+    Loaded -= OnLoaded;
     Loaded += OnLoaded;
-    Unloaded += (sender, args) => UnsubscribeToSpinners();
+    Unloaded -= OnUnloaded;
+    Unloaded += OnUnloaded;
 
     base.OnApplyTemplate();
   }
@@ -184,6 +186,8 @@ public class DatePicker : Control
       return datePatternSB.ToString();
     }
   }
+
+  private void OnUnloaded(object sender, RoutedEventArgs e) => UnsubscribeToSpinners();
 
   private void OnLoaded(object sender, RoutedEventArgs e)
   {
@@ -281,7 +285,10 @@ public class DatePicker : Control
   private void SetUpMonthSpinner()
   {
     // AbbreviatedMonthNames has 13 entries, and the empty ones are dropped here.
-    _monthSpinner.SpinnerItems = new List<string>(CultureDateTimeFormat.AbbreviatedMonthNames.Where(x => !string.IsNullOrEmpty(x)));
+    if (_monthSpinner != null)
+    {
+      _monthSpinner.SpinnerItems = new List<string>(CultureDateTimeFormat.AbbreviatedMonthNames.Where(x => !string.IsNullOrEmpty(x)));
+    }
     SyncSelectedMonth();
   }
 
