@@ -85,6 +85,7 @@ namespace PelsaVik.WindowsPresentation.Controls
             _datePicker = (DatePicker)GetTemplateChild("PART_DatePicker");
             _timePicker = (TimePicker)GetTemplateChild("PART_TimePicker");
             base.OnApplyTemplate();
+            ApplyCulturalLayout();
         }
     }
 }
