@@ -157,8 +157,8 @@ namespace PelsaVik.WindowsPresentation.Controls
         void MoveFocusForward()
         {
             int total = Items.Count;
-            // With fewer than two items there is nowhere to move, so focus stays put.
-            if (total < 2) return;
+            // With no items there is nowhere to move, so focus stays put.
+            if (total < 1) return;
             if (_selected != null)
             {
                 bool foundIt = false;
@@ -202,7 +202,7 @@ namespace PelsaVik.WindowsPresentation.Controls
         void MoveFocusBackward()
         {
             int total = Items.Count;
-            if (total < 2) return;
+            if (total < 1) return;
             if (_selected != null)
             {
                 bool foundIt = false;
