@@ -138,6 +138,12 @@ namespace PelsaVik.WindowsPresentation.Controls
         /// Clears the collection.</summary>
         public void Clear()
         {
+            foreach (var child in _children)
+            {
+                child.Executing -= SubItemExecuting;
+                child.HasParent = false;
+            }
+
             _children.Clear();
             NotifyOfCountChange();
         }
@@ -227,7 +233,12 @@ namespace PelsaVik.WindowsPresentation.Controls
                 var item = value as IRadialMenuItem;
                 if (item != null)
                 {
+                    IRadialMenuItem old = _children[index];
+                    old.Executing -= SubItemExecuting;
+                    old.HasParent = false;
                     _children[index] = item;
+                    item.Executing += SubItemExecuting;
+                    item.HasParent = true;
                 }
             }
         }
