@@ -71,6 +71,7 @@ namespace PelsaVik.WindowsPresentation.Controls
                 this.OnPropertyChanged("Command");
                 this.OnPropertyChanged("CommandParameter");
                 this.OnPropertyChanged("CommandTarget");
+                this.OnPropertyChanged("IsChildActive");
             }
         }
 
