@@ -81,11 +81,11 @@ namespace PelsaVik.WindowsPresentation.Controls
             if (window != null)
             {
                 // These handlers are attached to the window that is the main window when the
-                // control is built, and nothing here detaches them, so they live as long as that
-                // window.
-                window.LocationChanged += (sender, args) => { RedrawPopup(); };
-                window.SizeChanged += (sender, args) => { RedrawPopup(); };
-                window.Activated += (sender, args) =>
+                // control is built; they are detached when the control is unloaded and attached
+                // again when it is loaded.
+                EventHandler locationChanged = (sender, args) => { RedrawPopup(); };
+                SizeChangedEventHandler sizeChanged = (sender, args) => { RedrawPopup(); };
+                EventHandler activated = (sender, args) =>
                 {
                     if (ShowOnActivated)
                     {
@@ -95,13 +95,34 @@ namespace PelsaVik.WindowsPresentation.Controls
                 };
                 // Closing the list on deactivation and remembering it in ShowOnActivated lets the
                 // next activation reopen it exactly once.
-                window.Deactivated += (sender, args) =>
+                EventHandler deactivated = (sender, args) =>
                 {
                     if (IsDropDownOpen)
                     {
                         IsDropDownOpen = false;
                         ShowOnActivated = true;
                     }
+                };
+                bool attached = false;
+                Action attach = () =>
+                {
+                    if (attached) return;
+                    attached = true;
+                    window.LocationChanged += locationChanged;
+                    window.SizeChanged += sizeChanged;
+                    window.Activated += activated;
+                    window.Deactivated += deactivated;
+                };
+                attach();
+                Loaded += (sender, args) => { attach(); };
+                Unloaded += (sender, args) =>
+                {
+                    if (!attached) return;
+                    attached = false;
+                    window.LocationChanged -= locationChanged;
+                    window.SizeChanged -= sizeChanged;
+                    window.Activated -= activated;
+                    window.Deactivated -= deactivated;
                 };
             }
         }
@@ -415,7 +436,7 @@ namespace PelsaVik.WindowsPresentation.Controls
             var selected = e.AddedItems;
             if (selected.Count > 0)
             {
-                SplitButtonItem splitButton = selected[0] as SplitButtonItem;
+                SplitButtonItem splitButton = (ItemContainerGenerator.ContainerFromItem(selected[0]) ?? selected[0]) as SplitButtonItem;
                 SetAsTopButton(splitButton);
             }
         }
@@ -729,7 +750,7 @@ namespace PelsaVik.WindowsPresentation.Controls
             if (item.IsInHeader) return;
 
             _highlighted = item;
-            FocusIndex = Items.IndexOf(_highlighted);
+            FocusIndex = Items.OfType<SplitButtonItem>().ToList().IndexOf(_highlighted);
         }
     }
 }
