@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
@@ -21,19 +22,22 @@ public class SplitPopup : HeaderedContentControl
     public static readonly DependencyProperty StaysOpenProperty =
         DependencyProperty.Register(nameof(StaysOpen), typeof(bool), typeof(SplitPopup), new FrameworkPropertyMetadata(false, FrameworkPropertyMetadataOptions.BindsTwoWayByDefault));
 
+    private static readonly HashSet<SplitPopup> OpenInstances = new();
+
     private Popup _dropDownPopup;
     private WeakReference<Window> _windowRef;
 
     static SplitPopup()
     {
         DefaultStyleKeyProperty.OverrideMetadata(typeof(SplitPopup), new FrameworkPropertyMetadata(typeof(SplitPopup)));
+
+        // Class handler on every UIElement, so open instances see focus moves anywhere in the app,
+        // not just inside themselves.
+        EventManager.RegisterClassHandler(typeof(UIElement), Keyboard.PreviewGotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnAnyPreviewGotKeyboardFocus));
     }
 
     public SplitPopup()
     {
-        // Class handler on every UIElement, so this instance sees focus moves anywhere in the app,
-        // not just inside itself.
-        EventManager.RegisterClassHandler(typeof(UIElement), Keyboard.PreviewGotKeyboardFocusEvent, new KeyboardFocusChangedEventHandler(OnPreviewGotKeyboardFocus));
 
         // The SplitPopup calls Focus on itself when the user clicks it, this is a problem in datagrids in particular
         // because the underlying datagrid will lose focus, when the user then starts typing it will create a new editing
@@ -72,6 +76,14 @@ public class SplitPopup : HeaderedContentControl
         set { SetValue(StaysOpenProperty, value); }
     }
 
+    private static void OnAnyPreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
+    {
+        foreach (var splitPopup in new List<SplitPopup>(OpenInstances))
+        {
+            splitPopup.OnPreviewGotKeyboardFocus(sender, e);
+        }
+    }
+
     private void OnPreviewGotKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
     {
         // Posted so the decision runs after focus has actually moved and the popup's mouse and
@@ -103,7 +115,9 @@ public class SplitPopup : HeaderedContentControl
                 return false;
             }
 
-            var traverseElement = VisualTreeHelper.GetParent(element);
+            var traverseElement = element is Visual or System.Windows.Media.Media3D.Visual3D
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
             // Compares parents only, so the popup root itself as the focus target is not treated
             // as inside; focus on the root's descendants is.
             if (traverseElement == popupRoot)
@@ -136,6 +150,7 @@ public class SplitPopup : HeaderedContentControl
         if (_dropDownPopup != null)
         {
             _dropDownPopup.IsOpen = false;
+            OpenInstances.Remove(this);
 
             StopListeningForWindowMovement();
         }
@@ -159,6 +174,7 @@ public class SplitPopup : HeaderedContentControl
             _dropDownPopup.InvalidateMeasure();
 
             _dropDownPopup.IsOpen = true;
+            OpenInstances.Add(this);
 
             TryListeningForWindowMovement();
         }
@@ -419,7 +435,9 @@ public class SplitPopup : HeaderedContentControl
                 return false;
             }
 
-            var visualParent = VisualTreeHelper.GetParent(element);
+            var visualParent = element is Visual or System.Windows.Media.Media3D.Visual3D
+                ? VisualTreeHelper.GetParent(element)
+                : LogicalTreeHelper.GetParent(element);
 
             // Unfortunately there is no public api for a control to detect that it is in a popup,
             // so we do this hacky check.
