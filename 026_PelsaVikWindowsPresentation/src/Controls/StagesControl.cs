@@ -87,6 +87,7 @@ namespace PelsaVik.WindowsPresentation.Controls
         {
             //handle changes
             var stage = GetStage(sender);
+            stage.Visibility = stage.IsOpen ? Visibility.Visible : Visibility.Collapsed;
             HandleStageChanges(stage, TreeHelper.TryFindParent<ModernWindow>(this));
         }
 
