@@ -70,7 +70,7 @@ public class Stepper : Control
 
     public object ItemsSource
     {
-        get => (IList)GetValue(ItemsSourceProperty);
+        get => GetValue(ItemsSourceProperty);
         set => SetValue(ItemsSourceProperty, value);
     }
 
