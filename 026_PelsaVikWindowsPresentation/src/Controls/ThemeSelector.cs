@@ -94,16 +94,32 @@ namespace PelsaVik.WindowsPresentation.Controls
                 new FrameworkPropertyMetadata(typeof(ThemeSelector)));
         }
 
+        public ThemeSelector()
+        {
+            Loaded += (_, _) =>
+            {
+                ThemingManager.ThemeChanged -= OnThemeChanged;
+                ThemingManager.ThemeChanged += OnThemeChanged;
+                // Catches up with a theme change made while unloaded.
+                if (ThemingManager.CurrentAppTheme != null)
+                    OnThemeChanged(null, null);
+            };
+            Unloaded += (_, _) => ThemingManager.ThemeChanged -= OnThemeChanged;
+        }
+
+        private void OnThemeChanged(object sender, object e)
+        {
+            SelectedTheme = ThemingManager.CurrentAppTheme;
+        }
+
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
 
             // SelectedTheme follows theme changes made anywhere through ThemingManager, not only
             // changes made from this control.
-            ThemingManager.ThemeChanged += (_, _) =>
-            {
-                SelectedTheme = ThemingManager.CurrentAppTheme;
-            };
+            ThemingManager.ThemeChanged -= OnThemeChanged;
+            ThemingManager.ThemeChanged += OnThemeChanged;
 
             WireUpUiControls();
             SyncWithCurrentTheme();
