@@ -95,6 +95,8 @@ namespace PelsaVik.WindowsPresentation.Controls
 
 		public override void OnApplyTemplate()
 		{
+			if (TemplateApplied())
+				UnsubscribeToSpinners();
 			_hoursSpinner = (Spinner)GetTemplateChild("PART_HoursSpinner");
 			_minutesSpinner = (Spinner)GetTemplateChild("PART_MinutesSpinner");
 			_secondsSpinner = (Spinner)GetTemplateChild("PART_SecondsSpinner");
@@ -104,14 +106,30 @@ namespace PelsaVik.WindowsPresentation.Controls
 			var resource = new Style(typeof(TextBlock));
 			resource.Setters.Add(new Setter(TextBlock.TextProperty,
 				CultureInfo.CurrentCulture.DateTimeFormat.TimeSeparator));
-			this.Resources.Add("TimeSeparatorTextBlockStyle", resource);
+			this.Resources["TimeSeparatorTextBlockStyle"] = resource;
 			
 			SetUpSpinners();
 			SubscribeToSpinners();
-			// Spinner handlers are detached when the control unloads.
-			Unloaded += (sender, args) => UnsubscribeToSpinners();
+			// Spinner handlers are detached when the control unloads and attached again when it loads.
+			Unloaded -= OnUnloaded;
+			Unloaded += OnUnloaded;
+			Loaded -= OnLoaded;
+			Loaded += OnLoaded;
 			
 			base.OnApplyTemplate();
+		}
+
+		private void OnUnloaded(object sender, RoutedEventArgs e)
+		{
+			UnsubscribeToSpinners();
+		}
+
+		private void OnLoaded(object sender, RoutedEventArgs e)
+		{
+			if (!TemplateApplied())
+				return;
+			UnsubscribeToSpinners();
+			SubscribeToSpinners();
 		}
 
 		private void SubscribeToSpinners()
@@ -172,13 +190,18 @@ namespace PelsaVik.WindowsPresentation.Controls
 			// back.
 			UnsubscribeToSpinners();
 
-			// These are TimeSpan components, so hours are 0-23 and days are not shown. A value of
-			// 1 day 2 hours shows as 2 hours.
+			// Hours are the total hours less the days a days spinner shows. With no days
+			// shown, 1 day 2 hours shows as 26 hours.
 			_secondsSpinner.SelectedItem = SelectedValue.Seconds;
 			_minutesSpinner.SelectedItem = SelectedValue.Minutes;
-			_hoursSpinner.SelectedItem = SelectedValue.Hours;
+			_hoursSpinner.SelectedItem = (int)SelectedValue.TotalHours - 24 * ShownDays();
 			SubscribeToSpinners();
 		}
+
+		/// <summary>
+		/// Days shown by a days spinner of a subclass; the base has none.
+		/// </summary>
+		internal virtual int ShownDays() => 0;
 
 		internal virtual void OnSpinnerSelectedItemChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
