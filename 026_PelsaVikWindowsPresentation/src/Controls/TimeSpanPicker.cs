@@ -61,7 +61,10 @@ namespace PelsaVik.WindowsPresentation.Controls
 			UpdateDaysSpinnerVisibility();
 			
 			SubscribeToSpinners();
-			Unloaded += (sender, args) => UnsubscribeToSpinners();
+			Unloaded -= OnPickerUnloaded;
+			Unloaded += OnPickerUnloaded;
+			Loaded -= OnPickerLoaded;
+			Loaded += OnPickerLoaded;
 			
 			base.OnApplyTemplate();
 		}
@@ -89,11 +92,25 @@ namespace PelsaVik.WindowsPresentation.Controls
 			UnsubscribeToSpinners();
 
 			if (_daysSpinner != null)
-				_daysSpinner.SelectedItem = SelectedValue.Days;
+				_daysSpinner.SelectedItem = ShownDays();
 			
 			SubscribeToSpinners();
 			
 			base.OnSelectedValueChanged();
+		}
+
+		// Shown days hold the days, so they are left out of the hours.
+		internal override int ShownDays() => _daysSpinner != null && ShowDays ? SelectedValue.Days : 0;
+
+		private void OnPickerUnloaded(object sender, RoutedEventArgs e)
+		{
+			UnsubscribeToSpinners();
+		}
+
+		private void OnPickerLoaded(object sender, RoutedEventArgs e)
+		{
+			UnsubscribeToSpinners();
+			SubscribeToSpinners();
 		}
 
 		private void SubscribeToSpinners()
@@ -118,7 +135,8 @@ namespace PelsaVik.WindowsPresentation.Controls
 		{
 			// An hours wrap adds its loop count to days. For example, 23 h plus one step gives 0 h
 			// and one more day.
-			_daysSpinner.SelectedItem = DaysSpinnerSelectedItem() + e.LoopsPastEnd;
+			if (_daysSpinner != null)
+				_daysSpinner.SelectedItem = DaysSpinnerSelectedItem() + e.LoopsPastEnd;
 		}
 		
 		private int DaysSpinnerSelectedItem()
