@@ -54,9 +54,9 @@ namespace PelsaVik.WindowsPresentation.Controls
         /// </summary>
         private void OnVisibilityChanged(object sender, DependencyPropertyChangedEventArgs e)
         {
-            if (IsVisible && _visual != null)
+            if (IsVisible)
             {
-                AddVisualChild(_visual);
+                if (_visual != null) AddVisualChild(_visual);
                 return;
             }
 
