@@ -67,7 +67,7 @@ namespace MELSALIO.Nimbus.Contrib.LargeMessages
 			var sharedAccessSignature = blob.GetSharedAccessSignature(new SharedAccessBlobPolicy
 			{
 				SharedAccessStartTime = DateTimeOffset.UtcNow.AddMinutes(-5),
-				SharedAccessExpiryTime = DateTimeOffset.UtcNow.AddHours(24),
+				SharedAccessExpiryTime = expiresAfter > DateTimeOffset.UtcNow.AddHours(24) ? expiresAfter : DateTimeOffset.UtcNow.AddHours(24),
 				Permissions = SharedAccessBlobPermissions.Read | SharedAccessBlobPermissions.Delete
 			});
 
