@@ -120,10 +120,11 @@ namespace PelsaVik.WindowsPresentation.Controls
             _cancelButton = (Button)GetTemplateChild("PART_CancelButton");
             _okButton = (Button)GetTemplateChild("PART_OkButton");
 
-            // Every template application adds another Loaded handler, so re-templating a loaded
-            // control makes OnLoaded run more than once and subscribe the handlers again.
+            // Each handler is removed before it is added, so re-templating adds none twice.
+            Loaded -= OnLoaded;
             Loaded += OnLoaded;
-            Unloaded += (s, e) => UnsubscribeToEvents();
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
             base.OnApplyTemplate();
         }
 
@@ -131,6 +132,8 @@ namespace PelsaVik.WindowsPresentation.Controls
         /// SubscribeToEvents needs every template part to exist; a template missing any of them
         /// makes it throw.
         /// </summary>
+        private void OnUnloaded(object sender, RoutedEventArgs e) => UnsubscribeToEvents();
+
         private void OnLoaded(object sender, RoutedEventArgs e)
         {
             this.UpdateDisplayText();
