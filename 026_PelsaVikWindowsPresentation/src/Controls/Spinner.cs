@@ -97,9 +97,11 @@ namespace PelsaVik.WindowsPresentation.Controls
             _upButton = (Button)GetTemplateChild("PART_UpButton");
             _downButton = (Button)GetTemplateChild("PART_DownButton");
 
-            // These handlers are added on every template application, so reapplying the template
-            // adds further Unloaded and Loaded subscriptions.
-            Unloaded += delegate { UnsubscribeToChildControlEvents(); };
+            // Each handler is removed before it is added, so reapplying the template adds none
+            // twice.
+            Unloaded -= OnUnloaded;
+            Unloaded += OnUnloaded;
+            Loaded -= OnLoaded;
             Loaded += OnLoaded;
 
             // Fills the presenters right away so the control shows items before Loaded fires.
@@ -108,6 +110,8 @@ namespace PelsaVik.WindowsPresentation.Controls
             // The above still needs to be populated for the inverse properties to work correctly. 
             base.OnApplyTemplate();
         }
+
+        private void OnUnloaded(object sender, RoutedEventArgs e) => UnsubscribeToChildControlEvents();
 
         private void OnLoaded(object sender,
             RoutedEventArgs e)
