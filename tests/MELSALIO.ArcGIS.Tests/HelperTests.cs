@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using MELSALIO.ArcGIS.Driver;
 using MELSALIO.ArcGIS.Driver.Converters;
 using MELSALIO.ArcGIS.Driver.Extensions;
+using MELSALIO.ArcGIS.Driver.FeatureService;
 using MELSALIO.ArcGIS.Driver.ResourceObjects;
 using MELSALIO.ArcGIS.Driver.Utilities;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace MELSALIO.ArcGIS.Tests
@@ -27,10 +29,20 @@ namespace MELSALIO.ArcGIS.Tests
             var attributes = new Dictionary<string, object> { ["When"] = 86400000L, ["Count"] = "5", ["Kind"] = "esriFieldTypeGUID", ["Empty"] = "" };
 
             Assert.Equal(new DateTime(1970, 1, 2, 0, 0, 0, DateTimeKind.Utc), attributes.Get<DateTime>("When"));
+            var at = new DateTime(2024, 5, 6, 7, 8, 9, 123, DateTimeKind.Utc);
+            Assert.Equal(at, TypeCoercion.CoerseTo<DateTime?>(at));
             Assert.Equal(5, attributes.Get<int?>("Count"));
             Assert.Equal(FieldType.GUID, TypeCoercion.CoerseTo<FieldType>(attributes["Kind"]));
             Assert.Equal(0, attributes.Get<int>("Empty"));
             Assert.Null(attributes.Get<string>("Missing"));
+        }
+
+        [Fact]
+        public void A_replica_geometry_whose_hasZ_flag_comes_first_is_taken_by_its_rings()
+        {
+            var polygon = JObject.Parse("{\"hasZ\":true,\"rings\":[[[0,0,1],[1,0,1],[1,1,1],[0,0,1]]]}");
+
+            new CreateReplicaRequest().Geometry(polygon);
         }
 
         [Fact]

@@ -74,6 +74,10 @@ namespace PelsaVik.ArcFMSolutionCenter.Tests
         [Fact]
         public async Task Feeds_list_the_tenants_apps_newest_compatible_versions_with_early_access_and_fall_back_to_the_cache()
         {
+            var nothingCached = Manager(new KvStorageClient(new Config { BaseUrl = Stub.BaseUrl + "/kv/" }), "acme", skipLoading: true);
+            await nothingCached.InitializationNotifier;
+            Assert.Empty(nothingCached.AvailablePlugins);
+
             var user = KvStorageClients.Client(Stub, "ada@acme.example");
             var (mine, editors, global) = (TestServices.NewId("Mine"), TestServices.NewId("Editors"), TestServices.NewId("Global"));
             await user.Kv.PutKeyAsync("SolutionCenter/" + mine, TestServices.Feed(new[] { "Solution Center (OIDC)" },

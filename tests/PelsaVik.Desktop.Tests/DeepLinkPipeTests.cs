@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using Caliburn.Micro;
@@ -126,6 +127,14 @@ namespace PelsaVik.Desktop.Tests
             {
                 AppDomain.CurrentDomain.FirstChanceException -= count;
             }
+        }
+
+        [Fact]
+        public void An_app_folder_whose_prerelease_suffix_has_no_digits_gives_its_version()
+        {
+            var getVersion = typeof(UriSchemeRegister).GetMethod("GetVersion", BindingFlags.NonPublic | BindingFlags.Static);
+
+            Assert.Equal(new Version(1, 2, 3), getVersion.Invoke(null, new object[] { Path.Combine("root", "app-1.2.3-beta") }));
         }
     }
 }

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using PelsaVik.Client.Common.Notifications;
 using PelsaVik.Desktop.Common.Services;
 using PelsaVik.Desktop.Common.Services.Implementation;
+using PelsaVik.Desktop.Common.ViewModels;
 using Xunit;
 
 namespace PelsaVik.Desktop.Tests
@@ -62,6 +63,18 @@ namespace PelsaVik.Desktop.Tests
             service.HideNotifications();
             Assert.Equal(new[] { true, false }, visibility);
             Assert.False(service.IsShowingNotifications);
+        }
+
+        [Fact]
+        public void The_notification_list_shows_the_notifications_held_before_it_was_created()
+        {
+            var service = new NotificationServiceBase(new RecordingToastService());
+            var older = new CompletionMessage();
+            var newer = new CompletionMessage();
+            service.Notifications.Add(older);
+            service.Notifications.Add(newer);
+
+            Assert.Equal(new INotificationMessage[] { newer, older }, new NotificationViewModel(service).Items);
         }
     }
 }

@@ -6,6 +6,7 @@ using NJsonSchema;
 using PelsaVik.Desktop.JsonEditor;
 using PelsaVik.Desktop.JsonEditor.Services;
 using PelsaVik.Desktop.JsonEditor.Validation;
+using PelsaVik.Desktop.JsonEditor.ViewModels.Dialogs;
 using Xunit;
 using SchemaType = PelsaVik.Desktop.JsonEditor.SchemaType;
 
@@ -13,6 +14,18 @@ namespace PelsaVik.Desktop.Tests
 {
     public class JsonEditorTests
     {
+        [Fact]
+        public void The_schema_dialog_opens_with_the_schema_and_keeps_the_inherited_option_picked()
+        {
+            var schema = "{\"type\":\"string\"}";
+            Assert.Equal(schema, new EditSchemaDialogViewModel(false, null, schema, true).Editor.Text);
+
+            var dialog = new EditSchemaDialogViewModel(true, schema, null, true);
+            dialog.SelectedSchema = dialog.AvailableSchemaOptions.First(o => o.Id == SchemaType.Inherited);
+
+            Assert.Equal(SchemaType.Inherited, dialog.SelectedSchema.Id);
+        }
+
         [Fact]
         public async Task A_value_is_checked_against_the_schema_picked_from_the_options()
         {
@@ -47,13 +60,19 @@ namespace PelsaVik.Desktop.Tests
             {
                 // Completed without running the watcher inline on this thread (it waits for the next task there).
                 var work = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
-                new WebViewVisibilityManagerBase().HideWhile(work.Task);
+                var manager = new WebViewVisibilityManagerBase();
+                manager.HideWhile(work.Task);
 
                 Assert.Equal(1, hidden);
                 await Task.Delay(100);
                 Assert.False(shown.Task.IsCompleted);
 
                 work.SetResult(true);
+                Assert.Same(shown.Task, await Task.WhenAny(shown.Task, Task.Delay(5000)));
+
+                // A failed task ends the hiding as well.
+                shown = new TaskCompletionSource<bool>(TaskCreationOptions.RunContinuationsAsynchronously);
+                manager.HideWhile(Task.FromException(new InvalidOperationException()));
                 Assert.Same(shown.Task, await Task.WhenAny(shown.Task, Task.Delay(5000)));
             }
             finally

@@ -131,6 +131,7 @@ namespace PelsaVik.Desktop.Tests
             var fromOrdered = ConfiguredUpdateFactory.ConfigureUpdateInfo(await ordered.CheckForUpdate(), new Version(1, 2));
 
             Assert.Equal(Versions(fromOrdered).OrderBy(v => v), Versions(fromShuffled).OrderBy(v => v));
+            Assert.Equal(new[] { "1.2.0" }, Versions(fromOrdered));
         }
 
         [Fact]

@@ -80,5 +80,16 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
 
             Assert.Equal((100d, 50d, 300d, 200d), (extent.XMin, extent.YMin, extent.XMax, extent.YMax));
         }
+
+        [Fact]
+        public void An_error_of_several_causes_shows_the_first_in_the_status_bar()
+        {
+            var app = new ApplicationClass();
+
+            new AssignmentNavigator(app, null).SetErrorMessage("Zoom failed",
+                new AggregateException(new InvalidOperationException("first"), new TimeoutException("second")));
+
+            Assert.Equal("Zoom failed -- first", app.StatusBar.Message[0]);
+        }
     }
 }

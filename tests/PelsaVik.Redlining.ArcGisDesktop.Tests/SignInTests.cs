@@ -40,6 +40,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             Assert.Null(loggedOut.User);
             Assert.Null(addIn.Redlines.RedliningClient);
             await Assert.ThrowsAsync<DetailedHttpRequestException>(() => client.Assignments.GetAllAsync());
+            // A second sign-out finds the client already gone.
+            addIn.Redlines.SetAuthenticationInformation(null);
         }
     }
 }

@@ -133,8 +133,11 @@ namespace PelsaVik.Services.Tests
             var spas = await access.Clients.GetAllByApplicationTypeAsync(ApplicationTypes.SPA);
             Assert.Equal(created.Select(c => c.ClientId).OrderBy(id => id), spas.Values.Select(c => c.ClientId).OrderBy(id => id));
 
-            await access.Clients.UpdateAsync(created[0], new UpdateClientParameters { Name = "Map viewer" });
-            Assert.Equal("Map viewer", (await access.Clients.GetAsync(created[0].ClientId)).Name);
+            await access.Clients.UpdateAsync(created[0], new UpdateClientParameters { Sso = true });
+            await access.Clients.UpdateAsync(created[0], new UpdateClientParameters { Name = "Map viewer", Sso = false });
+            var updated = await access.Clients.GetAsync(created[0].ClientId);
+            Assert.Equal("Map viewer", updated.Name);
+            Assert.False(updated.Sso);
             foreach (var client in created)
             {
                 Assert.True(await access.Clients.DeleteAsync(client));
