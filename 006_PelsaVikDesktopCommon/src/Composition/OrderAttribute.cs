@@ -24,11 +24,11 @@ public class OrderAttribute : ExportAttribute {
 
 	public static IEnumerable<string> GetBefore(Type t) =>
 		((OrderAttribute[])Attribute.GetCustomAttributes(t, typeof(OrderAttribute)))
-		.Where(attibute => !String.IsNullOrWhiteSpace(attibute.Before))
-		.Select(attibute => attibute.Before);
+		.Where(attribute => !String.IsNullOrWhiteSpace(attribute.Before))
+		.Select(attribute => attribute.Before);
 
 	public static IEnumerable<string> GetAfter(Type t) =>
 		((OrderAttribute[])Attribute.GetCustomAttributes(t, typeof(OrderAttribute)))
-		.Where(attibute => !String.IsNullOrWhiteSpace(attibute.After))
-		.Select(attibute => attibute.After);
+		.Where(attribute => !String.IsNullOrWhiteSpace(attribute.After))
+		.Select(attribute => attribute.After);
 }

@@ -78,15 +78,15 @@ namespace PelsaVik.Desktop.Common.Extensions
         public static PositionModel GetPosition(FrameworkElement element)
         {
             double top;
-            var num1 = Canvas.GetTop(element);
-            var num2 = Canvas.GetBottom(element);
-            if (!double.IsNaN(num1))
-                top = num1;
-            else if (!double.IsNaN(num2))
+            var canvasTop = Canvas.GetTop(element);
+            var canvasBottom = Canvas.GetBottom(element);
+            if (!double.IsNaN(canvasTop))
+                top = canvasTop;
+            else if (!double.IsNaN(canvasBottom))
             {
                 // This treats Bottom as a top coordinate plus height and does not measure from the
                 // canvas bottom. For example, Bottom 20 with Height 30 gives top 50.
-                top = num2 + element.Height;
+                top = canvasBottom + element.Height;
             }
             else
             {
@@ -94,16 +94,16 @@ namespace PelsaVik.Desktop.Common.Extensions
             }
 
             double left;
-            var num3 = Canvas.GetLeft(element);
-            var num4 = Canvas.GetRight(element);
+            var canvasLeft = Canvas.GetLeft(element);
+            var canvasRight = Canvas.GetRight(element);
 
-            if (!double.IsNaN(num3))
-                left = num3;
-            else if (!double.IsNaN(num4))
+            if (!double.IsNaN(canvasLeft))
+                left = canvasLeft;
+            else if (!double.IsNaN(canvasRight))
             {
                 // For example, Right 100 with Width 40 gives left 60. A NaN Width makes the result
                 // NaN.
-                left = num4 - element.Width;
+                left = canvasRight - element.Width;
             }
             else
             {

@@ -31,7 +31,7 @@ namespace PelsaVik.Redlining.WinService.Editing
         }
 
         private IDictionary<string, Field> CreateFieldLookup()
-            => _layer?.Fields?.ToDictionary(ksel => ksel.Name, esel => esel, StringComparer.OrdinalIgnoreCase) ?? new Dictionary<string, Field>();
+            => _layer?.Fields?.ToDictionary(field => field.Name, field => field, StringComparer.OrdinalIgnoreCase) ?? new Dictionary<string, Field>();
 
         public void Insert(FeatureEditResource.Insert insert)
         {

@@ -567,7 +567,7 @@ public class TenantSwitchViewModel : Screen, IRightHeaderItem, ITenantListProvid
 
         // A tenant passes when any of its Auth0 app names equals the SearchString of an included
         // product.
-        return tenantViewModel.Auth0Apps.Any(authO0App => includedProducts?.Contains(authO0App.Name) ?? false);
+        return tenantViewModel.Auth0Apps.Any(auth0App => includedProducts?.Contains(auth0App.Name) ?? false);
     }
 
     private bool HasMobile(TenantInfoResource resource) =>
