@@ -85,7 +85,7 @@ public class Provider : IProvider, INotifyPropertyChanged
         if (!loginServices.Any())
         {
             throw new AuthException(
-                "No valid services provided.  Please provide at least one valid service when initializing the AuthManager.", (Exception) null, (User) null);
+                "No valid services provided.  Please provide at least one valid service when initializing the AuthManager.", null, null);
         }
         foreach (var service in loginServices)
         {
@@ -93,7 +93,7 @@ public class Provider : IProvider, INotifyPropertyChanged
             // A cancelled task leaves loginResult null, so that service gets no token and the loop
             // goes on. A fault rethrows its inner exception through the awaited continuation.
             await this._loginClient.LoginAsync(ConnectionName, "openid profile offline_access tenantId:" + this._tenantInfo.TenantId, service.Auth0ApiIdentifier)
-                .ContinueWith((Action<Task<LoginResult>>) (t =>
+                .ContinueWith(t =>
                 {
                     if (t.IsFaulted)
                     {
@@ -106,7 +106,7 @@ public class Provider : IProvider, INotifyPropertyChanged
                             return;
                         loginResult = t.Result;
                     }
-                }));
+                });
             if (loginResult != null)
             {
                 if (loginResult.IsError)
@@ -116,7 +116,7 @@ public class Provider : IProvider, INotifyPropertyChanged
                     if (loginResult.Error == Duende.IdentityModel.OidcClient.Browser.BrowserResultType.UserCancel.ToString())
                         throw new LoginCancelledException();
                     if (loginResult.Error == "access_denied")
-                        throw new AuthException(loginResult.ErrorDescription, (Exception) null, (User) null);
+                        throw new AuthException(loginResult.ErrorDescription, null, null);
                     throw new InvalidOperationException("Could not get token: " + loginResult.Error);
                 }
                 // The last successful login supplies the access token used to fetch the profile.
@@ -133,8 +133,7 @@ public class Provider : IProvider, INotifyPropertyChanged
         }
         if (profileLoginResult != null)
         {
-            Auth0.AuthenticationApi.Models.UserInfo p = await this._authenticationApiClient.GetUserInfoAsync(profileLoginResult.AccessToken, new CancellationToken());
-            user.Auth0User = p;
+            user.Auth0User = await this._authenticationApiClient.GetUserInfoAsync(profileLoginResult.AccessToken, new CancellationToken());
             return user;
         }
         // Reached only when no login produced a result, for example when every login was
@@ -161,6 +160,6 @@ public class Provider : IProvider, INotifyPropertyChanged
     #region Implement INotifyPropertyChanged
     public event PropertyChangedEventHandler PropertyChanged;
 
-    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => this.PropertyChanged?.Invoke((object) this, new PropertyChangedEventArgs(propertyName));
+    protected virtual void OnPropertyChanged([CallerMemberName] string propertyName = null) => this.PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
     #endregion
 }

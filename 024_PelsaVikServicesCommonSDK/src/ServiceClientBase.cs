@@ -234,10 +234,10 @@ namespace PelsaVik.Services.Common.SDK
         {
 
             // The tenant is attached as a request property so that handlers further down the chain
-            // can read it. TenantInfo has to implement ITenantAware, or the cast throws.
+            // can read it.
             if (TenantInfo != null)
             {
-                request.Properties["http://schemas.miner.com/claims/TenantID"] = ((ITenantAware)TenantInfo).TenantId;
+                request.Properties["http://schemas.miner.com/claims/TenantID"] = TenantInfo.TenantId;
             }
             return _client.SendAsync(request, httpCompletionOption, cancellationToken);
         }
