@@ -352,9 +352,8 @@ namespace PelsaVik.Client.Auth.Esri
         {
             // Existing entries are updated in place so callers holding the same credential object,
             // such as the refresh loop, see the new token.
-            if (!_credentials.TryGetValue(NormaliseServiceUri(credential.ServiceUri), out var existing)) {
-                var uri = new Uri(credential.ServiceUri);
-                var serviceUri = uri.Scheme + "://" + uri.Authority + uri.AbsolutePath;
+            var serviceUri = NormaliseServiceUri(credential.ServiceUri);
+            if (!_credentials.TryGetValue(serviceUri, out var existing)) {
                 credential.ServiceUri = serviceUri;
                 _credentials.TryAdd(credential.ServiceUri, credential);
             } else {

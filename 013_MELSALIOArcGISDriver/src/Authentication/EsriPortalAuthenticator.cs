@@ -246,11 +246,9 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
                         OAuthRefreshToken = _refreshToken
                     };
 
-                    var portalUri = portalService.Url;
-                    var portalKey = $"{portalUri.Scheme}://{portalUri.Authority}{portalUri.AbsolutePath}";
                     // A credential already cached for the portal is reused. Otherwise RegisterCredential
                     // may trim ServiceUri before the refresh URL is built from it.
-                    if (_credentials.TryGetValue(portalKey, out var cachedCredential))
+                    if (_credentials.TryGetValue(NormaliseServiceUri(oAuthCredential.ServiceUri), out var cachedCredential))
                         oAuthCredential = cachedCredential;
                     else
                         RegisterCredential(oAuthCredential);
@@ -344,9 +342,7 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
         {
             // Keys are trimmed, and lookups use the trimmed key. An existing entry is updated in
             // place, so references held elsewhere see the change.
-            //We trim off any extra path parts (like '/sharing')
-            var uri = new Uri(credential.ServiceUri);
-            var materialUri = $"{uri.Scheme}://{uri.Authority}{uri.AbsolutePath}";
+            var materialUri = NormaliseServiceUri(credential.ServiceUri);
             if (!_credentials.TryGetValue(materialUri, out var inCache))
             {
                 credential.ServiceUri = materialUri;
@@ -360,6 +356,13 @@ namespace MELSALIO.ArcGIS.Driver.Authentication
                 inCache.ExpirationDate = credential.ExpirationDate;
                 inCache.UserName = credential.UserName;
             }
+        }
+
+        //We trim off any extra path parts (like '/sharing')
+        private static string NormaliseServiceUri(string url)
+        {
+            var uri = new Uri(url);
+            return $"{uri.Scheme}://{uri.Authority}{uri.AbsolutePath}";
         }
 
         public void RemoveCredential(OAuthTokenCredential credential)
