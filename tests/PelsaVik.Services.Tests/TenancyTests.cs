@@ -6,7 +6,9 @@ using System.Threading.Tasks;
 using PelsaVik.Services.Common;
 using PelsaVik.Services.Common.Extensions;
 using PelsaVik.Services.Common.SDK;
+using PelsaVik.Services.Common.SDK.Authentication;
 using PelsaVik.Services.Common.SDK.Exceptions;
+using PelsaVik.Services.Common.Security;
 using PelsaVik.Services.Tenancy.Contracts;
 using PelsaVik.Services.Tenancy.Contracts.Parameters;
 using PelsaVik.Services.Tenancy.SDK;
@@ -65,6 +67,20 @@ namespace PelsaVik.Services.Tests
             Assert.True(await admin.Tenants.DeleteAsync(esri));
             Assert.True(await admin.Tenants.DeleteAsync(esri));
             Assert.Equal(HttpStatusCode.NotFound, (await Assert.ThrowsAsync<DetailedHttpRequestException>(() => admin.Tenants.GetAsync("lifecycle"))).StatusCode);
+        }
+
+        [Fact]
+        public async Task The_role_cache_fails_to_start_when_service_discovery_fails()
+        {
+            var start = Task.Run(() => new CacheAsideRoleMapper(new JWTAuthenticator("jwt"), new Unreachable()));
+
+            Assert.Same(start, await Task.WhenAny(start, Task.Delay(TimeSpan.FromSeconds(10))));
+            await Assert.ThrowsAsync<HttpRequestException>(() => start);
+        }
+
+        private sealed class Unreachable : ITenantInfoProvider
+        {
+            public ITenantInfo GetTenantInfo(string tenantId) => throw new HttpRequestException("The tenancy service is unreachable.");
         }
     }
 }

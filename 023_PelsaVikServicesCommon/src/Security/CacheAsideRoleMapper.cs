@@ -61,17 +61,19 @@ namespace PelsaVik.Services.Common.Security
             bool runOnce = false;
             while (!token.IsCancellationRequested)
             {
-                var pelsaVikTenant = tenantInfo.GetTenantInfo("pelsavik");
-
-                // First throws when no service is named exactly "Access", so the null check below
-                // never runs.
-                var accessService = pelsaVikTenant.Services.First(s => s.Name == "Access");
-                if (accessService == null)
-                {
-                    throw new Exception("Access is missing from Service Discovery");
-                }
                 try
                 {
+                    // The lookup runs inside the try, so its failure reaches the finally that
+                    // ends the constructor's wait, and a later one does not end the refresh loop.
+                    var pelsaVikTenant = tenantInfo.GetTenantInfo("pelsavik");
+
+                    // First throws when no service is named exactly "Access", so the null check
+                    // below never runs.
+                    var accessService = pelsaVikTenant.Services.First(s => s.Name == "Access");
+                    if (accessService == null)
+                    {
+                        throw new Exception("Access is missing from Service Discovery");
+                    }
                     if (!runOnce)
                     {
                         // Startup retries wait i squared seconds between tries, so with 6 attempts
