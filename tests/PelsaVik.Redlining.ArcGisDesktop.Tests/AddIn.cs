@@ -161,7 +161,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             }
         }
 
-        /// <summary>What a handler threw next, waiting up to ten seconds.</summary>
-        public Exception Thrown() => _thrown.TryTake(out var e, TimeSpan.FromSeconds(10)) ? e : null;
+        /// <summary>What a handler threw next, waiting up to ten seconds or the given time.</summary>
+        public Exception Thrown(TimeSpan? wait = null) => _thrown.TryTake(out var e, wait ?? TimeSpan.FromSeconds(10)) ? e : null;
     }
 }

@@ -1,6 +1,13 @@
+using System;
 using System.Linq;
+using System.Net.Http;
+using System.Runtime.CompilerServices;
+using System.Threading;
 using System.Threading.Tasks;
+using Caliburn.Micro;
 using PelsaVik.Redlining.ArcGisDesktop.Authentication;
+using PelsaVik.Redlining.ArcGisDesktop.Commands;
+using PelsaVik.Redlining.ArcGisDesktop.Interfaces;
 using PelsaVik.Services.Common.SDK.Exceptions;
 using PelsaVik.Tests;
 using Xunit;
@@ -42,6 +49,28 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
             await Assert.ThrowsAsync<DetailedHttpRequestException>(() => client.Assignments.GetAllAsync());
             // A second sign-out finds the client already gone.
             addIn.Redlines.SetAuthenticationInformation(null);
+        }
+
+        [Fact]
+        public void A_sign_in_that_fails_on_the_redlines_button_is_logged_and_not_thrown_at_the_host()
+        {
+            var host = new HostContext();
+            SynchronizationContext.SetSynchronizationContext(host);
+            IoC.GetInstance = (service, key) => new FailingLogin();
+            // Made short of its constructor, whose icon needs System.Drawing, which cannot load here.
+            var command = (ShowRedlinesCommand)RuntimeHelpers.GetUninitializedObject(typeof(ShowRedlinesCommand));
+            command.OnCreate(null);
+
+            command.OnClick();
+
+            Assert.Null(host.Thrown(TimeSpan.FromSeconds(1)));
+        }
+
+        private sealed class FailingLogin : ILoginManager
+        {
+            public bool IsLoggedIn => false;
+            public Task EnsureLoggedIn() => Task.FromException(new HttpRequestException("The sign-in service is unreachable."));
+            public void Logout() { }
         }
     }
 }

@@ -93,8 +93,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Commands
         }
 
         /// <summary>
-        /// async void, so an exception rethrown after the await reaches the UI synchronization
-        /// context, not the caller. A cancelled login is only logged.
+        /// async void, so an exception rethrown after the await would reach the UI synchronization
+        /// context, not the caller. A failed or cancelled login is only logged.
         /// </summary>
         public override async void OnClick()
         {
@@ -111,7 +111,6 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Commands
             catch (Exception ex)
             {
                 Log.Error("ArcFM signin failed", ex);
-                throw;
             }
         }
 

@@ -120,7 +120,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Commands
         public override async void OnClick()
         {
             // Login is ensured before toggling. After a cancelled login the pane still toggles.
-            // Any other failure rethrows and leaves the pane unchanged.
+            // Any other failure is logged and leaves the pane unchanged.
             try
             {
                 await _login.EnsureLoggedIn();
@@ -132,7 +132,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Commands
             catch (Exception ex)
             {
                 Log.Error("ArcFM signin failed", ex);
-                throw;
+                return;
             }
 
             if (_dockableWindow != null)
