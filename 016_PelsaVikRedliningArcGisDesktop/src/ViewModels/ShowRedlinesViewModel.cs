@@ -115,12 +115,14 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
         {
             // Clears the list and resets the paging dates and token so the next query starts from
             // scratch with the new server-side filter.
+            await _listSemaphore.WaitAsync();
             Items.Clear();
             _listOfAssignmentResources.Clear();
 
             MaxDate = DateTimeOffset.MaxValue;
             MinDate = DateTimeOffset.MinValue;
             ContinuationToken = null;
+            _listSemaphore.Release();
             
             await RefreshRedlines();
         }
@@ -186,6 +188,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 
         public BindableCollection<RedlinesViewModel> Items { get; }
         private List<AssignmentResource> _listOfAssignmentResources = new List<AssignmentResource>();
+        // Lets one pass at a time change the list: the background refresh, Load More or a filter.
+        private readonly SemaphoreSlim _listSemaphore = new SemaphoreSlim(1, 1);
         private DateTimeOffset? MinDate = DateTimeOffset.MinValue;
         private DateTimeOffset? MaxDate = DateTimeOffset.MaxValue;
 
@@ -378,6 +382,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 
         private async Task PopulateListOfRedlines()
         {
+            await _listSemaphore.WaitAsync();
             IsRefreshing = true;
 
             try
@@ -460,6 +465,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             finally
             {
                 IsRefreshing = false;
+                _listSemaphore.Release();
             }
         }
 
@@ -611,6 +617,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             if (string.IsNullOrWhiteSpace(ContinuationToken))
                 return;
 
+            await _listSemaphore.WaitAsync();
             IsRefreshing = true;
 
             try
@@ -663,6 +670,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             finally
             {
                 IsRefreshing = false;
+                _listSemaphore.Release();
             }
         }
 
