@@ -118,17 +118,21 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         }
 
         [Fact]
-        public async Task A_completion_the_service_refuses_keeps_the_card_and_hides_its_progress()
+        public async Task A_completion_the_service_refuses_keeps_the_card_hides_its_progress_and_shows_its_buttons_again()
         {
             var addIn = new AddIn(Stub);
             var pane = await addIn.SignedInPane();
-            var card = await Listed(pane, await addIn.Create());
+            var client = addIn.Client;
+            var fieldWork = await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(await client.Assignments.AssignAsync(await addIn.Create(AssignmentType.FieldAssignment), addIn.User.UserId)));
+            var mine = await client.Assignments.AssignAsync(await addIn.Create(parent: fieldWork), addIn.User.UserId);
+            var card = await Listed(pane, mine);
+            await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(mine));
 
             card.Complete();
             await card.Yes();
 
-            Assert.Equal(AssignmentStatus.Available, (await addIn.Client.Assignments.GetAsync(card.Assignment.Id)).Status);
             Assert.False(card.ProgressBarIsVisible);
+            Assert.True(card.CompleteIsVisible && card.UnassignIsVisible);
             Assert.Contains(card, pane.Items);
         }
     }

@@ -507,7 +507,8 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
 
         /// <summary>
         /// Claiming needs two calls in sequence: assign to the current user, then start. The card
-        /// is then rebuilt from the started resource. On failure the progress bar is hidden again.
+        /// is then rebuilt from the started resource. On failure the progress bar is hidden again
+        /// and the card's buttons are shown again from its current assignment.
         /// </summary>
         public async Task AssignToMe()
         {
@@ -522,6 +523,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             {
                 ProgressBarIsVisible = false;
                 Log.Error(@"Error assigning the redline", e);
+                await UpdateFromResource(Assignment);
             }
         }
 
@@ -541,6 +543,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
             {
                 ProgressBarIsVisible = false;
                 Log.Error(@"Error unassigning the redline", e);
+                await UpdateFromResource(Assignment);
             }
         }
 
@@ -561,6 +564,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
                 {
                     ProgressBarIsVisible = false;
                     Log.Error(@"Error completing the redline", e);
+                    await UpdateFromResource(Assignment);
                 }
             };
             ConfirmationText = "Are you sure?";
@@ -585,6 +589,7 @@ namespace PelsaVik.Redlining.ArcGisDesktop.ViewModels
                 {
                     ProgressBarIsVisible = false;
                     Log.Error(@"Error assigning the redline", e);
+                    await UpdateFromResource(Assignment);
                 }
             };
             ConfirmationText = "Take ownership?";
