@@ -128,7 +128,7 @@ namespace PelsaVik.ArcFMSolutionCenter.ViewModels.Panes.Plugin
         private async Task Initialize()
         {
             await _plugins.InitializationNotifier.ConfigureAwait(false);
-            IsVisible = _advancedDebugFeatures;
+            IsVisible = _advancedDebugFeatures && _userInfoProvider.User.HasScope("Application:SolutionCenter:PluginManager");
 
             // Shortcut bindings for the user's tenant are read once per rebuild and passed to
             // every row.
