@@ -25,6 +25,7 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
         private bool _showToolbar;
         private string _document;
         private string _text;
+        private string _appendedText;
         private RichTextEditorView _view;
 
         public RichTextEditorViewModel()
@@ -58,8 +59,9 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
                         _rtfDocument.Populate(_richTextBox);
                     }
 
-                    // Text from AppendText or ReplaceText given before load replaces the last
-                    // block's text, which runs after Populate so it overwrites that block.
+                    // Text from ReplaceText given before load replaces the last block's text,
+                    // which runs after Populate so it overwrites that block. Text from AppendText
+                    // given after it is then appended.
                     if (_text != null)
                     {
                         var lastBlock = _richTextBox.Document.Blocks.LastBlock;
@@ -67,6 +69,10 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
                         {
                             var textRange = new TextRange(lastBlock.ContentStart, lastBlock.ContentEnd) { Text = _text };
                         }
+                    }
+                    if (_appendedText != null)
+                    {
+                        _richTextBox.AppendText(_appendedText);
                     }
 
                     _richTextBox.IsReadOnly = IsReadOnly;
@@ -308,9 +314,8 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
             }
             else
             {
-                // Only the latest string is kept until load; it replaces the last block's text
-                // rather than appending.
-                _text = str;
+                // Every string is kept until load, and appended then.
+                _appendedText += str;
             }
         }
 
@@ -332,6 +337,7 @@ namespace PelsaVik.Desktop.Common.ViewModels.RichTextEditor
             else
             {
                 _text = str;
+                _appendedText = null;
             }
         }
 
