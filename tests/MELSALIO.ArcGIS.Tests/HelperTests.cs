@@ -56,6 +56,7 @@ namespace MELSALIO.ArcGIS.Tests
             Assert.Contains($"\"deletes\":[3,\"{id.ToString("B").ToUpperInvariant()}\"]", JsonConvert.SerializeObject(edits));
             Assert.Equal(DateTimeOffset.FromUnixTimeMilliseconds(1500), stamps.At);
             Assert.Equal(1500L, stamps.Millis);
+            Assert.Equal("{\"At\":1500,\"Millis\":1500}", JsonConvert.SerializeObject(stamps));
         }
 
         [Fact]

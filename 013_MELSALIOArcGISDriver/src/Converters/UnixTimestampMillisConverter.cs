@@ -30,6 +30,11 @@ namespace MELSALIO.ArcGIS.Driver.Converters
             {
                 millisValue = dateTimeOffsetValue.AsUnixTimestampMillis();
             }
+            else if (value is long || value is int)
+            {
+                // Already millis, as ReadJson gives them for a long or int target.
+                millisValue = Convert.ToInt64(value);
+            }
             else
             {
                 // A null value falls through to this branch, and value.GetType() then throws a
