@@ -130,7 +130,7 @@ namespace PelsaVik.Services.Access.Contracts.Resources
         public ActionResource Action { get; set; }
 
         [JsonProperty("secrets")]
-        public IList<ActionDependency> Secrets { get; set; }
+        public IList<ActionSecret> Secrets { get; set; }
 
         [JsonProperty("errors")]
         public IList<ActionError> Errors { get; set; }
