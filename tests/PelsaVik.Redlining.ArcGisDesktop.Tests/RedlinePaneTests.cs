@@ -122,18 +122,28 @@ namespace PelsaVik.Redlining.ArcGisDesktop.Tests
         {
             var addIn = new AddIn(Stub);
             var pane = await addIn.SignedInPane();
-            var client = addIn.Client;
-            var fieldWork = await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(await client.Assignments.AssignAsync(await addIn.Create(AssignmentType.FieldAssignment), addIn.User.UserId)));
-            var mine = await client.Assignments.AssignAsync(await addIn.Create(parent: fieldWork), addIn.User.UserId);
-            var card = await Listed(pane, mine);
-            await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(mine));
+            var card = await Listed(pane, await addIn.Create());
 
             card.Complete();
             await card.Yes();
 
+            Assert.Equal(AssignmentStatus.Available, (await addIn.Client.Assignments.GetAsync(card.Assignment.Id)).Status);
             Assert.False(card.ProgressBarIsVisible);
-            Assert.True(card.CompleteIsVisible && card.UnassignIsVisible);
             Assert.Contains(card, pane.Items);
+
+            // A card of field work assigned to me, completed meanwhile elsewhere, shows its own buttons again.
+            var client = addIn.Client;
+            var fieldWork = await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(await client.Assignments.AssignAsync(await addIn.Create(AssignmentType.FieldAssignment), addIn.User.UserId)));
+            var mine = await client.Assignments.AssignAsync(await addIn.Create(parent: fieldWork), addIn.User.UserId);
+            var myCard = await Listed(pane, mine);
+            await client.Assignments.CompleteAsync(await client.Assignments.StartAsync(mine));
+
+            myCard.Complete();
+            await myCard.Yes();
+
+            Assert.False(myCard.ProgressBarIsVisible);
+            Assert.True(myCard.CompleteIsVisible && myCard.UnassignIsVisible);
+            Assert.Contains(myCard, pane.Items);
         }
     }
 }
